@@ -20,6 +20,14 @@ namespace velvetia.screensaver
 		bool mZoomIn;
 		int mZoomStartTicks;
 		string mPath;
+		public Texture(Control invoker, TextureLoadedHandler handler, uint index, bool zoomIn)
+		{
+			mInvoker = invoker;
+			mHandler = handler;
+			mIndex = index;
+			mZoomIn = zoomIn;
+			GL.glGetIntegerv(GL.GL_MAX_TEXTURE_SIZE, out mMaxTextureSize);
+		}
 		public uint Index { get { return mIndex; } }
 		public bool ZoomIn { get { return mZoomIn; } }
 		public int Width { get { return mW; } }
@@ -101,6 +109,7 @@ namespace velvetia.screensaver
 				System.Drawing.Imaging.ImageLockMode.ReadOnly, 
 				System.Drawing.Imaging.PixelFormat.Format24bppRgb);
 			GL.glBindTexture(GL.GL_TEXTURE_2D, mIndex);
+			GL.glTexParameteri(GL.GL_TEXTURE_2D, GL.GL_TEXTURE_MIN_FILTER, (int)GL.GL_LINEAR);
 			// GDI+ 24bpp pixels are stored as BGR, hence the BGR source format.
 			GL.glTexImage2D(GL.GL_TEXTURE_2D, 0, (int)GL.GL_RGB8, scaledBitmap.Width, scaledBitmap.Height, 0, GL.GL_BGR_EXT, GL.GL_UNSIGNED_BYTE, (void*)bmpData.Scan0);
 			scaledBitmap.UnlockBits(bmpData);

@@ -118,7 +118,7 @@ namespace velvetia.screensaver
 				}
 				else if (args[0].ToLower()=="/s")
 				{
-					Application.Run(new Screensaver());
+					new Screensaver();
 				}
 				else if (args[0].ToLower()=="/a") 
 				{
@@ -139,8 +139,7 @@ namespace velvetia.screensaver
 			else
 			{
 				// no params
-				Screensaver		save = new Screensaver();
-				save.ShowDialog();
+				new Screensaver();
 			}
 		}
 		

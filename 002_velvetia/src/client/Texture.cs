@@ -22,6 +22,15 @@ namespace velvetia.client
 		public const int FadeTicks = 3 * 1000;
 		public const int HoldTicks = 7 * 1000;
 
+		public Texture(System.Windows.Forms.Control invoker, TextureLoadedHandler handler, uint index, bool zoomIn)
+		{
+			mInvoker = invoker;
+			mHandler = handler;
+			mIndex = index;
+			mZoomIn = zoomIn;
+			GL.glGetIntegerv(GL.GL_MAX_TEXTURE_SIZE, out mMaxTextureSize);
+		}
+
 		public uint Index { get { return mIndex; } }
 		public bool ZoomIn { get { return mZoomIn; } }
 		public int Width { get { return mW; } }
@@ -120,6 +129,7 @@ namespace velvetia.client
 			// as BGR, hence GL_BGR_EXT.
 			BitmapData data = scaledBitmap.LockBits(new Rectangle(0, 0, scaledBitmap.Width, scaledBitmap.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
 			GL.glBindTexture(GL.GL_TEXTURE_2D, this.mIndex);
+			GL.glTexParameteri(GL.GL_TEXTURE_2D, GL.GL_TEXTURE_MIN_FILTER, (int)GL.GL_LINEAR);
 			unsafe
 			{
 				// Upload the bitmap pixels into the bound texture.

@@ -6,6 +6,7 @@ using System.Text;
 using jabber.xml;
 using jabber.protocol;
 using jabber.protocol.iq;
+using jabber.protocol.client;
 using bedrock.util;
 
 namespace velvetia.protocol {

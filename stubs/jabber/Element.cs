@@ -36,6 +36,14 @@ namespace jabber.protocol
 		public Element(string prefix, XmlQualifiedName qname, XmlDocument doc)
 			: base(prefix, qname.Name, qname.Namespace, doc) { }
 
+		/// <summary>Appends the element, or a copy of it when it belongs to another document.</summary>
+		public XmlElement AddChild(XmlElement child)
+		{
+			if (child.OwnerDocument != OwnerDocument)
+				child = (XmlElement)OwnerDocument.ImportNode(child, true);
+			return (XmlElement)AppendChild(child);
+		}
+
 		/// <summary>The text of the first child element of that name, or null.</summary>
 		protected string GetElem(string name)
 		{

@@ -47,8 +47,8 @@ namespace velvetia.client
 		public const int MAX_IMAGES = 36;
 		private static char[] InvalidPathChars = System.IO.Path.GetInvalidPathChars();
 		private static Regex mLegalUserName = new Regex(@"^[a-z]+[-a-z\d_'.]*$");
-		public static bool mShareFullSizeImages;
-		public static Size mMaxImageSize;
+		public static bool mShareFullSizeImages = IO.GetRegBool("ShareFullSizeImages");
+		public static Size mMaxImageSize = new Size(1024, 768);
 		#endregion
 
 		#region parse/save the private albums node

@@ -93,6 +93,27 @@ namespace velvetia.client {
 			Invalidate();
 		}
 	
+		/// <summary>
+		/// Starts a drag between the controls on either side, found by the edges that touch this
+		/// splitter.
+		/// </summary>
+		protected override void OnMouseDown(MouseEventArgs args)
+		{
+			mAbove = mBelow = null;
+			foreach (Control c in Parent.Controls) {
+				if (mIsHorizontal ? c.Bottom == Top : c.Right == Left)
+					mAbove = c;
+				if (mIsHorizontal ? c.Top == Bottom : c.Left == Right)
+					mBelow = c;
+			}
+			if (mAbove == null || mBelow == null)
+				return;
+			mDownOffset = new Point(args.X, args.Y);
+			mDragging = true;
+			base.SuspendLayout();
+			Invalidate();
+		}
+
 		protected override void OnMouseUp(MouseEventArgs args)
 		{
 			mDragging = false;

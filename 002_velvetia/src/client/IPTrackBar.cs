@@ -104,6 +104,21 @@ namespace velvetia.client
 		/// <summary>
 		/// Updates any registered contols
 		/// </summary>
+		// Paints a wedge growing to the right, for the size, and the thumb at the value.
+		protected override void OnPaint(PaintEventArgs e)
+		{
+			Graphics g = e.Graphics;
+			g.SmoothingMode = SmoothingMode.AntiAlias;
+			g.Clear(BackColor);
+			int mid = Height / 2;
+			wedge = new PointF[] { new PointF(EndSize, mid), new PointF(Width - EndSize, mid - Height / 4), new PointF(Width - EndSize, mid + Height / 4) };
+			g.FillPolygon(Brushes.DarkGray, wedge);
+			Rectangle thumb = new Rectangle(DisplayValue - 4, 2, 8, Height - 5);
+			g.FillRectangle(Brushes.White, thumb);
+			g.DrawRectangle(Pens.DimGray, thumb);
+			base.OnPaint(e);
+		}
+
 		private void UpdateScroll()
 		{
 			if (scrollHandler != null)

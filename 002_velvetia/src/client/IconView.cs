@@ -10,7 +10,7 @@ namespace velvetia.client
 	using System.IO;
 
 
-	public partial class IconView : AlbumViewType 
+	public partial class IconView : AlbumViewType, IIconViewDatasource
 	{
 		private Container				components;
 		private ToolTip					tooltip;
@@ -52,6 +52,17 @@ namespace velvetia.client
 		#region Constructor & Cleanup
 
 		public IconView() : this(null) {}
+
+		/// <summary>Shows ds, or, with none, this view's own empty set.</summary>
+		public IconView(IIconViewDatasource ds)
+		{
+			mSelectedItems = new Hashtable();
+			mIconSize = 32;
+			mHGap = mVGap = mTopGap = 8;
+			mOverIndex = -1;
+			InitializeComponent();
+			Datasource = (ds == null) ? this : ds;
+		}
 
 		protected override void Dispose(bool disposing)
 		{
@@ -930,6 +941,18 @@ namespace velvetia.client
 				Invalidate();
 			}
 		}
+		#endregion
+
+		#region Empty datasource (design time)
+		public int IconCount() { return 0; }
+		public Bitmap IconImage(int index) { return null; }
+		public bool IconIsHighlighted(int index) { return false; }
+		public string IconCaption(int index) { return ""; }
+		public bool IconIsMissing(int index) { return true; }
+		public string ImagePath(int index) { return null; }
+		public void SetIconCaption(int index, string caption) {}
+		public bool CanEditCaption(int index) { return false; }
+		public string Tip(int index) { return ""; }
 		#endregion
 	}
 

@@ -421,6 +421,19 @@ namespace velvetia.client {
 			}
 		}
 
+		// Mouse Down Code for Image Selection: a press in the selection moves it, one off the
+		// picture drags the view, any other starts a new selection.
+		private void PictureView_MouseDown(object sender, MouseEventArgs e) {
+			if (e.Button == MouseButtons.Right || Image == null || !mAllowSelection)
+				return;
+			Focus();
+			mDown = ScreenToPicturePoint(new Point(e.X, e.Y));
+			mDraggingSelection = mSelectionRect.Contains(mDown);
+			mDragScrolling = !new Rectangle(Point.Empty, Image.Size).Contains(mDown);
+			if (mDraggingSelection)
+				mDraggingOffset = new Point(mDown.X - mSelectionRect.X, mDown.Y - mSelectionRect.Y);
+		}
+
 		// Mouse Up Code for Image Selection.
 		private void PictureView_MouseUp(object sender, MouseEventArgs e) {
 			if (!mAllowSelection) return;

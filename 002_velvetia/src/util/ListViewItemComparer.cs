@@ -43,3 +43,37 @@ namespace velvetia.util {
 		protected int Column { get { return mColumn; } }
 	}
 }
+
+namespace velvetia.util {
+	using System;
+	using System.Windows.Forms;
+
+	/// <summary>
+	/// Sorts a ListView with a ListViewItemComparer subclass built for (column, ascending); a
+	/// click on a column sorts by it, a second click reverses the order.
+	/// </summary>
+	public class ListViewSortManager {
+		private ListView mList;
+		private Type mComparerType;
+		private int mColumn;
+		private SortOrder mOrder;
+
+		public ListViewSortManager(ListView list, Type comparerType) {
+			mList = list;
+			mComparerType = comparerType;
+			mList.ColumnClick += new ColumnClickEventHandler(this.ColumnClick);
+		}
+
+		public void Sort(int column, SortOrder order) {
+			mColumn = column;
+			mOrder = order;
+			mList.ListViewItemSorter = (IComparer)Activator.CreateInstance(mComparerType, new object[] { column, order == SortOrder.Ascending });
+			mList.Sort();
+		}
+
+		private void ColumnClick(object sender, ColumnClickEventArgs e) {
+			bool flip = (e.Column == mColumn && mOrder == SortOrder.Ascending);
+			Sort(e.Column, flip ? SortOrder.Descending : SortOrder.Ascending);
+		}
+	}
+}

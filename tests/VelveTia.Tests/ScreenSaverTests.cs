@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -13,11 +12,6 @@ namespace velvetia.tests
 {
 	public class ScreenSaverTests
 	{
-		static object Field(object o, string name)
-		{
-			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-		}
-
 		[Fact]
 		public void ShowsTheAlbumOwnersPicturesUntilClosed()
 		{
@@ -31,53 +25,44 @@ namespace velvetia.tests
 				bmp.Save(Path.Combine(album, "alice", "a.thumb.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
 				bmp.Save(Path.Combine(album, "loose.jpg"), System.Drawing.Imaging.ImageFormat.Jpeg);
 			}
-			RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\SYNEVAN\\VelveTia");
-			object saved = key.GetValue("ScreenSaverAlbum");
-			key.SetValue("ScreenSaverAlbum", album);
+			Registry.CurrentUser.CreateSubKey("Software\\SYNEVAN\\VelveTia").SetValue("ScreenSaverAlbum", album);
 
+			// The screen saver runs the slide show's message loop on the UI thread until the form
+			// closes; meanwhile the test looks at it from here.
+			Thread saver = new Thread(delegate() { Ui.Do(delegate() { new Screensaver(); }); });
 			ArrayList shown = null;
 			Color centre = Color.Empty;
-			Thread watcher = new Thread(delegate()
-			{
-				Form form = null;
-				for (int i = 0; i < 200 && form == null; i++)
-				{
-					Thread.Sleep(100);
-					foreach (Form f in Application.OpenForms)
-						if (f is GLSlideShowForm) form = f;
-				}
-				// The picture fades in over Texture.FadeTicks and then fills the screen.
-				for (int i = 0; i < 100 && centre.R < 240; i++)
-				{
-					Thread.Sleep(100);
-					form.Invoke(new MethodInvoker(delegate()
-					{
-						shown = (ArrayList)Field(form, "mFilePaths");
-						using (Bitmap screen = new Bitmap(1, 1))
-						{
-							Rectangle r = form.RectangleToScreen(form.ClientRectangle);
-							Graphics.FromImage(screen).CopyFromScreen(r.X + r.Width / 2, r.Y + r.Height / 2, 0, 0, new Size(1, 1));
-							centre = screen.GetPixel(0, 0);
-						}
-					}));
-				}
-				form.Invoke(new MethodInvoker(form.Close));
-			});
 			try
 			{
-				Thread ui = new Thread(delegate() { watcher.Start(); new Screensaver(); });
-				ui.SetApartmentState(ApartmentState.STA);
-				ui.Start();
-				Assert.True(ui.Join(60000));
+				saver.Start();
+				Form form = null;
+				Ui.WaitFor("the slide show", delegate()
+				{
+					foreach (Form f in Application.OpenForms)
+						if (f is GLSlideShowForm) form = f;
+					return form != null;
+				});
+				shown = Ui.Field<ArrayList>(form, "mFilePaths");
+				// The picture fades in over Texture.FadeTicks and then fills the screen.
+				Ui.WaitFor("the picture on screen", delegate()
+				{
+					using (Bitmap screen = new Bitmap(1, 1))
+					{
+						Rectangle r = form.RectangleToScreen(form.ClientRectangle);
+						Graphics.FromImage(screen).CopyFromScreen(r.X + r.Width / 2, r.Y + r.Height / 2, 0, 0, new Size(1, 1));
+						centre = screen.GetPixel(0, 0);
+					}
+					return centre.R >= 240 && centre.G < 60 && centre.B < 60;
+				});
+				Ui.Do(form.Close);
+				Assert.True(saver.Join(10000));
 			}
 			finally
 			{
-				if (saved == null) key.DeleteValue("ScreenSaverAlbum", false);
-				else key.SetValue("ScreenSaverAlbum", saved);
+				if (saver.IsAlive) Ui.Do(delegate() { foreach (Form f in Application.OpenForms) if (f is GLSlideShowForm) f.Close(); });
 				Directory.Delete(album, true);
 			}
 			Assert.Equal(new string[] { picture }, shown.ToArray());
-			Assert.True(centre.R >= 240 && centre.G < 60 && centre.B < 60, centre.ToString());
 		}
 	}
 }

@@ -1,0 +1,85 @@
+using System;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace velvetia.tests
+{
+	/// <summary>
+	/// Runs VelveTia's forms on a UI thread of their own, as the program does, and lets a test
+	/// act on them there and wait for what they do.
+	/// </summary>
+	public static class Ui
+	{
+		static Control sInvoker;
+
+		static Ui()
+		{
+			// The thread touches no static of this class, whose initialisation waits for it.
+			ManualResetEvent ready = new ManualResetEvent(false);
+			Control invoker = null;
+			Thread ui = new Thread(delegate()
+			{
+				invoker = new Control();
+				invoker.CreateControl();
+				ready.Set();
+				// A form run modally here (the screen saver's slide show) ends the loop when it
+				// closes, so the loop starts again.
+				for (;;)
+					Application.Run();
+			});
+			ui.SetApartmentState(ApartmentState.STA);
+			ui.IsBackground = true;
+			ui.Start();
+			ready.WaitOne();
+			sInvoker = invoker;
+		}
+
+		public static T Run<T>(Func<T> f)
+		{
+			return (T)sInvoker.Invoke(f);
+		}
+
+		public static void Do(Action a)
+		{
+			sInvoker.Invoke(a);
+		}
+
+		/// <summary>Polls the condition on the UI thread until it holds; fails after the timeout.</summary>
+		public static void WaitFor(string what, Func<bool> condition, int ms = 20000)
+		{
+			for (DateTime until = DateTime.Now.AddMilliseconds(ms); DateTime.Now < until; Thread.Sleep(100))
+				if (Run(condition))
+					return;
+			Assert.Fail("timed out waiting for " + what);
+		}
+
+		public static object Field(object o, string name)
+		{
+			for (Type t = o.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static);
+				if (f != null)
+					return f.GetValue(o);
+			}
+			throw new MissingFieldException(o.GetType().Name, name);
+		}
+
+		public static T Field<T>(object o, string name)
+		{
+			return (T)Field(o, name);
+		}
+
+		public static object Call(object o, string name, params object[] args)
+		{
+			return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
+		}
+
+		/// <summary>A user name no other run has taken.</summary>
+		public static string NewUser(string prefix)
+		{
+			return prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
+		}
+	}
+}

@@ -13,6 +13,12 @@ namespace velvetia.tests
 	{
 		public const string Server = "users.snapshare.example";
 
+		/// <summary>Registers the user (password secret1) and leaves.</summary>
+		public static void Register(string user)
+		{
+			SignOn(user).Close();
+		}
+
 		public static JabberClient SignOn(string user)
 		{
 			JabberClient jc = new JabberClient();

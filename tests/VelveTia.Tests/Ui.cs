@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
+using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using velvetia.client;
 
 namespace velvetia.tests
 {
@@ -74,6 +77,69 @@ namespace velvetia.tests
 		public static object Call(object o, string name, params object[] args)
 		{
 			return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
+		}
+
+		/// <summary>
+		/// Answers the next T (a dialog that blocks the UI thread until closed) from another
+		/// thread, once it shows.
+		/// </summary>
+		public static void Answer(string typeName, Action<Form> answer)
+		{
+			Thread answerer = new Thread(delegate()
+			{
+				for (DateTime until = DateTime.Now.AddSeconds(20); DateTime.Now < until; Thread.Sleep(100))
+				{
+					Form dialog = Run(() =>
+					{
+						foreach (Form f in Application.OpenForms)
+							if (f.GetType().Name == typeName && f.Visible)
+								return f;
+						return null;
+					});
+					if (dialog != null)
+					{
+						Do(() => answer(dialog));
+						return;
+					}
+				}
+			});
+			answerer.IsBackground = true;
+			answerer.Start();
+		}
+
+		/// <summary>
+		/// Signs a newly registered user on through a new StartupForm with automatic sign-on, as
+		/// VelveTia starts for a returning user, and waits until the main window is online.
+		/// </summary>
+		public static StartupForm SignOn(string user)
+		{
+			Jabber.Register(user);
+			velvetia.util.IO.SetReg("password", "secret1");
+			StartupForm form = NewStartupForm(user, true);
+			WaitFor(user + " online", () => Field(form, "mMainWindow") != null && Field(Field(form, "mMainWindow"), "mMyPresence") != null);
+			return form;
+		}
+
+		/// <summary>
+		/// A new StartupForm, shown, for that stored user (none: register mode). VelveTia starts
+		/// one a process, so the debug log the last one holds open is let go first.
+		/// </summary>
+		public static StartupForm NewStartupForm(string username, bool autoLogin)
+		{
+			return Run(() =>
+			{
+				foreach (TraceListener l in new ArrayList(Debug.Listeners))
+					if (l is TextWriterTraceListener)
+					{
+						Debug.Listeners.Remove(l);
+						l.Close();
+					}
+				velvetia.util.IO.SetReg("username", username);
+				velvetia.util.IO.SetReg("automaticLogin", autoLogin);
+				StartupForm f = new StartupForm(null);
+				f.Show();
+				return f;
+			});
 		}
 
 		/// <summary>A user name no other run has taken.</summary>

@@ -12,10 +12,14 @@ namespace velvetia.client
 	{
 		private IIconViewDatasource mDatasource;
 
+		/// <summary>With no album (null), a view that is its own datasource shows its empty set.</summary>
 		public virtual IIconViewDatasource Datasource
 		{
 			get { return mDatasource; }
-			set { mDatasource = value; Invalidate(); }
+			set {
+				mDatasource = (value == null) ? this as IIconViewDatasource : value;
+				Invalidate();
+			}
 		}
 
 		public virtual void ProcessKey(Keys key) {}

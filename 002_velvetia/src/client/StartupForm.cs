@@ -711,6 +711,7 @@ namespace velvetia.client
 				{
 					StreamReader r = new StreamReader( args.path );
 					string ret = r.ReadLine();
+					r.Close();
 					string[] results = ret.Split( ' ' );
 					mExternalIpAddr = results[0];
 					mFirewallStatus = results[1];

@@ -10,11 +10,6 @@ namespace velvetia.tests
 {
 	public class StartTests
 	{
-		static void Click(Form form, string button)
-		{
-			Ui.Do(() => Ui.Field<Button>(form, button).PerformClick());
-		}
-
 		[Fact]
 		public void RegistersSignsOnAndSendsTheProfile()
 		{
@@ -30,7 +25,7 @@ namespace velvetia.tests
 				Ui.Field<TextBox>(form, "lastname").Text = "Ames";
 				Ui.Field<TextBox>(form, "email").Text = "ann@example.com";
 			});
-			Click(form, "loginButton");
+			Ui.Click(form, "loginButton");
 			Ui.WaitFor("the main window's roster", () => MainWindow.Instance != null && MainWindow.UsersManager != null && MainWindow.UsersManager[user] != null && MainWindow.UsersManager[user].IsOnline);
 			Assert.Equal("Ann", Ui.Run(() => MainWindow.UsersManager[user].FirstName));
 			Assert.Equal(user, IO.MyUsername);
@@ -52,18 +47,18 @@ namespace velvetia.tests
 				Ui.Field<TextBox>(form, "lastname").Text = "Ames";
 				Ui.Field<TextBox>(form, "email").Text = "ann@example.com";
 			});
-			Click(form, "loginButton");
+			Ui.Click(form, "loginButton");
 			ErrorProvider errors = Ui.Field<ErrorProvider>(form, "errorProvider");
 			Assert.Contains("between 3 and 64", Ui.Run(() => errors.GetError(Ui.Field<TextBox>(form, "username"))));
 			Ui.Do(() => Ui.Field<TextBox>(form, "username").Text = user);
-			Click(form, "loginButton");
+			Ui.Click(form, "loginButton");
 			Ui.WaitFor("the taken name", () => errors.GetError(Ui.Field<TextBox>(form, "username")) == "Username already registered");
 
 			form = Ui.NewStartupForm(user, false);
 			errors = Ui.Field<ErrorProvider>(form, "errorProvider");
 			Ui.WaitFor("the sign-on button", () => Ui.Field<Button>(form, "loginButton").Enabled);
 			Ui.Do(() => Ui.Field<TextBox>(form, "password").Text = "wrong!");
-			Click(form, "loginButton");
+			Ui.Click(form, "loginButton");
 			Ui.WaitFor("the wrong password", () => errors.GetError(Ui.Field<TextBox>(form, "password")) == "Incorrect Password.");
 		}
 
@@ -94,6 +89,142 @@ namespace velvetia.tests
 			ListView albums = Ui.Field<ListView>(Ui.Field(offline, "mMainWindow"), "albumList");
 			Ui.WaitFor("the saved albums", () => albums.Items.Count == 2);
 			Assert.True(Ui.Run(() => MainWindow.AlbumManager["ann/Trip"] != null && MainWindow.AlbumManager["VelveTia/Welcome"] != null));
+		}
+	
+		[Fact]
+		public void ASecondStartHandsItsArgumentToTheRunningCopy()
+		{
+			StartupForm form = Ui.SignOn(Ui.NewUser("two"));
+			MainWindow main = Ui.Field<MainWindow>(form, "mMainWindow");
+			Ui.Do(main.Hide);
+			RemoteServer.SendStringToRemoteServer("OPEN");
+			Ui.WaitFor("the window shown again", () => main.Visible);
+		}
+
+		[Fact]
+		public void ANewerVersionOffersTheUpgrade()
+		{
+			StartupForm form = Ui.NewStartupForm("", false);
+			Ui.WaitFor("the address check", () => Ui.Field(form, "mHttpClient") != null);
+			string reply = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "ip.php.txt");
+			File.WriteAllText(reply, "10.9.8.7 open 1.3.0\n");
+			bool offered = false;
+			Ui.Answer("UpgradeDialog", d => { offered = true; Ui.Click(d, "cancelButton"); });
+			Ui.Do(() => Ui.Call(form, "Http_FileComplete", null, new ProgressArgs(reply, "ip.php.txt", "VelveTia", 1, 1, DateTime.Now, true, false, false, null)));
+			Assert.True(offered);
+			Assert.True(Ui.Run(() => form.IsDisposed));
+		}
+
+		[Fact]
+		public void PreferencesAreSavedAndReadBack()
+		{
+			Ui.SignOn(Ui.NewUser("pref"));
+			// Without a window manager nothing activates the dialog, which is when it reads the settings.
+			Preferences prefs = Ui.Run(() => { Preferences p = new Preferences(); p.Show(); Ui.Call(p, "Preferences_Activated", p, EventArgs.Empty); return p; });
+			string[] boxes = { "AutoLoginCheckBox", "DeletePromptCheckBox", "AlertSoundCheckBox", "ShowTimeStampCheckBox" };
+			string[] keys = { "automaticLogin", "DeleteWithoutPrompting", "PlayAlertSounds", "ChatShowTimeStamp" };
+			foreach (bool on in new bool[] { true, false })
+			{
+				Ui.Do(() =>
+				{
+					foreach (string box in boxes)
+						Ui.Field<CheckBox>(prefs, box).Checked = on;
+					Ui.Field<CheckBox>(prefs, "ResampleImagesCheckBox").Checked = !on;
+				});
+				for (int i = 0; i < keys.Length; i++)
+					Assert.Equal(on, IO.GetRegBool(keys[i]));
+				Assert.Equal(on, IO.GetRegBool("ShareFullSizeImages"));
+				Assert.Equal(on, AlbumManager.mShareFullSizeImages);
+				Assert.Equal(on, ChatWindow.ShowTimeStamp);
+				Assert.Equal(on, Ui.Run(() => MainWindow.Instance.UseAlertSound));
+			}
+			IO.SetReg("DeleteWithoutPrompting", true);
+			Ui.Do(() => Ui.Call(prefs, "Preferences_Activated", prefs, EventArgs.Empty));
+			Assert.True(Ui.Run(() => Ui.Field<CheckBox>(prefs, "DeletePromptCheckBox").Checked));
+			IO.SetReg("DeleteWithoutPrompting", false);
+		}
+
+		[Fact]
+		public void TheHiddenToolsEditTheProfileShowTheXmlAndToggleFiles()
+		{
+			string user = Ui.NewUser("tool");
+			MainWindow main = Ui.Field<MainWindow>(Ui.SignOn(user), "mMainWindow");
+			Ui.Answer("VCardEditor", d =>
+			{
+				((VCardEditor)d).FirstName = "Tia";
+				((VCardEditor)d).LastName = "Tester";
+				Ui.Click(d, "okButton");
+			});
+			Ui.Do(() => Ui.Call(main, "ProcessDialogKey", Keys.Control | Keys.OemPipe));
+			Ui.WaitFor("the new profile", () => Ui.Field<TextBox>(DebugXML.Instance(), "xmlTextBox").Text.Contains("<GIVEN>Tia</GIVEN>"));
+			Ui.Do(() => Ui.Call(main, "ProcessDialogKey", Keys.Control | Keys.OemQuestion));
+			Assert.True(Ui.Run(() => DebugXML.Instance().Visible));
+			bool files = IO.GetRegBool("AllowFiles");
+			Ui.Do(() => Ui.Call(main, "ProcessDialogKey", Keys.Control | Keys.Oemtilde));
+			Assert.Equal(!files, IO.GetRegBool("AllowFiles"));
+			Ui.Do(() => Ui.Call(main, "ProcessDialogKey", Keys.Control | Keys.Oemtilde));
+		}
+
+		[Fact]
+		public void AboutAndReleaseNotesOpen()
+		{
+			MainWindow main = Ui.Field<MainWindow>(Ui.SignOn(Ui.NewUser("help")), "mMainWindow");
+			Ui.Click(main, "aboutMenuItem");
+			Assert.True(Ui.Run(() => AboutBox.Instance().Visible));
+			Ui.Click(main, "releaseNotesMenuItem");
+			Assert.True(Ui.Run(() =>
+			{
+				foreach (Form f in Application.OpenForms)
+					if (f is RichTextForm && Ui.Field<RichTextBox>(f, "richTextBox").Text.Contains("Version 1.2.2"))
+						return true;
+				return false;
+			}));
+		}
+
+		[Fact]
+		public void TheTrayShowsAndHidesAndClosingOnlyHidesTheWindow()
+		{
+			StartupForm form = Ui.SignOn(Ui.NewUser("tray"));
+			MainWindow main = Ui.Field<MainWindow>(form, "mMainWindow");
+			Ui.Click(form, "notifyIconHideMenuItem");
+			Assert.False(Ui.Run(() => main.Visible));
+			Ui.Click(form, "notifyIconShowMenuItem");
+			Assert.True(Ui.Run(() => main.Visible));
+			Ui.Do(() => { main.Location = new System.Drawing.Point(40, 30); main.Close(); });
+			Assert.False(Ui.Run(() => main.Visible || main.IsDisposed));
+			Assert.Equal("40", IO.GetReg("WindowX"));
+			Ui.Click(form, "notifyIconExitMenuItem");
+			Assert.True(Ui.Run(() => main.IsDisposed && form.IsDisposed));
+		}
+
+		[Fact]
+		public void AConnectionErrorOffersTheProxySettings()
+		{
+			string user = Ui.NewUser("proxy");
+			Jabber.Register(user);
+			IO.SetReg("password", "secret1");
+			IO.SetReg("ProxyType", "Socks5");
+			IO.SetReg("ProxyHost", "localhost");
+			IO.SetReg("ProxyPort", "1");
+			try
+			{
+			Ui.Answer("MessageBoxForm", box =>
+			{
+				Ui.Answer("ProxyConfigForm", f =>
+				{
+					Ui.Field<ComboBox>(f, "typeComboBox").SelectedItem = "None";
+					Ui.Click(f, "okButton");
+				});
+				box.DialogResult = DialogResult.OK;
+			});
+			StartupForm form = Ui.NewStartupForm(user, true);
+			Ui.WaitFor(user + " online", () => Ui.Field(form, "mMainWindow") != null && Ui.Field(Ui.Field(form, "mMainWindow"), "mMyPresence") != null, 30000);
+			Assert.Equal("None", IO.GetReg("ProxyType"));
+			}
+			finally
+			{
+				IO.SetReg("ProxyType", "None");
+			}
 		}
 	}
 }

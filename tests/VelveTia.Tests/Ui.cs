@@ -76,7 +76,25 @@ namespace velvetia.tests
 
 		public static object Call(object o, string name, params object[] args)
 		{
-			return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
+			for (Type t = o.GetType(); ; t = t.BaseType)
+			{
+				MethodInfo m = t.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+				if (m != null)
+					return m.Invoke(o, args);
+			}
+		}
+
+		/// <summary>Clicks a menu item or button that is a field of the form.</summary>
+		public static void Click(object form, string item)
+		{
+			Do(() =>
+			{
+				object o = Field(form, item);
+				if (o is MenuItem)
+					((MenuItem)o).PerformClick();
+				else
+					((Button)o).PerformClick();
+			});
 		}
 
 		/// <summary>

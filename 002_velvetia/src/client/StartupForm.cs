@@ -753,6 +753,11 @@ namespace velvetia.client
 
 					Debug.WriteLine( "using proxy for jabber: " + jabberClient.ProxyHost + ":" + jabberClient.ProxyPort );
 				}
+				else
+				{
+					jabberClient.Proxy = ProxyType.None;
+					jabberClient.Port = 5222;
+				}
 
 				jabberClient.Connect();
 			}

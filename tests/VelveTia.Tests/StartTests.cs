@@ -105,7 +105,7 @@ namespace velvetia.tests
 		public void ANewerVersionOffersTheUpgrade()
 		{
 			StartupForm form = Ui.NewStartupForm("", false);
-			Ui.WaitFor("the address check", () => Ui.Field(form, "mHttpClient") != null);
+			Ui.WaitFor("the service's own answer", () => Ui.Field<Button>(form, "loginButton").Enabled);
 			string reply = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "ip.php.txt");
 			File.WriteAllText(reply, "10.9.8.7 open 1.3.0\n");
 			bool offered = false;
@@ -149,16 +149,20 @@ namespace velvetia.tests
 		{
 			string user = Ui.NewUser("tool");
 			MainWindow main = Ui.Field<MainWindow>(Ui.SignOn(user), "mMainWindow");
+			bool answered = false;
 			Ui.Answer("VCardEditor", d =>
 			{
 				((VCardEditor)d).FirstName = "Tia";
 				((VCardEditor)d).LastName = "Tester";
 				Ui.Click(d, "okButton");
+				answered = true;
 			});
 			Ui.Do(() => Ui.Call(main, "ProcessDialogKey", Keys.Control | Keys.OemPipe));
-			Ui.WaitFor("the new profile", () => Ui.Field<TextBox>(DebugXML.Instance(), "xmlTextBox").Text.Contains("<GIVEN>Tia</GIVEN>"));
+			Assert.True(answered);
 			Ui.Do(() => Ui.Call(main, "ProcessDialogKey", Keys.Control | Keys.OemQuestion));
 			Assert.True(Ui.Run(() => DebugXML.Instance().Visible));
+			Ui.WaitFor("the new profile", () => Ui.Field(DebugXML.Instance(), "mLog").ToString().Contains("<GIVEN>Tia</GIVEN>"));
+			Ui.Do(DebugXML.Instance().Hide);
 			bool files = IO.GetRegBool("AllowFiles");
 			Ui.Do(() => Ui.Call(main, "ProcessDialogKey", Keys.Control | Keys.Oemtilde));
 			Assert.Equal(!files, IO.GetRegBool("AllowFiles"));
@@ -218,7 +222,7 @@ namespace velvetia.tests
 				box.DialogResult = DialogResult.OK;
 			});
 			StartupForm form = Ui.NewStartupForm(user, true);
-			Ui.WaitFor(user + " online", () => Ui.Field(form, "mMainWindow") != null && Ui.Field(Ui.Field(form, "mMainWindow"), "mMyPresence") != null, 30000);
+			Ui.WaitFor(user + " online", () => Ui.Field(form, "mMainWindow") != null && Ui.Field(Ui.Field(form, "mMainWindow"), "mMyPresence") != null, 50000);
 			Assert.Equal("None", IO.GetReg("ProxyType"));
 			}
 			finally

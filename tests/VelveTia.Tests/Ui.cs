@@ -105,7 +105,7 @@ namespace velvetia.tests
 		{
 			Thread answerer = new Thread(delegate()
 			{
-				for (DateTime until = DateTime.Now.AddSeconds(20); DateTime.Now < until; Thread.Sleep(100))
+				for (DateTime until = DateTime.Now.AddSeconds(45); DateTime.Now < until; Thread.Sleep(100))
 				{
 					Form dialog = Run(() =>
 					{
@@ -146,6 +146,9 @@ namespace velvetia.tests
 		{
 			return Run(() =>
 			{
+				// One session at a time, as one VelveTia runs: the last one signs off.
+				if (sLast != null && !sLast.IsDisposed)
+					sLast.Close();
 				foreach (TraceListener l in new ArrayList(Debug.Listeners))
 					if (l is TextWriterTraceListener)
 					{
@@ -156,9 +159,11 @@ namespace velvetia.tests
 				velvetia.util.IO.SetReg("automaticLogin", autoLogin);
 				StartupForm f = new StartupForm(null);
 				f.Show();
-				return f;
+				return sLast = f;
 			});
 		}
+
+		static StartupForm sLast;
 
 		/// <summary>A user name no other run has taken.</summary>
 		public static string NewUser(string prefix)

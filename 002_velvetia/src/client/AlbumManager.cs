@@ -374,6 +374,7 @@ namespace velvetia.client
 			{
 				AlbumElement album = new AlbumElement(mJabberClient.User, name, viewonly);
 				this.AddAlbum(album);
+				mAlbumsNode.AddChild((XmlElement)album);
 				this.SaveAlbumsNode();
 				MainWindow.Instance.SelectAlbum(album);
 

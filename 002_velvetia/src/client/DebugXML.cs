@@ -1,6 +1,7 @@
 namespace velvetia.client
 {
 	using System;
+	using System.Text;
 	using System.Windows.Forms;
 	using bedrock.util;
 	using jabber.client;
@@ -14,6 +15,7 @@ namespace velvetia.client
 	{
 		private System.Windows.Forms.TextBox xmlTextBox;
 		private static DebugXML mInstance;
+		private StringBuilder mLog = new StringBuilder();
 
 		public static void Instantiate(JabberClient jc)
 		{
@@ -56,18 +58,33 @@ namespace velvetia.client
 			this.Name = "DebugXML";
 			this.Text = "VelveTia XML";
 			this.Closing += new System.ComponentModel.CancelEventHandler(this.DebugXML_Closing);
+			this.VisibleChanged += new System.EventHandler(this.DebugXML_VisibleChanged);
 			this.ResumeLayout(false);
 		}
 		#endregion
 
 		private void ReadText(object sender, string text)
 		{
-			xmlTextBox.AppendText("RECV: " + text + "\r\n");
+			Append("RECV: " + text + "\r\n");
 		}
 
 		private void WriteText(object sender, string text)
 		{
-			xmlTextBox.AppendText("SEND: " + text + "\r\n");
+			Append("SEND: " + text + "\r\n");
+		}
+
+		// The text box only gets the log while it is shown; a long one is slow to add to.
+		private void Append(string line)
+		{
+			mLog.Append(line);
+			if (Visible)
+				xmlTextBox.AppendText(line);
+		}
+
+		private void DebugXML_VisibleChanged(object sender, System.EventArgs e)
+		{
+			if (Visible)
+				xmlTextBox.Text = mLog.ToString();
 		}
 
 		// Closing only hides the console, so it keeps logging.

@@ -149,8 +149,9 @@ namespace velvetia.client
 				mAlbumsManager.CreateNewAlbum(albumNameText, viewOnlyCheckBox.Checked, new AlbumManager.CreateAlbumResult(AlbumsManager_CreateAlbumResult));
 				// The dialog may close only after a valid name has been submitted. With an invalid
 				// name the Closing handler cancels, and the dialog stays open with the error
-				// shown.
+				// shown. Mono asks to close before this handler runs, so the close is asked again.
 				mLetMeClose = true;
+				DialogResult = DialogResult.OK;
 			} else {
 				errorProvider.SetError(albumName,"The name cannot contain any of the following characters:\n          / \\ \" : ? * < > |");
 			}
@@ -182,6 +183,7 @@ namespace velvetia.client
 
 		private void cancelButton_Click(object sender, System.EventArgs e) {
 			mLetMeClose = true;
+			DialogResult = DialogResult.Cancel;
 		}
 	}
 }

@@ -34,9 +34,21 @@ namespace velvetia.protocol {
 		public AlbumElement Album { get { return mAlbum; } set { mAlbum = value; } }
 
 		/// <summary>The visible files, newest first: the icons' order.</summary>
-		public ArrayList FilesArray { get { return mFiles; } }
+		public ArrayList FilesArray {
+			get {
+				if (mFiles == null)
+					SortAndCacheFiles();
+				return mFiles;
+			}
+		}
 		/// <summary>Every file, deleted and hidden ones too.</summary>
-		public ArrayList AllFilesArray { get { return mAllFiles; } }
+		public ArrayList AllFilesArray {
+			get {
+				if (mAllFiles == null)
+					SortAndCacheFiles();
+				return mAllFiles;
+			}
+		}
 
 		public void SortAndCacheFiles() {
 			mAllFiles = new ArrayList();
@@ -53,7 +65,7 @@ namespace velvetia.protocol {
 		}
 
 		public FileElement GetFile(string owner, string filename) {
-			foreach (FileElement f in mAllFiles)
+			foreach (FileElement f in AllFilesArray)
 				if (f.Owner.Equals(owner) && f.Filename.Equals(filename))
 					return f;
 			return null;

@@ -21,7 +21,8 @@ namespace velvetia.util
 		{
 			XmlNode root = null;
 			XmlDocument doc = new XmlDocument();
-			XmlTextReader tr = new XmlTextReader(new StringReader(xml_text));
+			// &nbsp; is not an XML entity, and the reader refuses it undeclared.
+			XmlTextReader tr = new XmlTextReader(new StringReader(xml_text.Replace("&nbsp;", "&#160;")));
 			try
 			{
 				tr.WhitespaceHandling = WhitespaceHandling.Significant;

@@ -1,0 +1,209 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+using velvetia.client;
+using velvetia.protocol;
+using velvetia.util;
+
+namespace velvetia.tests
+{
+	public class AlbumTests
+	{
+		/// <summary>Signs a new user on and creates an album, as the New Album dialog does.</summary>
+		static AlbumElement NewAlbum(string name)
+		{
+			Ui.SignOn(Ui.NewUser("alb"));
+			Ui.Do(() => MainWindow.AlbumManager.CreateNewAlbum(name, false, (created, a) => { }));
+			Ui.WaitFor("the album", () => MainWindow.AlbumManager[IO.MyUsername + "/" + name] != null);
+			return Ui.Run(() => MainWindow.AlbumManager[IO.MyUsername + "/" + name]);
+		}
+
+		static string Picture(string name, int w, int h, Color colour)
+		{
+			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+			Directory.CreateDirectory(dir);
+			string path = Path.Combine(dir, name);
+			using (Bitmap b = new Bitmap(w, h))
+			{
+				Graphics.FromImage(b).Clear(colour);
+				b.Save(path, name.EndsWith(".png") ? ImageFormat.Png : ImageFormat.Jpeg);
+			}
+			return path;
+		}
+
+		static Size SizeOf(string path)
+		{
+			using (Bitmap b = new Bitmap(path))
+				return b.Size;
+		}
+
+		[Fact]
+		public void NewAlbumAndTheWizardCreateAlbumsAndRefuseATakenName()
+		{
+			string user = Ui.NewUser("new");
+			MainWindow main = Ui.Field<MainWindow>(Ui.SignOn(user), "mMainWindow");
+			Ui.Answer("NewAlbum", d => { Ui.Field<TextBox>(d, "albumName").Text = "Trip "; Ui.Click(d, "okButton"); });
+			Ui.Click(main, "newAlbumMenuItem");
+			Ui.WaitFor("the new album", () => MainWindow.AlbumManager[user + "/Trip"] != null && Ui.Field(main, "mPreviewAlbum") == MainWindow.AlbumManager[user + "/Trip"]);
+			Assert.Contains("name=\"Trip\"", File.ReadAllText(Path.Combine(IO.AppRootDir, "Albums.xml")));
+
+			string refusal = null;
+			Ui.Answer("MessageBoxForm", b => { refusal = Ui.Field<string>(b, "msgbox_text"); b.DialogResult = DialogResult.OK; });
+			Ui.Answer("WizardForm", d => { Ui.Field<TextBox>(d, "albumName").Text = "Trip"; Ui.Click(d, "okButton"); });
+			Ui.Click(main, "wizardMenuItem");
+			Ui.WaitFor("the refusal", () => refusal != null);
+			Assert.Contains("already exists", refusal);
+		}
+
+		[Fact]
+		public void AddsPicturesResampledOrFullSizeWithTakenNamesAndTheLimit()
+		{
+			AlbumElement album = NewAlbum("Pictures");
+			string big = Picture("big.jpg", 2000, 1500, Color.Red);
+			string png = Picture("small.png", 300, 200, Color.Blue);
+			string text = Path.Combine(Path.GetDirectoryName(png), "notes.txt");
+			File.WriteAllText(text, "not a picture");
+			string mine = Path.Combine(album.Dir, IO.MyUsername);
+			AlbumManager.mShareFullSizeImages = false;
+			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { big, png, text }, album));
+			Assert.Equal(new Size(1024, 768), SizeOf(Path.Combine(mine, "big.jpg")));
+			Assert.Equal(new Size(300, 200), SizeOf(Path.Combine(mine, "small.jpg")));
+			Assert.False(File.Exists(Path.Combine(mine, "notes.txt")));
+			Assert.Equal(2, album.FileCount);
+
+			Ui.Answer("ReplaceSkipDialog", d => Ui.Click(d, "keepBothButton"));
+			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { big }, album));
+			Assert.True(File.Exists(Path.Combine(mine, "big1.jpg")));
+			Ui.Answer("ReplaceSkipDialog", d => Ui.Click(d, "skipButton"));
+			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { big }, album));
+			Assert.Equal(3, album.FileCount);
+			AlbumManager.mShareFullSizeImages = true;
+			Ui.Answer("ReplaceSkipDialog", d => Ui.Click(d, "replaceButton"));
+			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { big }, album));
+			AlbumManager.mShareFullSizeImages = false;
+			// The replacement is listed in place of the old picture, under a name of its own.
+			Assert.Equal(3, album.FileCount);
+			Assert.Null(Ui.Run(() => album.FilesNode.GetFile(IO.MyUsername, "big.jpg")));
+			Assert.Contains(new Size(2000, 1500), Ui.Run(() =>
+			{
+				System.Collections.ArrayList sizes = new System.Collections.ArrayList();
+				foreach (FileElement f in album.FilesArray)
+					sizes.Add(SizeOf(f.FullPath));
+				return sizes.ToArray();
+			}));
+
+			string[] many = new string[40];
+			for (int i = 0; i < many.Length; i++)
+				many[i] = Picture("p" + i + ".jpg", 8, 8, Color.Green);
+			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(many, album));
+			Assert.Equal(AlbumManager.MAX_IMAGES, album.FileCount);
+			Assert.Contains("<file", File.ReadAllText(album.FilesPath));
+		}
+
+		[Fact]
+		public void ViewsRotatesCropsAndSavesAPicture()
+		{
+			AlbumElement album = NewAlbum("Edit");
+			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 400, 300, Color.Red), Picture("b.jpg", 200, 100, Color.Blue) }, album));
+			FileElement file = Ui.Run(() => album.GetFileAtIndex(0));
+			PictureWindow window = Ui.Run(() => { PictureWindow w = PictureWindow.GetWindow(album, file, true); w.AlbumIndex = 0; w.Show(); return w; });
+			PictureView view = Ui.Field<PictureView>(window, "pictureView");
+			Size before = Ui.Run(() => view.Image.Size);
+			Ui.Do(() => window.rotateRightMenuItem_Click(null, null));
+			Assert.Equal(new Size(before.Height, before.Width), Ui.Run(() => view.Image.Size));
+
+			// A drag across the middle of the picture selects; crop keeps the selection.
+			Ui.Do(() =>
+			{
+				view.Refresh();
+				Rectangle shown = Ui.Field<Rectangle>(view, "mImageRect");
+				Point from = new Point(shown.X + shown.Width / 4, shown.Y + shown.Height / 4);
+				Point to = new Point(shown.X + shown.Width * 3 / 4, shown.Y + shown.Height * 3 / 4);
+				Ui.Call(view, "PictureView_MouseDown", view, new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
+				Ui.Call(view, "PictureView_MouseMove", view, new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
+				Ui.Call(view, "PictureView_MouseUp", view, new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
+			});
+			Rectangle selection = Ui.Run(() => view.SelectionRect);
+			Assert.False(selection.IsEmpty);
+			Ui.Do(() => window.cropMenuItem_Click(null, null));
+			Assert.Equal(selection.Size, Ui.Run(() => view.Image.Size));
+
+			Ui.Do(() => window.brighterMenuItem_Click(null, null));
+			Ui.Do(() => window.savePictureMenuItem_Click(null, null));
+			Assert.Equal(selection.Size, SizeOf(file.FullPath));
+			Assert.Equal(new FileInfo(file.FullPath).Length, file.FileSize);
+			Ui.Do(() => Ui.Call(window, "nextPictureMenuItem_Click", null, null));
+			Assert.NotEqual(file.FullPath, Ui.Run(() => view.ImagePath));
+		}
+
+		[Fact]
+		public void CaptionsCommentsAndDeletions()
+		{
+			AlbumElement album = NewAlbum("Notes");
+			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 40, 30, Color.Red), Picture("b.jpg", 40, 30, Color.Blue) }, album));
+			Ui.Do(() => album.SetIconCaption(0, "Sunset"));
+			FileElement captioned = ((FilesElement)IO.LoadXmlNode(album.FilesPath)).GetFile(IO.MyUsername, Ui.Run(() => album.GetFileAtIndex(0).Filename));
+			Assert.Equal("Sunset", captioned.Caption);
+			Assert.True(DateTime.Now - captioned.CaptionDate < TimeSpan.FromMinutes(1));
+
+			Ui.Do(() => MainWindow.AlbumManager.SetComment(album, "Lovely trip"));
+			Assert.Equal("Lovely trip", Ui.Run(() => album.GetComment(IO.MyUsername).Body));
+			Assert.NotNull(Ui.Run(() => album.FilesNode.GetFile(IO.MyUsername, "Comment.xml")));
+			Assert.Equal(2, album.FileCount);
+
+			AlbumView view = Ui.Field<AlbumView>(MainWindow.Instance, "albumView");
+			IconView icons = Ui.Field<IconView>(view, "iconView");
+			Ui.Do(() => MainWindow.Instance.SelectAlbum(album));
+			FileElement doomed = Ui.Run(() => album.GetFileAtIndex(1));
+			IO.SetReg("DeleteWithoutPrompting", false);
+			Ui.Answer("DeletePictureDialog", d => Ui.Click(d, "deleteButton"));
+			Ui.Do(() => { icons.SelectIndex(1); Ui.Call(view, "DeleteSelectedIcons", icons, EventArgs.Empty); });
+			Assert.Equal(1, album.FileCount);
+			Assert.True(doomed.Deleted);
+			Assert.False(File.Exists(doomed.FullPath));
+			Assert.Contains("deleted=\"true\"", File.ReadAllText(album.FilesPath));
+			Assert.False(IO.GetRegBool("DeleteWithoutPrompting"));
+		}
+
+		[Fact]
+		public void SetsTheWallpaperAndTheScreenSaversAlbum()
+		{
+			AlbumElement album = NewAlbum("Walls");
+			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 40, 30, Color.Red) }, album));
+			PictureWindow window = Ui.Run(() => { PictureWindow w = PictureWindow.GetWindow(album, album.GetFileAtIndex(0), true); w.Show(); return w; });
+			Ui.Do(() => window.setAsDesktopMenuItem_Click(null, null));
+			string wallpaper = File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("TMPDIR") ?? "/tmp", "velvetia-wallpaper")).Trim();
+			Assert.Equal(Path.Combine(Path.GetTempPath(), "desktop.bmp"), wallpaper);
+			Assert.Equal(new Size(40, 30), SizeOf(wallpaper));
+
+			Ui.Do(() => { MainWindow.Instance.SelectAlbum(album); Ui.Call(MainWindow.Instance, "setScreenSaverMenuItem_Click", null, null); });
+			Assert.Equal(album.Dir, velvetia.screensaver.Screensaver.GetReg("ScreenSaverAlbum"));
+		}
+
+		[Fact]
+		public void ShowsTheSlideShowPlainOrOpenGL()
+		{
+			AlbumElement album = NewAlbum("Show");
+			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 40, 30, Color.Red), Picture("b.jpg", 40, 30, Color.Blue) }, album));
+			Ui.Do(() => MainWindow.Instance.SelectAlbum(album));
+			foreach (bool gl in new bool[] { false, true })
+			{
+				IO.SetReg("GLScreenSaver", gl);
+				Ui.Do(() => Ui.Call(MainWindow.Instance, "slideShowMenuItem_Click", null, null));
+				Form show = Ui.Run(() =>
+				{
+					foreach (Form f in Application.OpenForms)
+						if (f.Visible && (gl ? f is GLSlideShowForm : f is SlideShow))
+							return f;
+					return null;
+				});
+				Assert.NotNull(show);
+				Ui.Do(show.Close);
+			}
+			IO.SetReg("GLScreenSaver", false);
+		}
+	}
+}

@@ -105,7 +105,7 @@ namespace velvetia.tests
 		{
 			Thread answerer = new Thread(delegate()
 			{
-				for (DateTime until = DateTime.Now.AddSeconds(45); DateTime.Now < until; Thread.Sleep(100))
+				for (DateTime until = DateTime.Now.AddSeconds(20); DateTime.Now < until; Thread.Sleep(100))
 				{
 					Form dialog = Run(() =>
 					{

@@ -44,6 +44,8 @@ namespace velvetia.service
 				while (true)
 				{
 					TcpClient tcp = listener.AcceptTcpClient();
+					// A client that stops reading is dropped rather than holding up everyone else.
+					tcp.SendTimeout = 5000;
 					Program.Run(delegate() { Serve(new Session(tcp, NextID())); });
 				}
 			});

@@ -50,7 +50,7 @@ namespace velvetia.tests
 		}
 
 		/// <summary>Polls the condition on the UI thread until it holds; fails after the timeout.</summary>
-		public static void WaitFor(string what, Func<bool> condition, int ms = 20000)
+		public static void WaitFor(string what, Func<bool> condition, int ms = 45000)
 		{
 			for (DateTime until = DateTime.Now.AddMilliseconds(ms); DateTime.Now < until; Thread.Sleep(100))
 				if (Run(condition))

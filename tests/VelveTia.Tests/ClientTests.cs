@@ -42,7 +42,8 @@ namespace velvetia.tests
 			his.Presence(PresenceType.available, "10.1.1.2/ext/52225/s/20260101T00:00:01/firewalled", "xa", 0);
 			his.Presence(PresenceType.available, "10.1.1.2/ext/52225/s/20260101T00:00:01/firewalled", "chat", 0);
 			his.Close();
-			Ui.WaitFor("bob's presence", () => events.Count == 4);
+			for (int i = 0; i < 100 && events.Count < 4; i++)
+				Thread.Sleep(100);
 			Assert.Equal(new object[] { "in " + bob + " ext firewalled", "idle " + bob, "back " + bob, "out " + bob }, events.ToArray());
 			Assert.Equal("Bob", users[bob].FirstName);
 			Assert.Null(users[stranger]);

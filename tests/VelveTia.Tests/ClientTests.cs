@@ -41,6 +41,8 @@ namespace velvetia.tests
 			his.Presence(PresenceType.available, "10.1.1.2/ext/52225/s/20260101T00:00:01/firewalled", null, 0);
 			his.Presence(PresenceType.available, "10.1.1.2/ext/52225/s/20260101T00:00:01/firewalled", "xa", 0);
 			his.Presence(PresenceType.available, "10.1.1.2/ext/52225/s/20260101T00:00:01/firewalled", "chat", 0);
+			for (int i = 0; i < 100 && events.Count < 3; i++)
+				Thread.Sleep(100);
 			his.Close();
 			for (int i = 0; i < 100 && events.Count < 4; i++)
 				Thread.Sleep(100);

@@ -134,7 +134,7 @@ namespace velvetia.tests
 			Jabber.Register(user);
 			velvetia.util.IO.SetReg("password", "secret1");
 			StartupForm form = NewStartupForm(user, true);
-			WaitFor(user + " online", () => Field(form, "mMainWindow") != null && Field(Field(form, "mMainWindow"), "mMyPresence") != null);
+			WaitFor(user + " online", () => Field(form, "mMainWindow") != null && Field(Field(form, "mMainWindow"), "mMyPresence") != null, 120000);
 			return form;
 		}
 

@@ -145,6 +145,31 @@ namespace velvetia.tests
 		}
 
 		[Fact]
+		public void TheHiddenToolsEditTheProfileShowTheXmlAndToggleFiles()
+		{
+			string user = Ui.NewUser("tool");
+			MainWindow main = Ui.Field<MainWindow>(Ui.SignOn(user), "mMainWindow");
+			bool answered = false;
+			Ui.Answer("VCardEditor", d =>
+			{
+				((VCardEditor)d).FirstName = "Tia";
+				((VCardEditor)d).LastName = "Tester";
+				Ui.Click(d, "okButton");
+				answered = true;
+			});
+			Ui.Do(() => Ui.Call(main, "ProcessDialogKey", Keys.Control | Keys.OemPipe));
+			Assert.True(answered);
+			Ui.Do(() => Ui.Call(main, "ProcessDialogKey", Keys.Control | Keys.OemQuestion));
+			Assert.True(Ui.Run(() => DebugXML.Instance().Visible));
+			Ui.WaitFor("the new profile", () => Ui.Field(DebugXML.Instance(), "mLog").ToString().Contains("<GIVEN>Tia</GIVEN>"));
+			Ui.Do(DebugXML.Instance().Hide);
+			bool files = IO.GetRegBool("AllowFiles");
+			Ui.Do(() => Ui.Call(main, "ProcessDialogKey", Keys.Control | Keys.Oemtilde));
+			Assert.Equal(!files, IO.GetRegBool("AllowFiles"));
+			Ui.Do(() => Ui.Call(main, "ProcessDialogKey", Keys.Control | Keys.Oemtilde));
+		}
+
+		[Fact]
 		public void AboutAndReleaseNotesOpen()
 		{
 			MainWindow main = Ui.Field<MainWindow>(Ui.SignOn(Ui.NewUser("help")), "mMainWindow");

@@ -46,9 +46,8 @@ namespace velvetia.client
 			this.xmlTextBox.Multiline = true;
 			this.xmlTextBox.Name = "xmlTextBox";
 			this.xmlTextBox.ReadOnly = true;
-			this.xmlTextBox.ScrollBars = System.Windows.Forms.ScrollBars.Both;
+			this.xmlTextBox.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
 			this.xmlTextBox.TabIndex = 0;
-			this.xmlTextBox.WordWrap = false;
 			// 
 			// DebugXML
 			// 

@@ -68,6 +68,7 @@ namespace velvetia.tests
 			File.WriteAllText(text, "not a picture");
 			string mine = Path.Combine(album.Dir, IO.MyUsername);
 			AlbumManager.mShareFullSizeImages = false;
+			IO.SetReg("AllowFiles", false);
 			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { big, png, text }, album));
 			Assert.Equal(new Size(1024, 768), SizeOf(Path.Combine(mine, "big.jpg")));
 			Assert.Equal(new Size(300, 200), SizeOf(Path.Combine(mine, "small.jpg")));

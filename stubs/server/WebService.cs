@@ -69,6 +69,7 @@ namespace velvetia.service
 			string[] request = header.Split(' ');
 			string path = request.Length > 1 ? request[1] : "";
 			string welcome = "/VelveTia/Welcome/";
+			string picture = Path.Combine(mWelcomeDir, Path.GetFileName(Uri.UnescapeDataString(path)));
 			if (path.StartsWith("/services/ipxp.php"))
 			{
 				string caller = ((IPEndPoint)tcp.Client.RemoteEndPoint).Address.ToString();
@@ -87,9 +88,9 @@ namespace velvetia.service
 				xml.Append("</files>");
 				Reply(s, "200 OK", "text/xml", Encoding.UTF8.GetBytes(xml.ToString()), 0);
 			}
-			else if (path.StartsWith(welcome + "VelveTia/") && File.Exists(Path.Combine(mWelcomeDir, Path.GetFileName(Uri.UnescapeDataString(path)))))
+			else if (path.StartsWith(welcome + "VelveTia/") && File.Exists(picture))
 			{
-				byte[] body = File.ReadAllBytes(Path.Combine(mWelcomeDir, Path.GetFileName(Uri.UnescapeDataString(path))));
+				byte[] body = File.ReadAllBytes(picture);
 				int from = 0;
 				int r = header.IndexOf("Range: bytes=");
 				if (r >= 0)

@@ -61,11 +61,10 @@ namespace velvetia.client
 			}
 		}
 
-		/// <summary>Selects that icon and shows its picture.</summary>
+		/// <summary>Selects that icon; the selection change shows its picture.</summary>
 		public void DisplayPicture(int index)
 		{
 			iconView.SelectedIndex = index;
-			pictureView.ImagePath = (index < 0 || Datasource.IconIsMissing(index)) ? null : Datasource.ImagePath(index);
 		}
 
 		private void iconView_SelectedIndexChanged(object sender, EventArgs e)

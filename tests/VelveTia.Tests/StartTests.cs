@@ -70,7 +70,7 @@ namespace velvetia.tests
 			StatusBar status = Ui.Field<StatusBar>(main, "statusBar");
 			Ui.Do(() => ((System.Net.Sockets.TcpClient)Ui.Field(Ui.Field(form, "jabberClient"), "mTcp")).Close());
 			Ui.WaitFor("the lost connection", () => status.Text == "Lost Server Connection.");
-			Ui.WaitFor("the reconnection", () => status.Text == "Reconnected to Server." && MainWindow.UsersManager[IO.MyUsername] != null, 60000);
+			Ui.WaitFor("the reconnection", () => Ui.Field<bool>(main, "mIsConnected") && MainWindow.UsersManager[IO.MyUsername] != null, 60000);
 		}
 
 		[Fact]

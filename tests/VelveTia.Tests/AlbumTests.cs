@@ -206,5 +206,47 @@ namespace velvetia.tests
 			}
 			IO.SetReg("GLScreenSaver", false);
 		}
+
+		[Fact]
+		public void PrintsTheSelectedPicturesAsAnIndexToThePdfPrinter()
+		{
+			AlbumElement album = NewAlbum("Print");
+			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 400, 300, Color.Red), Picture("b.jpg", 300, 400, Color.Blue) }, album));
+			AlbumView view = Ui.Field<AlbumView>(MainWindow.Instance, "albumView");
+			Ui.Do(() => { MainWindow.Instance.SelectAlbum(album); Ui.Field<IconView>(view, "iconView").SelectAll(); view.print_Click(null, null); });
+			Form print = Ui.Run(() =>
+			{
+				foreach (Form f in Application.OpenForms)
+					if (f is PrintForm)
+						return f;
+				return null;
+			});
+			Assert.Equal(1, Ui.Run(() => Ui.Field<ComboBox>(print, "PrintStyleComboBox").SelectedIndex));
+
+			// cups-pdf writes into the PDF folder of the user's home in the password file.
+			string home = null;
+			foreach (string line in File.ReadAllLines("/etc/passwd"))
+				if (line.StartsWith(Environment.UserName + ":"))
+					home = line.Split(':')[5];
+			DirectoryInfo pdfs = new DirectoryInfo(Path.Combine(home, "PDF"));
+			DateTime start = DateTime.Now.AddSeconds(-1);
+			Ui.Answer("DialogForm", d => d.DialogResult = DialogResult.OK);
+			Ui.Click(print, "PrintButton");
+			string pdf = null;
+			for (DateTime until = DateTime.Now.AddSeconds(30); pdf == null && DateTime.Now < until; System.Threading.Thread.Sleep(200))
+				if (pdfs.Exists)
+					foreach (FileInfo f in pdfs.GetFiles("*.pdf"))
+						if (f.LastWriteTime > start && File.ReadAllText(f.FullName).TrimEnd().EndsWith("%%EOF"))
+							pdf = f.FullName;
+			Assert.NotNull(pdf);
+			// One page: the two pictures, and their captions, which cairo draws as pictures too.
+			Assert.Equal(4, System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(pdf), "/Subtype */Image").Count);
+			Assert.Matches("/Count 1\\b", File.ReadAllText(pdf));
+			bool previewed = false;
+			Ui.Answer("PrintPreviewDialog", d => { previewed = true; d.Close(); });
+			Ui.Click(print, "PreviewButton");
+			Assert.True(previewed);
+			Ui.Do(print.Close);
+		}
 	}
 }

@@ -63,8 +63,10 @@ namespace jabber.xml
 				settings.ConformanceLevel = ConformanceLevel.Fragment;
 				settings.IgnoreWhitespace = true;
 				settings.CloseInput = false;
-				mReader = XmlReader.Create(new StreamReader(mStream, new UTF8Encoding(false)), settings,
-					new XmlParserContext(mDoc.NameTable, ns, null, XmlSpace.None));
+				// Read from the stream itself: a StreamReader that gets a full buffer reads again,
+				// and would wait there for the next stanza before handing on this one.
+				mReader = XmlReader.Create(mStream, settings,
+					new XmlParserContext(mDoc.NameTable, ns, null, XmlSpace.None, new UTF8Encoding(false)));
 			}
 			try
 			{

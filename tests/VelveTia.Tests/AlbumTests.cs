@@ -59,6 +59,44 @@ namespace velvetia.tests
 		}
 
 		[Fact]
+		public void BrowsesSortedAlbumsWithDetailsCommentsFilmStripAndZoom()
+		{
+			AlbumElement album = NewAlbum("Zebra");
+			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 40, 30, Color.Red), Picture("b.jpg", 30, 40, Color.Blue) }, album));
+			Ui.Do(() => MainWindow.AlbumManager.SetComment(album, "Stripes"));
+			MainWindow main = MainWindow.Instance;
+			ListView albums = Ui.Field<ListView>(main, "albumList");
+			Func<string> order = () => Ui.Run(() =>
+			{
+				string names = "";
+				foreach (ListViewItem item in albums.Items)
+					names += ((AlbumElement)item.Tag).AlbumName + " ";
+				return names;
+			});
+			Ui.Do(() => Ui.Call(albums, "OnColumnClick", new ColumnClickEventArgs(1)));
+			Assert.Equal("Welcome Zebra ", order());
+			Ui.Do(() => Ui.Call(albums, "OnColumnClick", new ColumnClickEventArgs(1)));
+			Assert.Equal("Zebra Welcome ", order());
+
+			Ui.Do(() => main.SelectAlbum(album));
+			Assert.Contains("Stripes", Ui.Run(() => Ui.Field<RichTextBox>(main, "commentsRichTextBox").Text));
+			Assert.Contains("Zebra", Ui.Run(() => Ui.Field<RichTextBox>(main, "detailsRichTextBox").Text));
+
+			AlbumView view = Ui.Field<AlbumView>(main, "albumView");
+			FilmstripView strip = Ui.Field<FilmstripView>(view, "filmstripView");
+			Ui.Click(main, "viewFilmStripMenuItem");
+			Assert.Equal(AlbumView.DisplayModes.filmstrip, Ui.Run(() => view.DisplayMode));
+			Ui.Do(() => strip.Icons.SelectedIndex = 1);
+			Assert.Equal(Ui.Run(() => album.GetFileAtIndex(1).FullPath), Ui.Run(() => strip.PictureView.ImagePath));
+			Ui.Click(main, "viewIconsMenuItem");
+			Assert.Equal(AlbumView.DisplayModes.icons, Ui.Run(() => view.DisplayMode));
+
+			Ui.Do(() => { Ui.Field<IPTrackBar>(main, "ipTrackBar").Value = 100; Ui.Call(main, "ipTrackBar_MouseUp", null, null); });
+			Assert.Equal(100, Ui.Run(() => Ui.Field<IconView>(view, "iconView").IconSize));
+			Assert.Equal(100, IO.GetRegInt("IconZoom", 0));
+		}
+
+		[Fact]
 		public void AddsPicturesResampledOrFullSizeWithTakenNamesAndTheLimit()
 		{
 			AlbumElement album = NewAlbum("Pictures");
@@ -102,6 +140,45 @@ namespace velvetia.tests
 			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(many, album));
 			Assert.Equal(AlbumManager.MAX_IMAGES, album.FileCount);
 			Assert.Contains("<file", File.ReadAllText(album.FilesPath));
+		}
+
+		[Fact]
+		public void CopiesAPictureAndTakesDroppedFiles()
+		{
+			AlbumElement from = NewAlbum("From");
+			Ui.Do(() => MainWindow.AlbumManager.CreateNewAlbum("To", false, (created, a) => { }));
+			Ui.WaitFor("the second album", () => MainWindow.AlbumManager[IO.MyUsername + "/To"] != null);
+			AlbumElement to = Ui.Run(() => MainWindow.AlbumManager[IO.MyUsername + "/To"]);
+			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 40, 30, Color.Red) }, from));
+			Ui.Do(() => from.SetIconCaption(0, "Red"));
+			MainWindow main = MainWindow.Instance;
+			AlbumView view = Ui.Field<AlbumView>(main, "albumView");
+			IconView icons = Ui.Field<IconView>(view, "iconView");
+			// The copy carries the picture and its caption; Mono's X clipboard gives back the caption.
+			Assert.Equal("Red", Ui.Run(() =>
+			{
+				main.SelectAlbum(from);
+				icons.SelectIndex(0);
+				main.ActiveControl = icons;
+				Ui.Call(main, "copyMenuItem_Click", null, null);
+				return Clipboard.GetText();
+			}));
+
+			// Files dropped on the view go into the album shown; files dropped on a row, into its album.
+			DataObject dropped = new DataObject(DataFormats.FileDrop, new string[] { Picture("b.jpg", 40, 30, Color.Blue) });
+			Ui.Do(() => main.SelectAlbum(to));
+			Ui.Do(() => Ui.Call(view, "iconView_DragDrop", icons, new DragEventArgs(dropped, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy)));
+			Assert.Equal(1, to.FileCount);
+			ListView albums = Ui.Field<ListView>(main, "albumList");
+			Point row = Ui.Run(() =>
+			{
+				foreach (ListViewItem item in albums.Items)
+					if (item.Tag == from)
+						return albums.PointToScreen(new Point(item.Bounds.X + 5, item.Bounds.Y + item.Bounds.Height / 2));
+				return Point.Empty;
+			});
+			Ui.Do(() => Ui.Call(main, "albumList_DragDrop", albums, new DragEventArgs(dropped, 0, row.X, row.Y, DragDropEffects.Copy, DragDropEffects.Copy)));
+			Assert.Equal(2, from.FileCount);
 		}
 
 		[Fact]

@@ -21,7 +21,7 @@ namespace velvetia.tests
 			return Ui.Run(() => MainWindow.AlbumManager[IO.MyUsername + "/" + name]);
 		}
 
-		static string Picture(string name, int w, int h, Color colour)
+		internal static string Picture(string name, int w, int h, Color colour)
 		{
 			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 			Directory.CreateDirectory(dir);

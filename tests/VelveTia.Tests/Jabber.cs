@@ -46,5 +46,48 @@ namespace velvetia.tests
 			jc.AddFactory(new velvetia.protocol.Factory());
 			return jc;
 		}
+
+		/// <summary>Sends the iq and waits for its reply.</summary>
+		public static IQ Ask(JabberClient jc, IQ iq)
+		{
+			IQ reply = null;
+			AutoResetEvent answered = new AutoResetEvent(false);
+			jc.Tracker.BeginIQ(iq, (s, r, d) => { reply = r; answered.Set(); }, null);
+			Assert.True(answered.WaitOne(5000), "no reply");
+			return reply;
+		}
+
+		/// <summary>Stores the user's name and e-mail address as VelveTia's sign-up does.</summary>
+		public static void SetVCard(JabberClient jc, string first, string last, string email)
+		{
+			VCardIQ iq = new VCardIQ(jc.Document);
+			iq.Type = IQType.set;
+			iq.To = jc.User + "@" + Server;
+			VCard.VEmail e = new VCard.VEmail(jc.Document);
+			e.UserId = email;
+			iq.VCard.SetEmail(e);
+			iq.VCard.ComplexName = new VCard.VName(jc.Document);
+			iq.VCard.ComplexName.Given = first;
+			iq.VCard.ComplexName.Family = last;
+			Ask(jc, iq);
+		}
+
+		/// <summary>The mail in the service's outbox that holds each text, waited for.</summary>
+		public static string Mail(params string[] texts)
+		{
+			// The service's log begins with its data folder, which holds the outbox.
+			string log = System.IO.Path.Combine(Environment.GetEnvironmentVariable("TMPDIR") ?? "/tmp", "velvetia-service.log");
+			string first;
+			using (System.IO.StreamReader r = new System.IO.StreamReader(new System.IO.FileStream(log, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite)))
+				first = r.ReadLine();
+			string outbox = System.IO.Path.Combine(first.Substring(first.IndexOf("data in ") + 8).Split(',')[0], "outbox");
+			for (DateTime until = DateTime.Now.AddSeconds(20); DateTime.Now < until; Thread.Sleep(200))
+				if (System.IO.Directory.Exists(outbox))
+					foreach (string f in System.IO.Directory.GetFiles(outbox, "*.txt"))
+						if (Array.TrueForAll(texts, System.IO.File.ReadAllText(f).Contains))
+							return f;
+			Assert.Fail("no mail with " + string.Join(", ", texts));
+			return null;
+		}
 	}
 }

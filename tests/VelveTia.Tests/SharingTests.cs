@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 using jabber.client;
 using jabber.protocol.client;
@@ -38,6 +40,152 @@ namespace velvetia.tests
 			Assert.True(answered.WaitOne(5000));
 			Ui.WaitFor("bob as a member", () => album.isMember(bob) && !album.isInvitee(bob));
 			his.Close();
+		}
+
+		[Fact]
+		public void TellAFriendMailsAPreviewAndItsLinkAdmitsTheFriend()
+		{
+			Ui.SignOn(Ui.NewUser("taf"));
+			string owner = IO.MyUsername, email = owner + "@friends.example";
+			MainWindow main = MainWindow.Instance;
+			Ui.Do(() => MainWindow.AlbumManager.CreateNewAlbum("Party", false, (created, a) => { }));
+			Ui.WaitFor("the album", () => MainWindow.AlbumManager[owner + "/Party"] != null);
+			AlbumElement album = Ui.Run(() => MainWindow.AlbumManager[owner + "/Party"]);
+			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { AlbumTests.Picture("a.jpg", 40, 30, System.Drawing.Color.Red), AlbumTests.Picture("b.jpg", 40, 30, System.Drawing.Color.Blue) }, album));
+			Ui.Do(() => main.SelectAlbum(album));
+			Ui.Answer("TellAFriendForm", d =>
+			{
+				Ui.Field<TextBox>(d, "toTextBox").Text = email;
+				Ui.Field<TextBox>(d, "messageTextBox").Text = "Come and see";
+				Ui.Click(d, "sendButton");
+			});
+			Ui.Click(main, "tellAFriendMenuItem");
+			string mail = File.ReadAllText(Jabber.Mail("To: " + email));
+			Assert.Contains("Template: tellafriend\n", mail);
+			Assert.Contains("Come and see", mail);
+			// The preview holds the two pictures side by side.
+			string picture = mail.Split(new string[] { "Picture: " }, StringSplitOptions.None)[1].Split('\n')[0];
+			using (System.Drawing.Bitmap preview = new System.Drawing.Bitmap(Path.Combine(Path.GetDirectoryName(Jabber.Mail("To: " + email)), picture)))
+				Assert.Equal(new System.Drawing.Size(424, 216), preview.Size);
+			string link = mail.Split(new string[] { "Link: " }, StringSplitOptions.None)[1].Split('\n')[0];
+			Assert.StartsWith("velvetia://" + owner + "/Party/", link);
+
+			// The friend starts VelveTia with the link, which joins the album.
+			Ui.SignOn(Ui.NewUser("friend"));
+			RemoteServer.SendStringToRemoteServer(link);
+			Ui.WaitFor("the friend's membership", () => MainWindow.AlbumManager[owner + "/Party"] != null && MainWindow.AlbumManager[owner + "/Party"].isMember(IO.MyUsername));
+		}
+
+		[Fact]
+		public void InvitationsAreAcceptedOrDeclinedAndAMemberLeaves()
+		{
+			string pal = Ui.NewUser("pal");
+			JabberClient his = Jabber.SignOn(pal);
+			Ui.SignOn(Ui.NewUser("inv"));
+			string me = IO.MyUsername;
+			MainWindow main = MainWindow.Instance;
+			foreach (string name in new string[] { "One", "Two" })
+			{
+				Jabber.Ask(his, AlbumIQ.CreateIQ(his, name, false));
+				Jabber.Ask(his, AlbumIQ.InviteIQ(his, me, name, false));
+			}
+			Ui.WaitFor("the invitations", () => MainWindow.AlbumManager[pal + "/One"] != null && MainWindow.AlbumManager[pal + "/Two"] != null);
+			AlbumElement one = Ui.Run(() => MainWindow.AlbumManager[pal + "/One"]), two = Ui.Run(() => MainWindow.AlbumManager[pal + "/Two"]);
+			Assert.True(one.isInvitee(me));
+			Assert.Contains("New Invitation", Ui.Run(() => string.Join("|", new ArrayList(Ui.Field<ListBox>(Log.Progress, "logListBox").Items).ToArray())));
+
+			AlbumView view = Ui.Field<AlbumView>(main, "albumView");
+			InvitationControl invitation = Ui.Field<InvitationControl>(view, "invitationControl");
+			Ui.Do(() => main.SelectAlbum(one));
+			Ui.Do(() => Ui.Field<CheckBox>(invitation, "alwaysAcceptCheckBox").Checked = true);
+			Ui.Click(invitation, "AcceptButton");
+			Ui.WaitFor("the membership", () => one.isMember(me) && !one.isInvitee(me));
+			Assert.True(Ui.Run(() => MainWindow.AlbumManager.AlwaysAcceptForUser(pal)));
+			Ui.Do(() => main.SelectAlbum(two));
+			Ui.Click(invitation, "DeclineButton");
+			Ui.WaitFor("the declined album gone", () => MainWindow.AlbumManager[pal + "/Two"] == null && !Directory.Exists(two.Dir));
+
+			// Leaving takes the album away here and from the owner's list of members.
+			Ui.Do(() => { main.SelectAlbum(one); view.leaveAlbumMenuItem_Click(null, null); });
+			Ui.WaitFor("the album left", () => MainWindow.AlbumManager[pal + "/One"] == null);
+			AlbumQuery albums = (AlbumQuery)Jabber.Ask(his, new AlbumIQ(his.Document)).Query;
+			foreach (System.Xml.XmlNode a in albums.ChildNodes)
+				Assert.False(((AlbumElement)a).isMember(me) || ((AlbumElement)a).isInvitee(me));
+			his.Close();
+		}
+
+		[Fact]
+		public void OnlineUsersChatGoIdleAndSignOff()
+		{
+			string pal = Ui.NewUser("pal");
+			Jabber.Register(pal);
+			Ui.SignOn(Ui.NewUser("chat"));
+			MainWindow main = MainWindow.Instance;
+			ListView online = Ui.Field<ListView>(main, "onlineUsersListView"), offline = Ui.Field<ListView>(main, "offlineUsersListView");
+			Func<ListView, ListViewItem> palIn = list => Ui.Run(() => { foreach (ListViewItem i in list.Items) if (i.Text == pal) return i; return null; });
+			Assert.NotNull(palIn(offline));
+
+			JabberClient his = Jabber.SignOn(pal);
+			his.Presence(PresenceType.available, "10.1.1.2/ext/52225/s/20260101T00:00:01/open", "chat", 0);
+			Ui.WaitFor("pal online", () => palIn(online) != null && palIn(offline) == null);
+			string heard = null;
+			his.OnMessage += (s, m) => heard = m.Body;
+			his.Message(IO.MyUsername + "@" + Jabber.Server, "Hello there");
+			ChatWindow chat = null;
+			Ui.WaitFor("the chat window", () => (chat = ChatWindow.GetWindow(MainWindow.JabberClient, pal)).Visible && Ui.Field<RichTextBox>(chat, "historyTextBox").Text.Contains("Hello there"));
+			Ui.Do(() => { Ui.Field<TextBox>(chat, "messageTextBox").Text = "Hi back"; Ui.Click(chat, "sendButton"); });
+			for (DateTime until = DateTime.Now.AddSeconds(5); heard == null && DateTime.Now < until; )
+				Thread.Sleep(100);
+			Assert.Equal("Hi back", heard);
+
+			his.Presence(PresenceType.available, "10.1.1.2/ext/52225/s/20260101T00:00:01/open", "xa", 0);
+			// The idle icon is the third of the users' icons.
+			Ui.WaitFor("pal idle", () => palIn(online).ImageIndex == 2);
+			his.Close();
+			Ui.WaitFor("pal offline", () => palIn(offline) != null && palIn(online) == null);
+		}
+
+		[Fact]
+		public void MailsOfflineMembersAndRemovesOnlyUnsharedUsers()
+		{
+			string mem = Ui.NewUser("mem"), stranger = Ui.NewUser("str");
+			JabberClient his = Jabber.SignOn(mem);
+			Jabber.SetVCard(his, "Mem", "Ber", mem + "@members.example");
+			his.Close();
+			Jabber.Register(stranger);
+			Ui.SignOn(Ui.NewUser("rem"));
+			string me = IO.MyUsername;
+			MainWindow main = MainWindow.Instance;
+			Ui.Do(() => MainWindow.AlbumManager.CreateNewAlbum("Kept", false, (created, a) => { }));
+			Ui.WaitFor("the album", () => MainWindow.AlbumManager[me + "/Kept"] != null);
+			AlbumElement album = Ui.Run(() => MainWindow.AlbumManager[me + "/Kept"]);
+			Ui.Do(() => MainWindow.AlbumManager.InviteUsers(album, new ArrayList(new string[] { mem })));
+			Jabber.Mail("To: " + mem + "@members.example", "Template: notify");
+			his = Jabber.SignOn(mem);
+			Jabber.Ask(his, AlbumIQ.JoinIQ(his, me, "Kept"));
+			his.Close();
+			Ui.WaitFor("the member", () => album.isMember(mem));
+
+			ListView offline = Ui.Field<ListView>(main, "offlineUsersListView");
+			Action<string, string> click = (user, item) => Ui.Do(() =>
+			{
+				main.SelectAlbum(album);
+				foreach (ListViewItem i in offline.Items)
+					i.Selected = i.Text == user;
+				Ui.Call(main, "usersListView_Click", offline, EventArgs.Empty);
+				Ui.Call(main, item, null, EventArgs.Empty);
+			});
+			click(mem, "sendEmailReminderMenuItem_Click");
+			Jabber.Mail("To: " + mem + "@members.example", "Template: remind", "Album: Kept");
+			click(mem, "deleteUserMenuItem_Click");
+			click(stranger, "deleteUserMenuItem_Click");
+			Ui.WaitFor("the stranger removed", () => Ui.Run(() =>
+			{
+				string names = "";
+				foreach (ListViewItem i in offline.Items)
+					names += i.Text + " ";
+				return names.Contains(mem) && !names.Contains(stranger);
+			}));
 		}
 	}
 }

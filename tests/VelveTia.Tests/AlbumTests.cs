@@ -291,12 +291,14 @@ namespace velvetia.tests
 			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 400, 300, Color.Red), Picture("b.jpg", 300, 400, Color.Blue) }, album));
 			AlbumView view = Ui.Field<AlbumView>(MainWindow.Instance, "albumView");
 			Ui.Do(() => { MainWindow.Instance.SelectAlbum(album); Ui.Field<IconView>(view, "iconView").SelectAll(); view.print_Click(null, null); });
+			// The newest print form: the forms' test leaves one open.
 			Form print = Ui.Run(() =>
 			{
+				Form last = null;
 				foreach (Form f in Application.OpenForms)
 					if (f is PrintForm)
-						return f;
-				return null;
+						last = f;
+				return last;
 			});
 			Assert.Equal(1, Ui.Run(() => Ui.Field<ComboBox>(print, "PrintStyleComboBox").SelectedIndex));
 

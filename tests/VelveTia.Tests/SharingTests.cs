@@ -187,5 +187,85 @@ namespace velvetia.tests
 				return names.Contains(mem) && !names.Contains(stranger);
 			}));
 		}
+
+		/// <summary>Runs a shell command as the README gives it, and waits for it unless asked not to.</summary>
+		static System.Diagnostics.Process Shell(string command, bool wait = true)
+		{
+			System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", "-c '" + command + "'") { UseShellExecute = false });
+			if (wait)
+				p.WaitForExit();
+			return p;
+		}
+
+		[Fact]
+		public void AnAlbumSyncsWithAMemberOnAnotherMachine()
+		{
+			// The member runs VelveTia in a network namespace of its own, set up as the README says;
+			// this side then reaches the service at the address the member reaches it by.
+			string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(SharingTests).Assembly.Location), "../../../../.."));
+			Shell("cd " + root + " && sed -n \"/^    ip netns add/,/^$/p\" README.md | sh -e 2>/dev/null; " +
+				"sed \"s/^127.0.0.1 users.snapshare.example/10.200.0.1 users.snapshare.example/\" /etc/hosts > /tmp/hosts.near && cat /tmp/hosts.near > /etc/hosts");
+			System.Diagnostics.Process far = null;
+			// Mono's web requests keep a host's address for two minutes.
+			int dnsRefresh = System.Net.ServicePointManager.DnsRefreshTimeout;
+			System.Net.ServicePointManager.DnsRefreshTimeout = 0;
+			try
+			{
+				string member = Ui.NewUser("far");
+				Jabber.Register(member);
+				Ui.SignOn(Ui.NewUser("near"));
+				string owner = IO.MyUsername;
+				Ui.Do(() => MainWindow.AlbumManager.CreateNewAlbum("Sync", false, (created, a) => { }));
+				Ui.WaitFor("the album", () => MainWindow.AlbumManager[owner + "/Sync"] != null);
+				AlbumElement album = Ui.Run(() => MainWindow.AlbumManager[owner + "/Sync"]);
+				Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { AlbumTests.Picture("a.jpg", 40, 30, System.Drawing.Color.Red) }, album));
+				Ui.Do(() => MainWindow.AlbumManager.InviteUsers(album, new ArrayList(new string[] { member })));
+				JabberClient his = Jabber.SignOn(member);
+				Jabber.Ask(his, AlbumIQ.JoinIQ(his, owner, "Sync"));
+				his.Close();
+				Ui.WaitFor("the member", () => album.isMember(member));
+
+				string home = Path.Combine(Path.GetTempPath(), member);
+				string registry = Path.Combine(home, ".mono/registry/CurrentUser/software/synevan/velvetia");
+				Directory.CreateDirectory(registry);
+				File.WriteAllText(Path.Combine(registry, "values.xml"), "<values><value name=\"username\" type=\"string\">" + member +
+					"</value><value name=\"password\" type=\"string\">secret1</value><value name=\"automaticLogin\" type=\"string\">True</value></values>");
+				far = Shell("cd " + root + " && exec ip netns exec velvetia2 env HOME=" + home + " ./velvetia", false);
+				string copy = Path.Combine(home, "VelveTia", owner, "Sync", owner);
+				Func<string, bool> there = name => File.Exists(Path.Combine(copy, name));
+				Ui.WaitFor("the picture at the member's", () => there("a.jpg"), 90000);
+
+				Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { AlbumTests.Picture("b.jpg", 40, 30, System.Drawing.Color.Blue) }, album));
+				Ui.WaitFor("the new picture at the member's", () => there("b.jpg"), 60000);
+				string files = Path.Combine(home, "VelveTia", owner, "Sync", "Files.xml");
+				Func<string, bool> listed = text => File.Exists(files) && File.ReadAllText(files).Contains(text);
+				AlbumView view = Ui.Field<AlbumView>(MainWindow.Instance, "albumView");
+				IconView icons = Ui.Field<IconView>(view, "iconView");
+				Action<string> select = name => Ui.Do(() =>
+				{
+					MainWindow.Instance.SelectAlbum(album);
+					icons.SelectedIndex = album.FilesArray.IndexOf(album.FilesNode.GetFile(owner, name));
+				});
+				// A caption typed under the picture is saved when its editor loses the focus.
+				select("a.jpg");
+				Ui.Do(() => Ui.Call(icons, "EditorLostFocus", new TextBox { Text = "Sunset" }, EventArgs.Empty));
+				Ui.WaitFor("the caption at the member's", () => listed("Sunset"), 30000);
+				Ui.Do(() => MainWindow.AlbumManager.SetComment(album, "Lovely"));
+				Ui.WaitFor("the comment at the member's", () => there("Comment.xml") && File.ReadAllText(Path.Combine(copy, "Comment.xml")).Contains("Lovely"), 30000);
+				IO.SetReg("DeleteWithoutPrompting", true);
+				select("b.jpg");
+				Ui.Do(() => Ui.Call(view, "DeleteSelectedIcons", icons, EventArgs.Empty));
+				IO.SetReg("DeleteWithoutPrompting", false);
+				// The member's list keeps the deleted picture as a tombstone, which hides it.
+				Ui.WaitFor("the deletion at the member's", () => System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(files), "<file [^>]*name=\"b.jpg\"[^>]*deleted=\"true\"|<file [^>]*deleted=\"true\"[^>]*name=\"b.jpg\""), 30000);
+			}
+			finally
+			{
+				System.Net.ServicePointManager.DnsRefreshTimeout = dnsRefresh;
+				if (far != null)
+					Shell("pkill -f 002_velvetia/bin/Debug/net48/VelveTia.exe; true");
+				Shell("sed \"s/^10.200.0.1 users.snapshare.example/127.0.0.1 users.snapshare.example/\" /etc/hosts > /tmp/hosts.near && cat /tmp/hosts.near > /etc/hosts");
+			}
+		}
 	}
 }

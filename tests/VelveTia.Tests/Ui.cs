@@ -149,6 +149,9 @@ namespace velvetia.tests
 				// One session at a time, as one VelveTia runs: the last one signs off.
 				if (sLast != null && !sLast.IsDisposed)
 					sLast.Close();
+				// Its HTTP server would keep the port the next one listens on.
+				if (sLast != null && Field(sLast, "mHttpServer") != null)
+					Field<velvetia.http.HttpServer>(sLast, "mHttpServer").Stop();
 				foreach (TraceListener l in new ArrayList(Debug.Listeners))
 					if (l is TextWriterTraceListener)
 					{

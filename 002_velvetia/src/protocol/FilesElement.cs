@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Xml;
 using jabber.protocol;
 using jabber.xml;
@@ -25,6 +26,9 @@ namespace velvetia.protocol {
 				doc.AddFactory(new Factory());
 				doc.LoadXml("<files xmlns='" + URI.FILES + "'/>");
 				files = (FilesElement)doc.DocumentElement;
+				// A member's first sync sends this file to the master, so a new album has one.
+				if (!File.Exists(album.FilesPath))
+					IO.SaveXmlNode(files, album.FilesPath);
 			}
 			files.Album = album;
 			files.SortAndCacheFiles();

@@ -223,12 +223,15 @@ namespace bedrock.net
 			Write(buf, 0, buf.Length);
 		}
 
-		/// <summary>Sends in order; each write is reported by one OnWrite once it is sent.</summary>
+		/// <summary>
+		/// Sends in order; each write is reported by one OnWrite, once it is sent, to the listener
+		/// the socket had when the write was asked for.
+		/// </summary>
 		public void Write(byte[] buf, int offset, int length)
 		{
 			lock (mWrites)
 			{
-				mWrites.Enqueue(new object[] { buf, offset, length });
+				mWrites.Enqueue(new object[] { buf, offset, length, mListener });
 				if (mWriting)
 					return;
 				mWriting = true;
@@ -264,7 +267,7 @@ namespace bedrock.net
 						Fail(ex);
 						return;
 					}
-					mListener.OnWrite(this, b, (int)w[1], (int)w[2]);
+					((ISocketEventListener)w[3]).OnWrite(this, b, (int)w[1], (int)w[2]);
 				}
 			});
 		}

@@ -54,6 +54,7 @@ namespace velvetia.tests
 				Ui.Field<TextBox>(f, "usernameTextBox").Text = "pat";
 				Ui.Field<TextBox>(f, "passwordTextBox").Text = "pw";
 				Ui.Field<Button>(f, "okButton").PerformClick();
+				f.Close();
 			});
 			Assert.Equal("Socks5", IO.GetReg("ProxyType"));
 			Assert.Equal(1081, IO.GetRegInt("ProxyPort", 1080));

@@ -200,5 +200,37 @@ namespace velvetia.tests
 			Ui.Click(form, "notifyIconExitMenuItem");
 			Assert.True(Ui.Run(() => main.IsDisposed && form.IsDisposed));
 		}
+
+		[Fact]
+		public void AConnectionErrorOffersTheProxySettings()
+		{
+			string user = Ui.NewUser("proxy");
+			Jabber.Register(user);
+			IO.SetReg("password", "secret1");
+			IO.SetReg("ProxyType", "Socks5");
+			IO.SetReg("ProxyHost", "localhost");
+			IO.SetReg("ProxyPort", "1");
+			try
+			{
+				// The failed connection asks whether to configure the proxy; the form's None then
+				// connects directly.
+				Ui.Answer("MessageBoxForm", box =>
+				{
+					Ui.Answer("ProxyConfigForm", f =>
+					{
+						Ui.Field<ComboBox>(f, "typeComboBox").SelectedItem = "None";
+						Ui.Click(f, "okButton");
+					});
+					box.DialogResult = DialogResult.OK;
+				});
+				StartupForm form = Ui.NewStartupForm(user, true);
+				Ui.WaitFor(user + " online", () => Ui.Field(form, "mMainWindow") != null && Ui.Field(Ui.Field(form, "mMainWindow"), "mMyPresence") != null, 50000);
+				Assert.Equal("None", IO.GetReg("ProxyType"));
+			}
+			finally
+			{
+				IO.SetReg("ProxyType", "None");
+			}
+		}
 	}
 }

@@ -107,12 +107,14 @@ namespace velvetia.tests
 			{
 				for (DateTime until = DateTime.Now.AddSeconds(20); DateTime.Now < until; Thread.Sleep(100))
 				{
+					// The newest such form: an older one may have been left open.
 					Form dialog = Run(() =>
 					{
+						Form last = null;
 						foreach (Form f in Application.OpenForms)
 							if (f.GetType().Name == typeName && f.Visible)
-								return f;
-						return null;
+								last = f;
+						return last;
 					});
 					if (dialog != null)
 					{

@@ -77,7 +77,7 @@ namespace velvetia.tests
 		}
 
 		[Fact]
-		public void InvitationsAreAcceptedOrDeclinedAndAMemberLeaves()
+		public void InvitationsAreAcceptedOrDeclinedAndAlbumsAreLeftOrDeleted()
 		{
 			string pal = Ui.NewUser("pal");
 			JabberClient his = Jabber.SignOn(pal);
@@ -111,6 +111,15 @@ namespace velvetia.tests
 			AlbumQuery albums = (AlbumQuery)Jabber.Ask(his, new AlbumIQ(his.Document)).Query;
 			foreach (System.Xml.XmlNode a in albums.ChildNodes)
 				Assert.False(((AlbumElement)a).isMember(me) || ((AlbumElement)a).isInvitee(me));
+
+			// Always-accept takes the next invitation from the owner in; his deleting the album
+			// takes the member's copy away.
+			Jabber.Ask(his, AlbumIQ.CreateIQ(his, "Three", false));
+			Jabber.Ask(his, AlbumIQ.InviteIQ(his, me, "Three", false));
+			Ui.WaitFor("the album accepted", () => MainWindow.AlbumManager[pal + "/Three"] != null && MainWindow.AlbumManager[pal + "/Three"].isMember(me));
+			string copy = Ui.Run(() => MainWindow.AlbumManager[pal + "/Three"].Dir);
+			Jabber.Ask(his, AlbumIQ.LeaveIQ(his, pal, "Three"));
+			Ui.WaitFor("the member's copy gone", () => MainWindow.AlbumManager[pal + "/Three"] == null && !Directory.Exists(copy));
 			his.Close();
 		}
 

@@ -218,6 +218,26 @@ namespace velvetia.tests
 		}
 
 		[Fact]
+		public void ZoomsFitsAndRevertsAnEditedPicture()
+		{
+			AlbumElement album = NewAlbum("Zoom");
+			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 400, 300, Color.Gray) }, album));
+			PictureWindow window = Ui.Run(() => { PictureWindow w = PictureWindow.GetWindow(album, album.GetFileAtIndex(0), true); w.AlbumIndex = 0; w.Show(); return w; });
+			PictureView view = Ui.Field<PictureView>(window, "pictureView");
+			Ui.Do(() => { window.actualSizeMenuItem_Click(null, null); window.zoomInMenuItem_Click(null, null); });
+			Assert.Equal(1.1f, Ui.Run(() => view.Zoom), 3);
+			Assert.False(Ui.Run(() => view.BestFit));
+			Ui.Do(() => window.bestFitMenuItem_Click(null, null));
+			Assert.True(Ui.Run(() => view.BestFit));
+
+			Color before = Ui.Run(() => view.Image.GetPixel(10, 10));
+			Ui.Do(() => window.brighterMenuItem_Click(null, null));
+			Assert.NotEqual(before, Ui.Run(() => view.Image.GetPixel(10, 10)));
+			Ui.Do(() => window.revertMenuItem_Click(null, null));
+			Assert.Equal(before, Ui.Run(() => view.Image.GetPixel(10, 10)));
+		}
+
+		[Fact]
 		public void CaptionsCommentsAndDeletions()
 		{
 			AlbumElement album = NewAlbum("Notes");

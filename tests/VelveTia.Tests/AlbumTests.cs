@@ -238,6 +238,35 @@ namespace velvetia.tests
 		}
 
 		[Fact]
+		public void FiltersChangeThePictureAsTheirNamesSay()
+		{
+			AlbumElement album = NewAlbum("Filters");
+			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 40, 30, Color.FromArgb(200, 60, 60)) }, album));
+			PictureWindow window = Ui.Run(() => { PictureWindow w = PictureWindow.GetWindow(album, album.GetFileAtIndex(0), true); w.AlbumIndex = 0; w.Show(); return w; });
+			PictureView view = Ui.Field<PictureView>(window, "pictureView");
+			Color c = Ui.Run(() => view.Image.GetPixel(20, 15));
+			Func<string, Color> filtered = filter => Ui.Run(() =>
+			{
+				window.revertMenuItem_Click(null, null);
+				typeof(PictureWindow).GetMethod(filter).Invoke(window, new object[] { null, null });
+				return view.Image.GetPixel(20, 15);
+			});
+			Color inverted = filtered("invertMenuItem_Click");
+			Assert.InRange(inverted.R + c.R, 253, 257);
+			Assert.InRange(inverted.G + c.G, 253, 257);
+			Color gray = filtered("grayMenuItem_Click");
+			Assert.True(gray.R == gray.G && gray.G == gray.B);
+			Color darker = filtered("darkerMenuItem_Click");
+			Assert.True(darker.R < c.R && darker.G < c.G);
+			Color contrast = filtered("moreContrastMenuItem_Click");
+			Assert.True(contrast.R > c.R && contrast.G < c.G);
+			Assert.True(filtered("redeyeMenuItem_Click").R < c.R);
+			// A picture of one colour has no edges: it goes dark.
+			Color edges = filtered("edgesMenuItem_Click");
+			Assert.True(edges.R + edges.G + edges.B < 60);
+		}
+
+		[Fact]
 		public void CaptionsCommentsAndDeletions()
 		{
 			AlbumElement album = NewAlbum("Notes");

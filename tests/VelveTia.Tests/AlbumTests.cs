@@ -12,12 +12,18 @@ namespace velvetia.tests
 {
 	public class AlbumTests
 	{
-		/// <summary>Signs a new user on and creates an album, as the New Album dialog does.</summary>
+		/// <summary>Signs a new user on and creates an album.</summary>
 		static AlbumElement NewAlbum(string name)
 		{
 			Ui.SignOn(Ui.NewUser("alb"));
+			return CreateAlbum(name);
+		}
+
+		/// <summary>Creates an album of the signed-on user's, as the New Album dialog does.</summary>
+		internal static AlbumElement CreateAlbum(string name)
+		{
 			Ui.Do(() => MainWindow.AlbumManager.CreateNewAlbum(name, false, (created, a) => { }));
-			Ui.WaitFor("the album", () => MainWindow.AlbumManager[IO.MyUsername + "/" + name] != null);
+			Ui.WaitFor("the album " + name, () => MainWindow.AlbumManager[IO.MyUsername + "/" + name] != null);
 			return Ui.Run(() => MainWindow.AlbumManager[IO.MyUsername + "/" + name]);
 		}
 
@@ -146,9 +152,7 @@ namespace velvetia.tests
 		public void CopiesAPictureAndTakesDroppedFiles()
 		{
 			AlbumElement from = NewAlbum("From");
-			Ui.Do(() => MainWindow.AlbumManager.CreateNewAlbum("To", false, (created, a) => { }));
-			Ui.WaitFor("the second album", () => MainWindow.AlbumManager[IO.MyUsername + "/To"] != null);
-			AlbumElement to = Ui.Run(() => MainWindow.AlbumManager[IO.MyUsername + "/To"]);
+			AlbumElement to = CreateAlbum("To");
 			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 40, 30, Color.Red) }, from));
 			Ui.Do(() => from.SetIconCaption(0, "Red"));
 			MainWindow main = MainWindow.Instance;
@@ -320,13 +324,7 @@ namespace velvetia.tests
 			{
 				IO.SetReg("GLScreenSaver", gl);
 				Ui.Do(() => Ui.Call(MainWindow.Instance, "slideShowMenuItem_Click", null, null));
-				Form show = Ui.Run(() =>
-				{
-					foreach (Form f in Application.OpenForms)
-						if (f.Visible && (gl ? f is GLSlideShowForm : f is SlideShow))
-							return f;
-					return null;
-				});
+				Form show = Ui.Run(() => Ui.Newest(gl ? "GLSlideShowForm" : "SlideShow"));
 				Assert.NotNull(show);
 				Ui.Do(show.Close);
 			}
@@ -341,14 +339,7 @@ namespace velvetia.tests
 			AlbumView view = Ui.Field<AlbumView>(MainWindow.Instance, "albumView");
 			Ui.Do(() => { MainWindow.Instance.SelectAlbum(album); Ui.Field<IconView>(view, "iconView").SelectAll(); view.print_Click(null, null); });
 			// The newest print form: the forms' test leaves one open.
-			Form print = Ui.Run(() =>
-			{
-				Form last = null;
-				foreach (Form f in Application.OpenForms)
-					if (f is PrintForm)
-						last = f;
-				return last;
-			});
+			Form print = Ui.Run(() => Ui.Newest("PrintForm"));
 			Assert.Equal(1, Ui.Run(() => Ui.Field<ComboBox>(print, "PrintStyleComboBox").SelectedIndex));
 
 			// cups-pdf writes into the PDF folder of the user's home in the password file.

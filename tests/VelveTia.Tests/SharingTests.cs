@@ -20,9 +20,7 @@ namespace velvetia.tests
 			Ui.SignOn(Ui.NewUser("own"));
 			string owner = IO.MyUsername, bob = Ui.NewUser("bob");
 			JabberClient his = Jabber.SignOn(bob);
-			Ui.Do(() => MainWindow.AlbumManager.CreateNewAlbum("Shared", false, (created, a) => { }));
-			Ui.WaitFor("the album", () => MainWindow.AlbumManager[owner + "/Shared"] != null);
-			AlbumElement album = Ui.Run(() => MainWindow.AlbumManager[owner + "/Shared"]);
+			AlbumElement album = AlbumTests.CreateAlbum("Shared");
 
 			string refusal = null;
 			Ui.Answer("MessageBoxForm", b => { refusal = Ui.Field<string>(b, "msgbox_text"); b.DialogResult = System.Windows.Forms.DialogResult.OK; });
@@ -48,9 +46,7 @@ namespace velvetia.tests
 			Ui.SignOn(Ui.NewUser("taf"));
 			string owner = IO.MyUsername, email = owner + "@friends.example";
 			MainWindow main = MainWindow.Instance;
-			Ui.Do(() => MainWindow.AlbumManager.CreateNewAlbum("Party", false, (created, a) => { }));
-			Ui.WaitFor("the album", () => MainWindow.AlbumManager[owner + "/Party"] != null);
-			AlbumElement album = Ui.Run(() => MainWindow.AlbumManager[owner + "/Party"]);
+			AlbumElement album = AlbumTests.CreateAlbum("Party");
 			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { AlbumTests.Picture("a.jpg", 40, 30, System.Drawing.Color.Red), AlbumTests.Picture("b.jpg", 40, 30, System.Drawing.Color.Blue) }, album));
 			Ui.Do(() => main.SelectAlbum(album));
 			Ui.Answer("TellAFriendForm", d =>
@@ -60,12 +56,12 @@ namespace velvetia.tests
 				Ui.Click(d, "sendButton");
 			});
 			Ui.Click(main, "tellAFriendMenuItem");
-			string mail = File.ReadAllText(Jabber.Mail("To: " + email));
+			string mailPath = Jabber.Mail("To: " + email), mail = File.ReadAllText(mailPath);
 			Assert.Contains("Template: tellafriend\n", mail);
 			Assert.Contains("Come and see", mail);
 			// The preview holds the two pictures side by side.
 			string picture = mail.Split(new string[] { "Picture: " }, StringSplitOptions.None)[1].Split('\n')[0];
-			using (System.Drawing.Bitmap preview = new System.Drawing.Bitmap(Path.Combine(Path.GetDirectoryName(Jabber.Mail("To: " + email)), picture)))
+			using (System.Drawing.Bitmap preview = new System.Drawing.Bitmap(Path.Combine(Path.GetDirectoryName(mailPath), picture)))
 				Assert.Equal(new System.Drawing.Size(424, 216), preview.Size);
 			string link = mail.Split(new string[] { "Link: " }, StringSplitOptions.None)[1].Split('\n')[0];
 			Assert.StartsWith("velvetia://" + owner + "/Party/", link);
@@ -165,9 +161,7 @@ namespace velvetia.tests
 			Ui.SignOn(Ui.NewUser("rem"));
 			string me = IO.MyUsername;
 			MainWindow main = MainWindow.Instance;
-			Ui.Do(() => MainWindow.AlbumManager.CreateNewAlbum("Kept", false, (created, a) => { }));
-			Ui.WaitFor("the album", () => MainWindow.AlbumManager[me + "/Kept"] != null);
-			AlbumElement album = Ui.Run(() => MainWindow.AlbumManager[me + "/Kept"]);
+			AlbumElement album = AlbumTests.CreateAlbum("Kept");
 			Ui.Do(() => MainWindow.AlbumManager.InviteUsers(album, new ArrayList(new string[] { mem })));
 			Jabber.Mail("To: " + mem + "@members.example", "Template: notify");
 			his = Jabber.SignOn(mem);
@@ -224,9 +218,7 @@ namespace velvetia.tests
 				Jabber.Register(member);
 				Ui.SignOn(Ui.NewUser("near"));
 				string owner = IO.MyUsername;
-				Ui.Do(() => MainWindow.AlbumManager.CreateNewAlbum("Sync", false, (created, a) => { }));
-				Ui.WaitFor("the album", () => MainWindow.AlbumManager[owner + "/Sync"] != null);
-				AlbumElement album = Ui.Run(() => MainWindow.AlbumManager[owner + "/Sync"]);
+				AlbumElement album = AlbumTests.CreateAlbum("Sync");
 				Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { AlbumTests.Picture("a.jpg", 40, 30, System.Drawing.Color.Red) }, album));
 				Ui.Do(() => MainWindow.AlbumManager.InviteUsers(album, new ArrayList(new string[] { member })));
 				JabberClient his = Jabber.SignOn(member);

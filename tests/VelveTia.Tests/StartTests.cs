@@ -224,7 +224,7 @@ namespace velvetia.tests
 					box.DialogResult = DialogResult.OK;
 				});
 				StartupForm form = Ui.NewStartupForm(user, true);
-				Ui.WaitFor(user + " online", () => Ui.Field(form, "mMainWindow") != null && Ui.Field(Ui.Field(form, "mMainWindow"), "mMyPresence") != null, 50000);
+				Ui.WaitOnline(form, user, 50000);
 				Assert.Equal("None", IO.GetReg("ProxyType"));
 			}
 			finally

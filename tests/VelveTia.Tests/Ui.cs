@@ -98,6 +98,19 @@ namespace velvetia.tests
 		}
 
 		/// <summary>
+		/// The newest visible form of that type, or null; an older one may have been left open.
+		/// Runs on the UI thread.
+		/// </summary>
+		public static Form Newest(string typeName)
+		{
+			Form last = null;
+			foreach (Form f in Application.OpenForms)
+				if (f.GetType().Name == typeName && f.Visible)
+					last = f;
+			return last;
+		}
+
+		/// <summary>
 		/// Answers the next T (a dialog that blocks the UI thread until closed) from another
 		/// thread, once it shows.
 		/// </summary>
@@ -107,15 +120,7 @@ namespace velvetia.tests
 			{
 				for (DateTime until = DateTime.Now.AddSeconds(20); DateTime.Now < until; Thread.Sleep(100))
 				{
-					// The newest such form: an older one may have been left open.
-					Form dialog = Run(() =>
-					{
-						Form last = null;
-						foreach (Form f in Application.OpenForms)
-							if (f.GetType().Name == typeName && f.Visible)
-								last = f;
-						return last;
-					});
+					Form dialog = Run(() => Newest(typeName));
 					if (dialog != null)
 					{
 						Do(() => answer(dialog));
@@ -136,8 +141,14 @@ namespace velvetia.tests
 			Jabber.Register(user);
 			velvetia.util.IO.SetReg("password", "secret1");
 			StartupForm form = NewStartupForm(user, true);
-			WaitFor(user + " online", () => Field(form, "mMainWindow") != null && Field(Field(form, "mMainWindow"), "mMyPresence") != null, 120000);
+			WaitOnline(form, user, 120000);
 			return form;
+		}
+
+		/// <summary>Waits until the form's main window has sent its first presence.</summary>
+		public static void WaitOnline(StartupForm form, string user, int ms)
+		{
+			WaitFor(user + " online", () => Field(form, "mMainWindow") != null && Field(Field(form, "mMainWindow"), "mMyPresence") != null, ms);
 		}
 
 		/// <summary>

@@ -347,14 +347,14 @@ namespace velvetia.tests
 			foreach (string line in File.ReadAllLines("/etc/passwd"))
 				if (line.StartsWith(Environment.UserName + ":"))
 					home = line.Split(':')[5];
-			DirectoryInfo pdfs = new DirectoryInfo(Path.Combine(home, "PDF"));
+			string pdfs = Path.Combine(home, "PDF");
 			DateTime start = DateTime.Now.AddSeconds(-1);
 			Ui.Answer("DialogForm", d => d.DialogResult = DialogResult.OK);
 			Ui.Click(print, "PrintButton");
 			string pdf = null;
 			for (DateTime until = DateTime.Now.AddSeconds(30); pdf == null && DateTime.Now < until; System.Threading.Thread.Sleep(200))
-				if (pdfs.Exists)
-					foreach (FileInfo f in pdfs.GetFiles("*.pdf"))
+				if (Directory.Exists(pdfs))
+					foreach (FileInfo f in new DirectoryInfo(pdfs).GetFiles("*.pdf"))
 						if (f.LastWriteTime > start && File.ReadAllText(f.FullName).TrimEnd().EndsWith("%%EOF"))
 							pdf = f.FullName;
 			Assert.NotNull(pdf);

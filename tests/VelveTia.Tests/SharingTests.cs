@@ -133,6 +133,19 @@ namespace velvetia.tests
 			JabberClient his = Jabber.SignOn(pal);
 			his.Presence(PresenceType.available, "10.1.1.2/ext/52225/s/20260101T00:00:01/open", "chat", 0);
 			Ui.WaitFor("pal online", () => palIn(online) != null && palIn(offline) == null);
+			// The chat opens from the menu and from a double-click on the user.
+			foreach (string open in new string[] { "chatUserMenuItem_Click", "onlineUsersListView_DoubleClick" })
+			{
+				ListViewItem item = palIn(online);
+				Ui.Do(() =>
+				{
+					ChatWindow.GetWindow(MainWindow.JabberClient, pal).Hide();
+					item.Selected = true;
+					Ui.Call(main, "usersListView_Click", online, EventArgs.Empty);
+					Ui.Call(main, open, online, EventArgs.Empty);
+				});
+				Assert.True(Ui.Run(() => ChatWindow.GetWindow(MainWindow.JabberClient, pal).Visible));
+			}
 			string heard = null;
 			his.OnMessage += (s, m) => heard = m.Body;
 			his.Message(IO.MyUsername + "@" + Jabber.Server, "Hello there");
@@ -148,6 +161,33 @@ namespace velvetia.tests
 			Ui.WaitFor("pal idle", () => palIn(online).ImageIndex == 2);
 			his.Close();
 			Ui.WaitFor("pal offline", () => palIn(offline) != null && palIn(online) == null);
+		}
+
+		[Fact]
+		public void ReceivedPicturesPopUpOpenOnAClickAndShowAsTransfers()
+		{
+			// The Welcome album's pictures come in again at sign-on when they are missing.
+			string welcome = Path.Combine(IO.AppRootDir, "VelveTia", "Welcome");
+			if (Directory.Exists(welcome))
+				Directory.Delete(welcome, true);
+			Ui.SignOn(Ui.NewUser("pop"));
+			NotifyPictureForm popup = Ui.Run(() => NotifyPictureForm.Instance());
+			FileElement shown = null;
+			Ui.WaitFor("the pop-up", () => popup.Visible && (shown = Ui.Field<FileElement>(popup, "mCurrentFile")) != null);
+			Ui.Do(() => Ui.Call(popup, "NotifyPictureForm_Click", popup, EventArgs.Empty));
+			Assert.Equal(shown.FullPath, Ui.Run(() => Ui.Field<PictureView>(Ui.Newest("PictureWindow"), "pictureView").ImagePath));
+
+			Ui.Do(() => Ui.Call(MainWindow.Instance, "progressMenuItem_Click", null, EventArgs.Empty));
+			Assert.True(Ui.Run(() => Log.Progress.Visible));
+			ListView transfers = Ui.Field<ListView>(Log.Progress, "transfersListView");
+			Assert.True(Ui.Run(() =>
+			{
+				foreach (ListViewItem row in transfers.Items)
+					if (row.Text == shown.Filename && row.SubItems[2].Text == "receiving" && row.SubItems[3].Text == "done")
+						return true;
+				return false;
+			}));
+			Ui.Do(Log.Progress.Hide);
 		}
 
 		[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -191,11 +192,20 @@ namespace velvetia.tests
 			AlbumElement album = NewAlbum("Edit");
 			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 400, 300, Color.Red), Picture("b.jpg", 200, 100, Color.Blue) }, album));
 			FileElement file = Ui.Run(() => album.GetFileAtIndex(0));
+			// The icons' menu turns the picture and saves it.
+			Size before = SizeOf(file.FullPath);
+			Ui.Do(() =>
+			{
+				MainWindow.Instance.SelectAlbum(album);
+				IconView icons = Ui.Field<IconView>(Ui.Field(MainWindow.Instance, "albumView"), "iconView");
+				icons.SelectedIndex = album.FilesArray.IndexOf(file);
+				Ui.Call(icons, "ContextMenu_RotateLeft", null, EventArgs.Empty);
+			});
+			Assert.Equal(new Size(before.Height, before.Width), SizeOf(file.FullPath));
 			PictureWindow window = Ui.Run(() => { PictureWindow w = PictureWindow.GetWindow(album, file, true); w.AlbumIndex = 0; w.Show(); return w; });
 			PictureView view = Ui.Field<PictureView>(window, "pictureView");
-			Size before = Ui.Run(() => view.Image.Size);
 			Ui.Do(() => window.rotateRightMenuItem_Click(null, null));
-			Assert.Equal(new Size(before.Height, before.Width), Ui.Run(() => view.Image.Size));
+			Assert.Equal(before, Ui.Run(() => view.Image.Size));
 
 			// A drag across the middle of the picture selects; crop keeps the selection.
 			Ui.Do(() =>
@@ -217,6 +227,26 @@ namespace velvetia.tests
 			Ui.Do(() => window.savePictureMenuItem_Click(null, null));
 			Assert.Equal(selection.Size, SizeOf(file.FullPath));
 			Assert.Equal(new FileInfo(file.FullPath).Length, file.FileSize);
+			// Resizing keeps the size shown; Save As writes where the dialog says.
+			string copy = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg");
+			Ui.Answer("DialogForm", d =>
+			{
+				object dialog = Ui.Field(d, "owner");
+				Ui.Field<ComboBox>(dialog, "fileNameComboBox").Text = copy;
+				Ui.Call(dialog, "OnClickOpenSaveButton", null, EventArgs.Empty);
+			});
+			Size resized = Ui.Run(() =>
+			{
+				window.actualSizeMenuItem_Click(null, null);
+				window.zoomOutMenuItem_Click(null, null);
+				view.Refresh();
+				Size zoomed = Ui.Field<Rectangle>(view, "mImageRect").Size;
+				Ui.Call(window, "resizeMenuItem_Click", null, EventArgs.Empty);
+				window.saveAsPictureMenuItem_Click(null, null);
+				return zoomed;
+			});
+			Assert.True(resized.Width < selection.Width);
+			Assert.Equal(resized, SizeOf(copy));
 			Ui.Do(() => Ui.Call(window, "nextPictureMenuItem_Click", null, null));
 			Assert.NotEqual(file.FullPath, Ui.Run(() => view.ImagePath));
 		}
@@ -268,6 +298,19 @@ namespace velvetia.tests
 			// A picture of one colour has no edges: it goes dark.
 			Color edges = filtered("edgesMenuItem_Click");
 			Assert.True(edges.R + edges.G + edges.B < 60);
+			Color equalized = filtered("equalizeMenuItem_Click");
+			Assert.True(equalized.R == c.R && equalized.G > c.G);
+			// Beside a black half, blur darkens the colour and paint lights the edge up.
+			Func<string, Color> edged = filter => Ui.Run(() =>
+			{
+				window.revertMenuItem_Click(null, null);
+				using (Graphics g = Graphics.FromImage(view.Image))
+					g.FillRectangle(Brushes.Black, 0, 0, 20, 30);
+				typeof(PictureWindow).GetMethod(filter).Invoke(window, new object[] { null, null });
+				return view.Image.GetPixel(20, 15);
+			});
+			Assert.InRange(edged("blurMenuItem_Click").R, 1, c.R - 1);
+			Assert.True(edged("paintMenuItem_Click").R > c.R);
 		}
 
 		[Fact]
@@ -332,7 +375,7 @@ namespace velvetia.tests
 		}
 
 		[Fact]
-		public void PrintsTheSelectedPicturesAsAnIndexToThePdfPrinter()
+		public void PrintsAnIndexAndOnePictureOverPagesToThePdfPrinter()
 		{
 			AlbumElement album = NewAlbum("Print");
 			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 400, 300, Color.Red), Picture("b.jpg", 300, 400, Color.Blue) }, album));
@@ -348,23 +391,39 @@ namespace velvetia.tests
 				if (line.StartsWith(Environment.UserName + ":"))
 					home = line.Split(':')[5];
 			string pdfs = Path.Combine(home, "PDF");
-			DateTime start = DateTime.Now.AddSeconds(-1);
-			Ui.Answer("DialogForm", d => d.DialogResult = DialogResult.OK);
-			Ui.Click(print, "PrintButton");
-			string pdf = null;
-			for (DateTime until = DateTime.Now.AddSeconds(30); pdf == null && DateTime.Now < until; System.Threading.Thread.Sleep(200))
-				if (Directory.Exists(pdfs))
-					foreach (FileInfo f in new DirectoryInfo(pdfs).GetFiles("*.pdf"))
-						if (f.LastWriteTime > start && File.ReadAllText(f.FullName).TrimEnd().EndsWith("%%EOF"))
-							pdf = f.FullName;
-			Assert.NotNull(pdf);
+			Func<Form, string> printed = form =>
+			{
+				// Each job gets a file of its own.
+				ArrayList old = new ArrayList(Directory.Exists(pdfs) ? Directory.GetFiles(pdfs) : new string[0]);
+				Ui.Answer("DialogForm", d => d.DialogResult = DialogResult.OK);
+				Ui.Click(form, "PrintButton");
+				for (DateTime until = DateTime.Now.AddSeconds(30); DateTime.Now < until; System.Threading.Thread.Sleep(200))
+					if (Directory.Exists(pdfs))
+						foreach (string f in Directory.GetFiles(pdfs, "*.pdf"))
+							if (!old.Contains(f) && File.ReadAllText(f).TrimEnd().EndsWith("%%EOF"))
+								return File.ReadAllText(f);
+				return "";
+			};
+			string pdf = printed(print);
 			// One page: the two pictures, and their captions, which cairo draws as pictures too.
-			Assert.Equal(4, System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(pdf), "/Subtype */Image").Count);
-			Assert.Matches("/Count 1\\b", File.ReadAllText(pdf));
+			Assert.Equal(4, System.Text.RegularExpressions.Regex.Matches(pdf, "/Subtype */Image").Count);
+			Assert.Matches("/Count 1\\b", pdf);
 			bool previewed = false;
 			Ui.Answer("PrintPreviewDialog", d => { previewed = true; d.Close(); });
 			Ui.Click(print, "PreviewButton");
 			Assert.True(previewed);
+			Ui.Do(print.Close);
+			bool setUp = false;
+			Ui.Answer("DialogForm", d => { setUp = true; d.DialogResult = DialogResult.Cancel; });
+			Ui.Do(() => view.printPageSetupMenuItem_Click(null, null));
+			Assert.True(setUp);
+
+			// A single picture, from its window, may span pages.
+			PictureWindow window = Ui.Run(() => { PictureWindow w = PictureWindow.GetWindow(album, album.GetFileAtIndex(0), true); w.AlbumIndex = 0; w.Show(); return w; });
+			Ui.Do(() => window.printMenuItem_Click(null, null));
+			print = Ui.Run(() => Ui.Newest("PrintForm"));
+			Ui.Do(() => Ui.Field<NumericUpDown>(print, "pagesWideNumericUpDown").Value = 2);
+			Assert.Matches("/Count 2\\b", printed(print));
 			Ui.Do(print.Close);
 		}
 	}

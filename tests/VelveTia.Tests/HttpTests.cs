@@ -38,6 +38,19 @@ namespace velvetia.tests
 				Assert.Equal("from bob", File.ReadAllText(Path.Combine(root, "ann/Trip/bob/b.txt")));
 				foreach (ProgressArgs a in served)
 					Assert.False(a.isAborted);
+
+				// Through the gateway: the request waits there until the server, asked by the etag,
+				// connects out to it.
+				string etag = Guid.NewGuid().ToString();
+				Ui.Do(() =>
+				{
+					HttpClient c = new HttpClient(null);
+					c.HttpClientComplete += (o, a) => fetched.Add(a);
+					c.AsyncGetUrlToFile("bob", "http://" + IO.GatewayAddress + ":9999/ann/Trip/ann/a.txt", Path.Combine(mine, "relayed.txt"), 0, etag, null);
+					server.AcceptSocket(IO.GatewayAddress, 9999, etag);
+				});
+				Ui.WaitFor("the relayed transfer", () => fetched.Count == 3 && served.Count == 3);
+				Assert.Equal("from ann's album", File.ReadAllText(Path.Combine(mine, "relayed.txt")));
 			}
 			finally
 			{

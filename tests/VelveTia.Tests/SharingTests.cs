@@ -271,10 +271,19 @@ namespace velvetia.tests
 				Directory.CreateDirectory(registry);
 				File.WriteAllText(Path.Combine(registry, "values.xml"), "<values><value name=\"username\" type=\"string\">" + member +
 					"</value><value name=\"password\" type=\"string\">secret1</value><value name=\"automaticLogin\" type=\"string\">True</value></values>");
+				// The member has a picture of his own in the album, which goes to the owner.
+				string farAlbum = Path.Combine(home, "VelveTia", owner, "Sync");
+				Directory.CreateDirectory(Path.Combine(farAlbum, member));
+				File.Copy(AlbumTests.Picture("c.jpg", 30, 40, System.Drawing.Color.Green), Path.Combine(farAlbum, member, "c.jpg"));
+				long size = new FileInfo(Path.Combine(farAlbum, member, "c.jpg")).Length;
+				File.WriteAllText(Path.Combine(farAlbum, "Files.xml"), "<files xmlns=\"velvetia:files\"><file owner=\"" + member + "\" name=\"c.jpg\" size=\"" + size +
+					"\" lastmod=\"" + DateTime.UtcNow.ToString("u") + "\" actualsize=\"" + size + "\" /></files>");
 				far = Shell("cd " + root + " && exec ip netns exec velvetia2 env HOME=" + home + " ./velvetia", false);
-				string copy = Path.Combine(home, "VelveTia", owner, "Sync", owner);
+				string copy = Path.Combine(farAlbum, owner);
 				Func<string, bool> there = name => File.Exists(Path.Combine(copy, name));
 				Ui.WaitFor("the picture at the member's", () => there("a.jpg"), 90000);
+				Ui.WaitFor("the member's picture at the owner's", () => album.FilesNode.GetFile(member, "c.jpg") != null && File.Exists(Path.Combine(IO.AppRootDir, owner, "Sync", member, "c.jpg")) &&
+					new FileInfo(Path.Combine(IO.AppRootDir, owner, "Sync", member, "c.jpg")).Length == size, 30000);
 
 				Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { AlbumTests.Picture("b.jpg", 40, 30, System.Drawing.Color.Blue) }, album));
 				Ui.WaitFor("the new picture at the member's", () => there("b.jpg"), 60000);

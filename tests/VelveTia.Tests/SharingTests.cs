@@ -240,15 +240,21 @@ namespace velvetia.tests
 			return p;
 		}
 
-		[Fact]
-		public void AnAlbumSyncsWithAMemberOnAnotherMachine()
+		/// <summary>
+		/// With neither side open, the transfers go through the gateway: another program holds
+		/// each one's port, so the service's call back goes unanswered, and the member reaches the
+		/// service from an address other than his own, as from behind a router.
+		/// </summary>
+		[Theory, InlineData(false), InlineData(true)]
+		public void AnAlbumSyncsWithAMemberOnAnotherMachine(bool neitherOpen)
 		{
 			// The member runs VelveTia in a network namespace of its own, set up as the README says;
 			// this side then reaches the service at the address the member reaches it by.
 			string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(SharingTests).Assembly.Location), "../../../../.."));
 			Shell("cd " + root + " && sed -n \"/^    ip netns add/,/^$/p\" README.md | sh -e 2>/dev/null; " +
 				"sed \"s/^127.0.0.1 users.snapshare.example/10.200.0.1 users.snapshare.example/\" /etc/hosts > /tmp/hosts.near && cat /tmp/hosts.near > /etc/hosts");
-			System.Diagnostics.Process far = null;
+			System.Diagnostics.Process far = null, nearPort = null, farPort = null;
+			string hold = "python3 -c \"import socket, time; s = socket.socket(); s.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1); s.bind((str(), 52225)); s.listen(1); time.sleep(600)\"";
 			// Mono's web requests keep a host's address for two minutes.
 			int dnsRefresh = System.Net.ServicePointManager.DnsRefreshTimeout;
 			System.Net.ServicePointManager.DnsRefreshTimeout = 0;
@@ -256,6 +262,14 @@ namespace velvetia.tests
 			{
 				string member = Ui.NewUser("far");
 				Jabber.Register(member);
+				if (neitherOpen)
+				{
+					Ui.Do(Ui.EndSession);
+					nearPort = Shell("exec " + hold, false);
+					farPort = Shell("exec ip netns exec velvetia2 " + hold, false);
+					Shell("ip netns exec velvetia2 ip addr add 10.200.0.3/24 dev vt-guest && ip netns exec velvetia2 ip route replace 10.200.0.0/24 dev vt-guest src 10.200.0.3");
+					Thread.Sleep(1000);
+				}
 				Ui.SignOn(Ui.NewUser("near"));
 				string owner = IO.MyUsername;
 				AlbumElement album = AlbumTests.CreateAlbum("Sync");
@@ -308,12 +322,18 @@ namespace velvetia.tests
 				IO.SetReg("DeleteWithoutPrompting", false);
 				// The member's list keeps the deleted picture as a tombstone, which hides it.
 				Ui.WaitFor("the deletion at the member's", () => System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(files), "<file [^>]*name=\"b.jpg\"[^>]*deleted=\"true\"|<file [^>]*deleted=\"true\"[^>]*name=\"b.jpg\""), 30000);
+				Assert.Equal(neitherOpen, File.ReadAllText(Path.Combine(home, "VelveTia", "debug.log")).Contains(IO.GatewayAddress + ":9999/"));
 			}
 			finally
 			{
 				System.Net.ServicePointManager.DnsRefreshTimeout = dnsRefresh;
 				if (far != null)
 					Shell("pkill -f 002_velvetia/bin/Debug/net48/VelveTia.exe; true");
+				if (neitherOpen)
+					Shell("ip netns exec velvetia2 ip route replace 10.200.0.0/24 dev vt-guest src 10.200.0.2; ip netns exec velvetia2 ip addr del 10.200.0.3/24 dev vt-guest");
+				foreach (System.Diagnostics.Process port in new System.Diagnostics.Process[] { nearPort, farPort })
+					if (port != null && !port.HasExited)
+						port.Kill();
 				Shell("sed \"s/^10.200.0.1 users.snapshare.example/127.0.0.1 users.snapshare.example/\" /etc/hosts > /tmp/hosts.near && cat /tmp/hosts.near > /etc/hosts");
 			}
 		}

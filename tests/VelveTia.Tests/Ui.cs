@@ -159,12 +159,7 @@ namespace velvetia.tests
 		{
 			return Run(() =>
 			{
-				// One session at a time, as one VelveTia runs: the last one signs off.
-				if (sLast != null && !sLast.IsDisposed)
-					sLast.Close();
-				// Its HTTP server would keep the port the next one listens on.
-				if (sLast != null && Field(sLast, "mHttpServer") != null)
-					Field<velvetia.http.HttpServer>(sLast, "mHttpServer").Stop();
+				EndSession();
 				foreach (TraceListener l in new ArrayList(Debug.Listeners))
 					if (l is TextWriterTraceListener)
 					{
@@ -180,6 +175,18 @@ namespace velvetia.tests
 		}
 
 		static StartupForm sLast;
+
+		/// <summary>
+		/// One session at a time, as one VelveTia runs: the last one signs off, and its HTTP server
+		/// lets go of the port. Runs on the UI thread.
+		/// </summary>
+		public static void EndSession()
+		{
+			if (sLast != null && !sLast.IsDisposed)
+				sLast.Close();
+			if (sLast != null && Field(sLast, "mHttpServer") != null)
+				Field<velvetia.http.HttpServer>(sLast, "mHttpServer").Stop();
+		}
 
 		/// <summary>A user name no other run has taken.</summary>
 		public static string NewUser(string prefix)

@@ -152,9 +152,9 @@ namespace velvetia.http
     {
       mLastProgress = Environment.TickCount;
       mRunningRequest = req;
-      req.Start ();
 
-      // send a gateway accept packet to tell the master to proceed.
+      // send a gateway accept packet to tell the master to proceed. It goes first: a PUT's Start
+      // can block until the answer comes, which through the gateway needs the master.
       if (req.Tag != null)
         {
           AlbumElement tag = (AlbumElement) req.Tag;
@@ -169,6 +169,7 @@ namespace velvetia.http
               mJabberClient.Tracker.BeginIQ (acceptIq, new IqCB (AcceptCallback), null);
             }
         }
+      req.Start ();
     }
 
     /// <summary>

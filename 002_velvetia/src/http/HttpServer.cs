@@ -76,14 +76,20 @@ namespace velvetia.http {
 
             // create an outbound request
             Address listener = new Address(host, port);
-            AsyncSocket push = mWatcher.CreateConnectSocket(this, listener);
-
-            mPendingAccepts[push] = etag;
+            // OnConnect may run on the socket's thread before this returns; the lock makes it
+            // wait until the etag is stored.
+            lock (mPendingAccepts) {
+                AsyncSocket push = mWatcher.CreateConnectSocket(this, listener);
+                mPendingAccepts[push] = etag;
+            }
         }
 
         public override void OnConnect(AsyncSocket socket) {
-            string etag = (string)mPendingAccepts[socket];
-            mPendingAccepts.Remove(socket);
+            string etag;
+            lock (mPendingAccepts) {
+                etag = (string)mPendingAccepts[socket];
+                mPendingAccepts.Remove(socket);
+            }
 
             string response =
                 "ACCEPT " + etag + " HTTP/1.1\r\n"

@@ -93,7 +93,8 @@ namespace velvetia.tests
 			System.Diagnostics.Process.Start("xdotool", "mousemove_relative 5 5").WaitForExit();
 			Ui.WaitFor("back", () => changes.Count == 2, 10000);
 			Assert.Equal(new object[] { true, false }, changes.ToArray());
-			idle.Dispose();
+			// On the UI thread, where the windows' idle timers use the same X connection.
+			Ui.Do(idle.Dispose);
 		}
 
 		[Fact]

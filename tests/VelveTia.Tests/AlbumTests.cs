@@ -41,6 +41,18 @@ namespace velvetia.tests
 			return path;
 		}
 
+		/// <summary>Opens the album's picture at that index in its window, as a double-click does.</summary>
+		static PictureWindow OpenPicture(AlbumElement album, int index)
+		{
+			return Ui.Run(() =>
+			{
+				PictureWindow w = PictureWindow.GetWindow(album, album.GetFileAtIndex(index), true);
+				w.AlbumIndex = index;
+				w.Show();
+				return w;
+			});
+		}
+
 		static Size SizeOf(string path)
 		{
 			using (Bitmap b = new Bitmap(path))
@@ -202,7 +214,7 @@ namespace velvetia.tests
 				Ui.Call(icons, "ContextMenu_RotateLeft", null, EventArgs.Empty);
 			});
 			Assert.Equal(new Size(before.Height, before.Width), SizeOf(file.FullPath));
-			PictureWindow window = Ui.Run(() => { PictureWindow w = PictureWindow.GetWindow(album, file, true); w.AlbumIndex = 0; w.Show(); return w; });
+			PictureWindow window = OpenPicture(album, 0);
 			PictureView view = Ui.Field<PictureView>(window, "pictureView");
 			Ui.Do(() => window.rotateRightMenuItem_Click(null, null));
 			Assert.Equal(before, Ui.Run(() => view.Image.Size));
@@ -256,7 +268,7 @@ namespace velvetia.tests
 		{
 			AlbumElement album = NewAlbum("Zoom");
 			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 400, 300, Color.Gray) }, album));
-			PictureWindow window = Ui.Run(() => { PictureWindow w = PictureWindow.GetWindow(album, album.GetFileAtIndex(0), true); w.AlbumIndex = 0; w.Show(); return w; });
+			PictureWindow window = OpenPicture(album, 0);
 			PictureView view = Ui.Field<PictureView>(window, "pictureView");
 			Ui.Do(() => { window.actualSizeMenuItem_Click(null, null); window.zoomInMenuItem_Click(null, null); });
 			Assert.Equal(1.1f, Ui.Run(() => view.Zoom), 3);
@@ -276,15 +288,20 @@ namespace velvetia.tests
 		{
 			AlbumElement album = NewAlbum("Filters");
 			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 40, 30, Color.FromArgb(200, 60, 60)) }, album));
-			PictureWindow window = Ui.Run(() => { PictureWindow w = PictureWindow.GetWindow(album, album.GetFileAtIndex(0), true); w.AlbumIndex = 0; w.Show(); return w; });
+			PictureWindow window = OpenPicture(album, 0);
 			PictureView view = Ui.Field<PictureView>(window, "pictureView");
 			Color c = Ui.Run(() => view.Image.GetPixel(20, 15));
-			Func<string, Color> filtered = filter => Ui.Run(() =>
+			// The picture is reverted first, and its left half painted black when asked.
+			Func<string, bool, Color> filteredBeside = (filter, blackHalf) => Ui.Run(() =>
 			{
 				window.revertMenuItem_Click(null, null);
+				if (blackHalf)
+					using (Graphics g = Graphics.FromImage(view.Image))
+						g.FillRectangle(Brushes.Black, 0, 0, 20, 30);
 				typeof(PictureWindow).GetMethod(filter).Invoke(window, new object[] { null, null });
 				return view.Image.GetPixel(20, 15);
 			});
+			Func<string, Color> filtered = filter => filteredBeside(filter, false);
 			Color inverted = filtered("invertMenuItem_Click");
 			Assert.InRange(inverted.R + c.R, 253, 257);
 			Assert.InRange(inverted.G + c.G, 253, 257);
@@ -301,16 +318,8 @@ namespace velvetia.tests
 			Color equalized = filtered("equalizeMenuItem_Click");
 			Assert.True(equalized.R == c.R && equalized.G > c.G);
 			// Beside a black half, blur darkens the colour and paint lights the edge up.
-			Func<string, Color> edged = filter => Ui.Run(() =>
-			{
-				window.revertMenuItem_Click(null, null);
-				using (Graphics g = Graphics.FromImage(view.Image))
-					g.FillRectangle(Brushes.Black, 0, 0, 20, 30);
-				typeof(PictureWindow).GetMethod(filter).Invoke(window, new object[] { null, null });
-				return view.Image.GetPixel(20, 15);
-			});
-			Assert.InRange(edged("blurMenuItem_Click").R, 1, c.R - 1);
-			Assert.True(edged("paintMenuItem_Click").R > c.R);
+			Assert.InRange(filteredBeside("blurMenuItem_Click", true).R, 1, c.R - 1);
+			Assert.True(filteredBeside("paintMenuItem_Click", true).R > c.R);
 		}
 
 		[Fact]
@@ -347,7 +356,7 @@ namespace velvetia.tests
 		{
 			AlbumElement album = NewAlbum("Walls");
 			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 40, 30, Color.Red) }, album));
-			PictureWindow window = Ui.Run(() => { PictureWindow w = PictureWindow.GetWindow(album, album.GetFileAtIndex(0), true); w.Show(); return w; });
+			PictureWindow window = OpenPicture(album, 0);
 			Ui.Do(() => window.setAsDesktopMenuItem_Click(null, null));
 			string wallpaper = File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("TMPDIR") ?? "/tmp", "velvetia-wallpaper")).Trim();
 			Assert.Equal(Path.Combine(Path.GetTempPath(), "desktop.bmp"), wallpaper);
@@ -419,7 +428,7 @@ namespace velvetia.tests
 			Assert.True(setUp);
 
 			// A single picture, from its window, may span pages.
-			PictureWindow window = Ui.Run(() => { PictureWindow w = PictureWindow.GetWindow(album, album.GetFileAtIndex(0), true); w.AlbumIndex = 0; w.Show(); return w; });
+			PictureWindow window = OpenPicture(album, 0);
 			Ui.Do(() => window.printMenuItem_Click(null, null));
 			print = Ui.Run(() => Ui.Newest("PrintForm"));
 			Ui.Do(() => Ui.Field<NumericUpDown>(print, "pagesWideNumericUpDown").Value = 2);

@@ -290,18 +290,18 @@ namespace velvetia.tests
 				Directory.CreateDirectory(Path.Combine(farAlbum, member));
 				File.Copy(AlbumTests.Picture("c.jpg", 30, 40, System.Drawing.Color.Green), Path.Combine(farAlbum, member, "c.jpg"));
 				long size = new FileInfo(Path.Combine(farAlbum, member, "c.jpg")).Length;
-				File.WriteAllText(Path.Combine(farAlbum, "Files.xml"), "<files xmlns=\"velvetia:files\"><file owner=\"" + member + "\" name=\"c.jpg\" size=\"" + size +
+				string files = Path.Combine(farAlbum, "Files.xml");
+				File.WriteAllText(files, "<files xmlns=\"velvetia:files\"><file owner=\"" + member + "\" name=\"c.jpg\" size=\"" + size +
 					"\" lastmod=\"" + DateTime.UtcNow.ToString("u") + "\" actualsize=\"" + size + "\" /></files>");
 				far = Shell("cd " + root + " && exec ip netns exec velvetia2 env HOME=" + home + " ./velvetia", false);
 				string copy = Path.Combine(farAlbum, owner);
 				Func<string, bool> there = name => File.Exists(Path.Combine(copy, name));
 				Ui.WaitFor("the picture at the member's", () => there("a.jpg"), 90000);
-				Ui.WaitFor("the member's picture at the owner's", () => album.FilesNode.GetFile(member, "c.jpg") != null && File.Exists(Path.Combine(IO.AppRootDir, owner, "Sync", member, "c.jpg")) &&
-					new FileInfo(Path.Combine(IO.AppRootDir, owner, "Sync", member, "c.jpg")).Length == size, 30000);
+				string received = Path.Combine(IO.AppRootDir, owner, "Sync", member, "c.jpg");
+				Ui.WaitFor("the member's picture at the owner's", () => album.FilesNode.GetFile(member, "c.jpg") != null && File.Exists(received) && new FileInfo(received).Length == size, 30000);
 
 				Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { AlbumTests.Picture("b.jpg", 40, 30, System.Drawing.Color.Blue) }, album));
 				Ui.WaitFor("the new picture at the member's", () => there("b.jpg"), 60000);
-				string files = Path.Combine(home, "VelveTia", owner, "Sync", "Files.xml");
 				Func<string, bool> listed = text => File.Exists(files) && File.ReadAllText(files).Contains(text);
 				AlbumView view = Ui.Field<AlbumView>(MainWindow.Instance, "albumView");
 				IconView icons = Ui.Field<IconView>(view, "iconView");

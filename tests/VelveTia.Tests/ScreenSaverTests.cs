@@ -64,5 +64,25 @@ namespace velvetia.tests
 			}
 			Assert.Equal(new string[] { picture }, shown.ToArray());
 		}
+
+		/// <summary>The Options' button starts VelveTia (here with a home of its own) through the velvetia: URL.</summary>
+		[Fact]
+		public void TheOptionsButtonStartsVelveTia()
+		{
+			string home = Path.Combine(Path.GetTempPath(), "ss-home-" + Guid.NewGuid()), tests = Environment.GetEnvironmentVariable("HOME");
+			Options options = Ui.Run(() => { Options o = new Options(); o.Show(); return o; });
+			Environment.SetEnvironmentVariable("HOME", home);
+			try
+			{
+				Ui.Click(options, "startVelvetiaButton");
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("HOME", tests);
+			}
+			Ui.WaitFor("VelveTia's debug log", () => File.Exists(Path.Combine(home, "VelveTia", "debug.log")), 60000);
+			System.Diagnostics.Process.Start("pkill", "-f net48/VelveTia.exe").WaitForExit();
+			Ui.Do(options.Close);
+		}
 	}
 }

@@ -9,6 +9,7 @@ using jabber.protocol.client;
 using velvetia.client;
 using velvetia.protocol;
 using velvetia.util;
+using static velvetia.tests.SecondMachine;
 
 namespace velvetia.tests
 {
@@ -66,9 +67,10 @@ namespace velvetia.tests
 			string link = mail.Split(new string[] { "Link: " }, StringSplitOptions.None)[1].Split('\n')[0];
 			Assert.StartsWith("velvetia://" + owner + "/Party/", link);
 
-			// The friend starts VelveTia with the link, which joins the album.
+			// The friend's VelveTia takes the link (a start with it hands it over to a running copy),
+			// which joins the album.
 			Ui.SignOn(Ui.NewUser("friend"));
-			RemoteServer.SendStringToRemoteServer(link);
+			Ui.Do(() => MainWindow.Instance.ParseVelveTiaUrl(link));
 			Ui.WaitFor("the friend's membership", () => MainWindow.AlbumManager[owner + "/Party"] != null && MainWindow.AlbumManager[owner + "/Party"].isMember(IO.MyUsername));
 		}
 
@@ -231,15 +233,6 @@ namespace velvetia.tests
 			}));
 		}
 
-		/// <summary>Runs a shell command as the README gives it, and waits for it unless asked not to.</summary>
-		static System.Diagnostics.Process Shell(string command, bool wait = true)
-		{
-			System.Diagnostics.Process p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", "-c '" + command + "'") { UseShellExecute = false });
-			if (wait)
-				p.WaitForExit();
-			return p;
-		}
-
 		/// <summary>
 		/// With neither side open, the transfers go through the gateway: another program holds
 		/// each one's port, so the service's call back goes unanswered, and the member reaches the
@@ -248,19 +241,18 @@ namespace velvetia.tests
 		[Theory, InlineData(false), InlineData(true)]
 		public void AnAlbumSyncsWithAMemberOnAnotherMachine(bool neitherOpen)
 		{
-			// The member runs VelveTia in a network namespace of its own, set up as the README says;
-			// this side then reaches the service at the address the member reaches it by.
-			string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(SharingTests).Assembly.Location), "../../../../.."));
-			Shell("cd " + root + " && sed -n \"/^    ip netns add/,/^$/p\" README.md | sh -e 2>/dev/null; " +
-				"sed \"s/^127.0.0.1 users.snapshare.example/10.200.0.1 users.snapshare.example/\" /etc/hosts > /tmp/hosts.near && cat /tmp/hosts.near > /etc/hosts");
-			System.Diagnostics.Process far = null, nearPort = null, farPort = null;
+			// The member runs VelveTia on the README's second machine; this side then reaches the
+			// service at the address the member reaches it by.
+			string member = Ui.NewUser("far");
+			SecondMachine machine = new SecondMachine(member);
+			Shell("sed \"s/^127.0.0.1 users.snapshare.example/10.200.0.1 users.snapshare.example/\" /etc/hosts > /tmp/hosts.near && cat /tmp/hosts.near > /etc/hosts");
+			System.Diagnostics.Process nearPort = null, farPort = null;
 			string hold = "python3 -c \"import socket, time; s = socket.socket(); s.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1); s.bind((str(), 52225)); s.listen(1); time.sleep(600)\"";
 			// Mono's web requests keep a host's address for two minutes.
 			int dnsRefresh = System.Net.ServicePointManager.DnsRefreshTimeout;
 			System.Net.ServicePointManager.DnsRefreshTimeout = 0;
 			try
 			{
-				string member = Ui.NewUser("far");
 				Jabber.Register(member);
 				if (neitherOpen)
 				{
@@ -280,20 +272,15 @@ namespace velvetia.tests
 				his.Close();
 				Ui.WaitFor("the member", () => album.isMember(member));
 
-				string home = Path.Combine(Path.GetTempPath(), member);
-				string registry = Path.Combine(home, ".mono/registry/CurrentUser/software/synevan/velvetia");
-				Directory.CreateDirectory(registry);
-				File.WriteAllText(Path.Combine(registry, "values.xml"), "<values><value name=\"username\" type=\"string\">" + member +
-					"</value><value name=\"password\" type=\"string\">secret1</value><value name=\"automaticLogin\" type=\"string\">True</value></values>");
 				// The member has a picture of his own in the album, which goes to the owner.
-				string farAlbum = Path.Combine(home, "VelveTia", owner, "Sync");
+				string farAlbum = Path.Combine(machine.Home, "VelveTia", owner, "Sync");
 				Directory.CreateDirectory(Path.Combine(farAlbum, member));
 				File.Copy(AlbumTests.Picture("c.jpg", 30, 40, System.Drawing.Color.Green), Path.Combine(farAlbum, member, "c.jpg"));
 				long size = new FileInfo(Path.Combine(farAlbum, member, "c.jpg")).Length;
 				string files = Path.Combine(farAlbum, "Files.xml");
 				File.WriteAllText(files, "<files xmlns=\"velvetia:files\"><file owner=\"" + member + "\" name=\"c.jpg\" size=\"" + size +
 					"\" lastmod=\"" + DateTime.UtcNow.ToString("u") + "\" actualsize=\"" + size + "\" /></files>");
-				far = Shell("cd " + root + " && exec ip netns exec velvetia2 env HOME=" + home + " ./velvetia", false);
+				machine.Start("./velvetia");
 				string copy = Path.Combine(farAlbum, owner);
 				Func<string, bool> there = name => File.Exists(Path.Combine(copy, name));
 				Ui.WaitFor("the picture at the member's", () => there("a.jpg"), 90000);
@@ -322,13 +309,12 @@ namespace velvetia.tests
 				IO.SetReg("DeleteWithoutPrompting", false);
 				// The member's list keeps the deleted picture as a tombstone, which hides it.
 				Ui.WaitFor("the deletion at the member's", () => System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(files), "<file [^>]*name=\"b.jpg\"[^>]*deleted=\"true\"|<file [^>]*deleted=\"true\"[^>]*name=\"b.jpg\""), 30000);
-				Assert.Equal(neitherOpen, File.ReadAllText(Path.Combine(home, "VelveTia", "debug.log")).Contains(IO.GatewayAddress + ":9999/"));
+				Assert.Equal(neitherOpen, File.ReadAllText(Path.Combine(machine.Home, "VelveTia", "debug.log")).Contains(IO.GatewayAddress + ":9999/"));
 			}
 			finally
 			{
 				System.Net.ServicePointManager.DnsRefreshTimeout = dnsRefresh;
-				if (far != null)
-					Shell("pkill -f 002_velvetia/bin/Debug/net48/VelveTia.exe; true");
+				machine.Dispose();
 				if (neitherOpen)
 					Shell("ip netns exec velvetia2 ip route replace 10.200.0.0/24 dev vt-guest src 10.200.0.2; ip netns exec velvetia2 ip addr del 10.200.0.3/24 dev vt-guest");
 				foreach (System.Diagnostics.Process port in new System.Diagnostics.Process[] { nearPort, farPort })

@@ -91,14 +91,28 @@ namespace velvetia.tests
 			Assert.True(Ui.Run(() => MainWindow.AlbumManager["ann/Trip"] != null && MainWindow.AlbumManager["VelveTia/Welcome"] != null));
 		}
 	
+		/// <summary>
+		/// On the README's second machine, where VelveTia runs, a second start hands "OPEN" (the
+		/// hidden window shows again) or a link to the running copy, and ends.
+		/// </summary>
 		[Fact]
 		public void ASecondStartHandsItsArgumentToTheRunningCopy()
 		{
-			StartupForm form = Ui.SignOn(Ui.NewUser("two"));
-			MainWindow main = Ui.Field<MainWindow>(form, "mMainWindow");
-			Ui.Do(main.Hide);
-			RemoteServer.SendStringToRemoteServer("OPEN");
-			Ui.WaitFor("the window shown again", () => main.Visible);
+			string user = Ui.NewUser("two"), title = "^VelveTia: " + user + "$";
+			Jabber.Register(user);
+			using (SecondMachine machine = new SecondMachine(user))
+			{
+				machine.Start("./velvetia");
+				Ui.WaitFor("the running copy's window", () => SecondMachine.Windows(title).Length == 1, 120000);
+				// Closing the window only hides it.
+				SecondMachine.CloseWindow(SecondMachine.Windows(title)[0]);
+				Ui.WaitFor("the window hidden", () => SecondMachine.Windows(title).Length == 0);
+				Assert.Equal(0, machine.Run("./velvetia"));
+				Ui.WaitFor("the window shown again", () => SecondMachine.Windows(title).Length == 1);
+				string link = "velvetia://ann/Trip/T1";
+				Assert.Equal(0, machine.Run("./velvetia " + link));
+				Assert.Contains("ParseVelveTiaUrl [" + link + "]", File.ReadAllText(Path.Combine(machine.Home, "VelveTia", "debug.log")));
+			}
 		}
 
 		[Fact]

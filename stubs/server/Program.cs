@@ -1,5 +1,5 @@
-// Stand-in for VelveTia's service: starts the jabber server (port 5222), the web services
-// (port 80) and the relay gateway (port 9999).
+// Stand-in for VelveTia's service: starts the jabber server (port 5222, and 443 for clients
+// behind an HTTP proxy), the web services (port 80) and the relay gateway (port 9999).
 //   mono VelveTiaService.exe [--data DIR] [--latest-version a.b.c]
 // DIR (default ~/.velvetia-service) keeps accounts, vCards, rosters, albums and tickets, and the
 // outbox folder where each mail is written.
@@ -23,7 +23,9 @@ namespace velvetia.service
 					latest = args[i + 1];
 			}
 			string welcome = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "welcome");
-			new JabberService(new Store(data), Path.Combine(data, "outbox")).Start(5222);
+			JabberService jabber = new JabberService(new Store(data), Path.Combine(data, "outbox"));
+			jabber.Start(5222);
+			jabber.Start(443);
 			new WebService(welcome, latest).Start(80, 9999);
 			Console.WriteLine("VelveTia service: data in " + data + ", latest version " + latest);
 			Thread.Sleep(Timeout.Infinite);

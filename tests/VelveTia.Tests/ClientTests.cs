@@ -22,33 +22,37 @@ namespace velvetia.tests
 			return (IPRosterElement)doc.DocumentElement;
 		}
 
+		/// <summary>A user on the roster, and one new since it was read, are taken in from presence.</summary>
 		[Fact]
-		public void PresenceSignsRosterUsersOnGoesIdleAndSignsThemOff()
+		public void PresenceSignsUsersOnGoesIdleAndSignsThemOff()
 		{
 			string me = Ui.NewUser("me"), bob = Ui.NewUser("bob"), stranger = Ui.NewUser("xx");
 			JabberClient mine = Jabber.SignOn(me);
 			UsersManager users = new UsersManager(mine);
 			users.AddIPRosterElement(RosterItem(bob, "Bob"));
 			ArrayList events = ArrayList.Synchronized(new ArrayList());
-			users.UserLoggedIn += (s, ps) => events.Add("in " + ps.Username + " " + ps.ExternalIPAddress + " " + ps.OpenStatus);
-			users.UserChangedStatus += (s, ps) => events.Add((ps.IsIdle ? "idle " : "back ") + ps.Username);
-			users.UserLoggedOut += (s, name) => events.Add("out " + name);
+			// Users that other tests left signed on are heard from too.
+			Func<string, bool> ours = name => name == bob || name == stranger;
+			users.UserLoggedIn += (s, ps) => { if (ours(ps.Username)) events.Add("in " + ps.Username + " " + ps.ExternalIPAddress + " " + ps.OpenStatus); };
+			users.UserChangedStatus += (s, ps) => { if (ours(ps.Username)) events.Add((ps.IsIdle ? "idle " : "back ") + ps.Username); };
+			users.UserLoggedOut += (s, name) => { if (ours(name)) events.Add("out " + name); };
 			mine.Presence(PresenceType.available, "a/b/52225/s/20260101T00:00:00/open", null, 0);
 
 			JabberClient other = Jabber.SignOn(stranger);
 			other.Presence(PresenceType.available, "a/b/52225/s/20260101T00:00:00/open", null, 0);
+			for (int i = 0; i < 100 && events.Count < 1; i++)
+				Thread.Sleep(100);
 			JabberClient his = Jabber.SignOn(bob);
 			his.Presence(PresenceType.available, "10.1.1.2/ext/52225/s/20260101T00:00:01/firewalled", null, 0);
 			his.Presence(PresenceType.available, "10.1.1.2/ext/52225/s/20260101T00:00:01/firewalled", "xa", 0);
 			his.Presence(PresenceType.available, "10.1.1.2/ext/52225/s/20260101T00:00:01/firewalled", "chat", 0);
-			for (int i = 0; i < 100 && events.Count < 3; i++)
-				Thread.Sleep(100);
-			his.Close();
 			for (int i = 0; i < 100 && events.Count < 4; i++)
 				Thread.Sleep(100);
-			Assert.Equal(new object[] { "in " + bob + " ext firewalled", "idle " + bob, "back " + bob, "out " + bob }, events.ToArray());
+			his.Close();
+			for (int i = 0; i < 100 && events.Count < 5; i++)
+				Thread.Sleep(100);
+			Assert.Equal(new object[] { "in " + stranger + " b open", "in " + bob + " ext firewalled", "idle " + bob, "back " + bob, "out " + bob }, events.ToArray());
 			Assert.Equal("Bob", users[bob].FirstName);
-			Assert.Null(users[stranger]);
 			mine.Close();
 			other.Close();
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -67,11 +68,14 @@ namespace velvetia.tests
 			string link = mail.Split(new string[] { "Link: " }, StringSplitOptions.None)[1].Split('\n')[0];
 			Assert.StartsWith("velvetia://" + owner + "/Party/", link);
 
-			// The friend's VelveTia takes the link (a start with it hands it over to a running copy),
-			// which joins the album.
-			Ui.SignOn(Ui.NewUser("friend"));
-			Ui.Do(() => MainWindow.Instance.ParseVelveTiaUrl(link));
-			Ui.WaitFor("the friend's membership", () => MainWindow.AlbumManager[owner + "/Party"] != null && MainWindow.AlbumManager[owner + "/Party"].isMember(IO.MyUsername));
+			// A click on the link starts the friend's VelveTia with it, which joins the album.
+			string friend = Ui.NewUser("friend");
+			Jabber.Register(friend);
+			using (SecondMachine machine = new SecondMachine(friend))
+			{
+				machine.Start("./velvetia " + link);
+				Ui.WaitFor("the friend's membership", () => album.isMember(friend), 120000);
+			}
 		}
 
 		[Fact]
@@ -253,7 +257,6 @@ namespace velvetia.tests
 			System.Net.ServicePointManager.DnsRefreshTimeout = 0;
 			try
 			{
-				Jabber.Register(member);
 				if (neitherOpen)
 				{
 					Ui.Do(Ui.EndSession);
@@ -264,6 +267,8 @@ namespace velvetia.tests
 				}
 				Ui.SignOn(Ui.NewUser("near"));
 				string owner = IO.MyUsername;
+				// The member is new since the owner signed on.
+				Jabber.Register(member);
 				AlbumElement album = AlbumTests.CreateAlbum("Sync");
 				Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { AlbumTests.Picture("a.jpg", 40, 30, System.Drawing.Color.Red) }, album));
 				Ui.Do(() => MainWindow.AlbumManager.InviteUsers(album, new ArrayList(new string[] { member })));
@@ -281,6 +286,8 @@ namespace velvetia.tests
 				File.WriteAllText(files, "<files xmlns=\"velvetia:files\"><file owner=\"" + member + "\" name=\"c.jpg\" size=\"" + size +
 					"\" lastmod=\"" + DateTime.UtcNow.ToString("u") + "\" actualsize=\"" + size + "\" /></files>");
 				machine.Start("./velvetia");
+				ListView online = Ui.Field<ListView>(MainWindow.Instance, "onlineUsersListView");
+				Ui.WaitFor("the member online", () => online.Items.Cast<ListViewItem>().Any(i => i.Text == member), 90000);
 				string copy = Path.Combine(farAlbum, owner);
 				Func<string, bool> there = name => File.Exists(Path.Combine(copy, name));
 				Ui.WaitFor("the picture at the member's", () => there("a.jpg"), 90000);
@@ -307,8 +314,8 @@ namespace velvetia.tests
 				select("b.jpg");
 				Ui.Do(() => Ui.Call(view, "DeleteSelectedIcons", icons, EventArgs.Empty));
 				IO.SetReg("DeleteWithoutPrompting", false);
-				// The member's list keeps the deleted picture as a tombstone, which hides it.
-				Ui.WaitFor("the deletion at the member's", () => System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(files), "<file [^>]*name=\"b.jpg\"[^>]*deleted=\"true\"|<file [^>]*deleted=\"true\"[^>]*name=\"b.jpg\""), 30000);
+				// The member's list keeps the deleted picture as a tombstone; his copy and its thumbnail go.
+				Ui.WaitFor("the deletion at the member's", () => System.Text.RegularExpressions.Regex.IsMatch(File.ReadAllText(files), "<file [^>]*name=\"b.jpg\"[^>]*deleted=\"true\"|<file [^>]*deleted=\"true\"[^>]*name=\"b.jpg\"") && !there("b.jpg") && !there("b.thumb.jpg"), 30000);
 				Assert.Equal(neitherOpen, File.ReadAllText(Path.Combine(machine.Home, "VelveTia", "debug.log")).Contains(IO.GatewayAddress + ":9999/"));
 			}
 			finally

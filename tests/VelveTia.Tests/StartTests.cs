@@ -215,15 +215,21 @@ namespace velvetia.tests
 			Assert.True(Ui.Run(() => main.IsDisposed && form.IsDisposed));
 		}
 
+		/// <summary>Registers the user, whose VelveTia then signs on by itself through that proxy.</summary>
+		static void UseProxy(string user, string type, string host, string port)
+		{
+			Jabber.Register(user);
+			IO.SetReg("password", "secret1");
+			IO.SetReg("ProxyType", type);
+			IO.SetReg("ProxyHost", host);
+			IO.SetReg("ProxyPort", port);
+		}
+
 		[Fact]
 		public void AConnectionErrorOffersTheProxySettings()
 		{
 			string user = Ui.NewUser("proxy");
-			Jabber.Register(user);
-			IO.SetReg("password", "secret1");
-			IO.SetReg("ProxyType", "Socks5");
-			IO.SetReg("ProxyHost", "localhost");
-			IO.SetReg("ProxyPort", "1");
+			UseProxy(user, "Socks5", "localhost", "1");
 			try
 			{
 				// The failed connection asks whether to configure the proxy; the form's None then
@@ -244,6 +250,29 @@ namespace velvetia.tests
 			finally
 			{
 				IO.SetReg("ProxyType", "None");
+			}
+		}
+
+		/// <summary>Through an HTTP proxy (Debian's tinyproxy), VelveTia signs on at port 443.</summary>
+		[Fact]
+		public void SignOnThroughAnHttpProxyReachesTheServiceAtPort443()
+		{
+			string user = Ui.NewUser("http"), dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), user)).FullName;
+			string log = Path.Combine(dir, "tinyproxy.log"), conf = Path.Combine(dir, "tinyproxy.conf");
+			File.WriteAllText(conf, "Port 8899\nListen 127.0.0.1\nAllow 127.0.0.1\nConnectPort 443\nLogLevel Connect\nLogFile \"" + log + "\"\n");
+			System.Diagnostics.Process proxy = System.Diagnostics.Process.Start("tinyproxy", "-d -c " + conf);
+			UseProxy(user, "HTTP", "127.0.0.1", "8899");
+			try
+			{
+				Ui.WaitOnline(Ui.NewStartupForm(user, true), user, 50000);
+				string said = File.ReadAllText(log);
+				Assert.Contains("CONNECT " + Jabber.Server + ":443 ", said);
+				Assert.Contains("Established connection to host \"" + Jabber.Server + "\"", said);
+			}
+			finally
+			{
+				IO.SetReg("ProxyType", "None");
+				proxy.Kill();
 			}
 		}
 	}

@@ -359,10 +359,9 @@ namespace velvetia.client {
                 }
 
                 Log.Message("VelveTia is Offline", "You can only view existing Albums", LogType.all);
+                if (mCommandLineArg != null)
+                    ParseVelveTiaUrl(mCommandLineArg);
             }
-            
-            if (mCommandLineArg != null)
-                ParseVelveTiaUrl(mCommandLineArg);
 		}
 		
 		/// <summary>
@@ -460,6 +459,11 @@ namespace velvetia.client {
              albumList.Items[0].Selected = true;
              albumList.Items[0].EnsureVisible();
              }
+            // The start's link is handed over once, when the album list it is checked against is in.
+            if (mCommandLineArg != null) {
+                ParseVelveTiaUrl(mCommandLineArg);
+                mCommandLineArg = null;
+            }
 
             jabber.protocol.iq.TimeIQ tiq = 
                     new jabber.protocol.iq.TimeIQ(mJabberClient.Document);

@@ -380,6 +380,7 @@ namespace velvetia.client {
 	  foreach(FileElement needFile in heneeds) {
 		if (needFile.Deleted) {
 		  FileElement f = mfe.ImportFile(needFile);
+		  f.DeleteFilesystemStuff();
 		  changed = true;
 		  Debug.WriteLine("I need to delete "+needFile.Owner+"/"+needFile.Filename);
 		  
@@ -501,6 +502,7 @@ namespace velvetia.client {
 											 guid,album);
 			}
 		  } else {
+			impfe.DeleteFilesystemStuff();
 			if (RemoteFileDeleted != null)
 			  RemoteFileDeleted(album,impfe);
 		  }

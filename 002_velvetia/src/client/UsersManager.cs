@@ -8,8 +8,8 @@ namespace velvetia.client
 	using velvetia.protocol;
 
 	/// <summary>
-	/// One PresenceStatus per user of the VelveTia roster, kept up to date from the users'
-	/// presence: tells when one signs on, signs off, or goes idle and comes back.
+	/// One PresenceStatus per user of the VelveTia roster or heard from since, kept up to date
+	/// from the users' presence: tells when one signs on, signs off, or goes idle and comes back.
 	/// </summary>
 	[RCS("$Header$")]
 	public class UsersManager
@@ -27,7 +27,7 @@ namespace velvetia.client
 			jc.OnPresence += new PresenceHandler(this.GotPresence);
 		}
 
-		/// <summary>The user's status, or null for a user not on the roster.</summary>
+		/// <summary>The user's status, or null for a user neither on the roster nor heard from.</summary>
 		public PresenceStatus this[string username]
 		{
 			get { return (PresenceStatus)mUsers[username]; }
@@ -45,12 +45,16 @@ namespace velvetia.client
 
 		private void GotPresence(object sender, Presence pres)
 		{
-			PresenceStatus ps = (pres.From == null || pres.From.User == null) ? null : this[pres.From.User];
-			if (ps == null)
+			if (pres.From == null || pres.From.User == null)
 				return;
-			bool wasOnline = ps.IsOnline;
-			bool wasIdle = ps.IsIdle;
-			ps.Update(pres);
+			PresenceStatus ps = this[pres.From.User];
+			bool wasOnline = ps != null && ps.IsOnline;
+			bool wasIdle = ps != null && ps.IsIdle;
+			// A user new since the roster was read is taken in from the presence.
+			if (ps == null)
+				mUsers[pres.From.User] = ps = new PresenceStatus(pres);
+			else
+				ps.Update(pres);
 			if (ps.IsOnline && !wasOnline) {
 				if (UserLoggedIn != null)
 					UserLoggedIn(this, ps);

@@ -66,6 +66,7 @@ namespace velvetia.screensaver
 	        // Stretches the whole picture into the square, so the aspect ratio is lost here;
 	        // DrawQuad restores it from the original Width and Height.
 	        g.DrawImage(src,new Rectangle(0,0,dst.Width,dst.Height));
+			g.Dispose();
 			return dst;
 		}
 
@@ -160,7 +161,9 @@ namespace velvetia.screensaver
 			mW2 = Size.Width/2;
 			mH2 = Size.Height/2;
 			mBeginFadeTicksTarget = 0;
-			mEndFadeTicksTarget = 0;
+			// The first picture is due now. Ticks are compared by their difference, which stays
+			// right when the tick count is negative or wraps.
+			mEndFadeTicksTarget = Environment.TickCount;
 		}
 
 		string FilePath(int index) { return (string) mFilePaths[index]; }
@@ -250,7 +253,7 @@ namespace velvetia.screensaver
 			GL.glClear(GL.GL_COLOR_BUFFER_BIT + GL.GL_DEPTH_BUFFER_BIT);
 
 			int ticks = Environment.TickCount;
-			if (ticks > mEndFadeTicksTarget)
+			if (ticks - mEndFadeTicksTarget > 0)
 			{
 				mPictureIndex++;
 				if (mPictureIndex >= mFilePaths.Count)
@@ -262,7 +265,9 @@ namespace velvetia.screensaver
 				mEndFadeTicksTarget = mBeginFadeTicksTarget + Texture.FadeTicks;
 				// Loading is asynchronous, so this texture may still hold the previous picture
 				// when drawing of it begins.
-				mTextures[mFrontTexIndex].LoadTexture(FilePath(mPictureIndex));
+				// With no pictures there is nothing to load, and the screen stays black.
+				if (mFilePaths.Count > 0)
+					mTextures[mFrontTexIndex].LoadTexture(FilePath(mPictureIndex));
 				mTextures[mFrontTexIndex].ZoomStartTicks = mBeginFadeTicksTarget;
 
 				// The picture just requested becomes the back texture, and the one drawn at full
@@ -270,7 +275,7 @@ namespace velvetia.screensaver
 				mFrontTexIndex = 1 - mFrontTexIndex;
 				DrawQuad(mTextures[mFrontTexIndex],1,z,ticks);
 			}
-			else if (ticks > mBeginFadeTicksTarget)
+			else if (ticks - mBeginFadeTicksTarget > 0)
 			{
 				int elapsed = ticks-mBeginFadeTicksTarget;
 				float t = elapsed/(float) Texture.FadeTicks;

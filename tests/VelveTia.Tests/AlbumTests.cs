@@ -82,7 +82,7 @@ namespace velvetia.tests
 		{
 			AlbumElement album = NewAlbum("Zebra");
 			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(new string[] { Picture("a.jpg", 40, 30, Color.Red), Picture("b.jpg", 30, 40, Color.Blue) }, album));
-			Ui.Do(() => MainWindow.AlbumManager.SetComment(album, "Stripes"));
+			Ui.Do(() => { MainWindow.UsersManager[IO.MyUsername].FirstName = "Ann & <Co>"; MainWindow.AlbumManager.SetComment(album, "Stripes"); });
 			MainWindow main = MainWindow.Instance;
 			ListView albums = Ui.Field<ListView>(main, "albumList");
 			Func<string> order = () => Ui.Run(() =>
@@ -98,6 +98,8 @@ namespace velvetia.tests
 			Assert.Equal("Zebra Welcome ", order());
 
 			Ui.Do(() => main.SelectAlbum(album));
+			// A comment shows its author's name, whatever characters it holds.
+			Assert.Contains("Ann & <Co> ", Ui.Run(() => Ui.Field<RichTextBox>(main, "commentsRichTextBox").Text));
 			Assert.Contains("Stripes", Ui.Run(() => Ui.Field<RichTextBox>(main, "commentsRichTextBox").Text));
 			Assert.Contains("Zebra", Ui.Run(() => Ui.Field<RichTextBox>(main, "detailsRichTextBox").Text));
 
@@ -159,6 +161,11 @@ namespace velvetia.tests
 			Ui.Do(() => MainWindow.AlbumManager.AddFilesToAlbum(many, album));
 			Assert.Equal(AlbumManager.MAX_IMAGES, album.FileCount);
 			Assert.Contains("<file", File.ReadAllText(album.FilesPath));
+			// Left from the first icon wraps to the last, and the view scrolls down to its row.
+			IconView icons = Ui.Field<IconView>(Ui.Field(MainWindow.Instance, "albumView"), "iconView");
+			Ui.Do(() => { MainWindow.Instance.SelectAlbum(album); icons.IconSize = 100; icons.Refresh(); icons.SelectedIndex = 0; icons.ProcessKey(Keys.Left); });
+			Assert.Equal(AlbumManager.MAX_IMAGES - 1, Ui.Run(() => icons.SelectedIndex));
+			Assert.True(Ui.Run(() => -icons.AutoScrollPosition.Y > 0));
 		}
 
 		[Fact]
@@ -259,8 +266,16 @@ namespace velvetia.tests
 			});
 			Assert.True(resized.Width < selection.Width);
 			Assert.Equal(resized, SizeOf(copy));
-			Ui.Do(() => Ui.Call(window, "nextPictureMenuItem_Click", null, null));
+			// A selection on one picture is not cropped out of the next.
+			Ui.Do(() => { view.SelectionRect = new Rectangle(2, 2, 10, 10); Ui.Call(window, "nextPictureMenuItem_Click", null, null); window.cropMenuItem_Click(null, null); });
 			Assert.NotEqual(file.FullPath, Ui.Run(() => view.ImagePath));
+			Assert.Equal(SizeOf(Ui.Run(() => view.ImagePath)), Ui.Run(() => view.Image.Size));
+			// Stepping on passes a picture open in another window, here the only other one.
+			string current = Ui.Run(() => view.ImagePath);
+			PictureWindow other = OpenPicture(album, Ui.Run(() => album.GetFileAtIndex(0).FullPath == current ? 1 : 0));
+			Ui.Do(() => Ui.Call(window, "nextPictureMenuItem_Click", null, null));
+			Assert.Equal(current, Ui.Run(() => view.ImagePath));
+			Ui.Do(() => { other.Close(); window.Close(); });
 		}
 
 		[Fact]
@@ -312,8 +327,8 @@ namespace velvetia.tests
 			Color contrast = filtered("moreContrastMenuItem_Click");
 			Assert.True(contrast.R > c.R && contrast.G < c.G);
 			Assert.True(filtered("redeyeMenuItem_Click").R < c.R);
-			// A picture of one colour has no edges: it goes dark.
-			Color edges = filtered("edgesMenuItem_Click");
+			// A picture of one colour has no edges: it goes dark. Edges runs from its Filter menu item.
+			Color edges = Ui.Run(() => { window.revertMenuItem_Click(null, null); Ui.Field<MenuItem>(window, "mainEdgesMenuItem").PerformClick(); return view.Image.GetPixel(20, 15); });
 			Assert.True(edges.R + edges.G + edges.B < 60);
 			Color equalized = filtered("equalizeMenuItem_Click");
 			Assert.True(equalized.R == c.R && equalized.G > c.G);
@@ -426,6 +441,13 @@ namespace velvetia.tests
 			Ui.Answer("DialogForm", d => { setUp = true; d.DialogResult = DialogResult.Cancel; });
 			Ui.Do(() => view.printPageSetupMenuItem_Click(null, null));
 			Assert.True(setUp);
+			// The album printed with nothing chosen is its complete pictures.
+			Ui.Do(() => album.GetFileAtIndex(0).FileSize += 1);
+			Form whole = Ui.Run(() => { Form f = new PrintForm(album, null); f.Show(); return f; });
+			PrintLayoutControl layout = Ui.Field<PrintLayoutControl>(whole, "printLayoutControl1");
+			Ui.Do(() => { using (Bitmap b = new Bitmap(100, 100)) Ui.Call(layout, "OnPaint", new PaintEventArgs(Graphics.FromImage(b), new Rectangle(0, 0, 100, 100))); });
+			Assert.Equal(new int[] { 1 }, Ui.Run(() => layout.Selections));
+			Ui.Do(() => { whole.Close(); album.GetFileAtIndex(0).FileSize -= 1; });
 
 			// A single picture, from its window, may span pages.
 			PictureWindow window = OpenPicture(album, 0);

@@ -39,6 +39,18 @@ namespace velvetia.tests
 				foreach (ProgressArgs a in served)
 					Assert.False(a.isAborted);
 
+				// An empty file is put too.
+				File.WriteAllText(Path.Combine(mine, "empty.txt"), "");
+				Ui.Do(() =>
+				{
+					HttpClient c = new HttpClient(null);
+					c.HttpClientComplete += (o, a) => fetched.Add(a);
+					c.AsyncPutFileToUrl("bob", Path.Combine(mine, "empty.txt"), "http://localhost:52301/ann/Trip/bob/empty.txt", 0, null, null);
+				});
+				Ui.WaitFor("the empty file", () => fetched.Count == 3 && served.Count == 3);
+				Assert.False(((ProgressArgs)fetched[2]).isAborted);
+				Assert.Equal("", File.ReadAllText(Path.Combine(root, "ann/Trip/bob/empty.txt")));
+
 				// Through the gateway: the request waits there until the server, asked by the etag,
 				// connects out to it.
 				string etag = Guid.NewGuid().ToString();
@@ -49,7 +61,7 @@ namespace velvetia.tests
 					c.AsyncGetUrlToFile("bob", "http://" + IO.GatewayAddress + ":9999/ann/Trip/ann/a.txt", Path.Combine(mine, "relayed.txt"), 0, etag, null);
 					server.AcceptSocket(IO.GatewayAddress, 9999, etag);
 				});
-				Ui.WaitFor("the relayed transfer", () => fetched.Count == 3 && served.Count == 3);
+				Ui.WaitFor("the relayed transfer", () => fetched.Count == 4 && served.Count == 4);
 				Assert.Equal("from ann's album", File.ReadAllText(Path.Combine(mine, "relayed.txt")));
 			}
 			finally

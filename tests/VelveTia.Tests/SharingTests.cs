@@ -120,8 +120,14 @@ namespace velvetia.tests
 			Jabber.Ask(his, AlbumIQ.InviteIQ(his, me, "Three", false));
 			Ui.WaitFor("the album accepted", () => MainWindow.AlbumManager[pal + "/Three"] != null && MainWindow.AlbumManager[pal + "/Three"].isMember(me));
 			string copy = Ui.Run(() => MainWindow.AlbumManager[pal + "/Three"].Dir);
+			// A member's context menu on the album: new album, leave and add pictures, but no inviting.
+			ListView albumList = Ui.Field<ListView>(main, "albumList");
+			Ui.Do(() => { main.SelectAlbum(MainWindow.AlbumManager[pal + "/Three"]); Ui.Call(albumList.ContextMenu, "OnPopup", EventArgs.Empty); });
+			Assert.Equal("True False False True True", Ui.Run(() => string.Join(" ", albumList.ContextMenu.MenuItems.Cast<MenuItem>().Skip(1).Take(5).Select(i => i.Enabled))));
+			// The owner's deletion takes the row away with no row selected too.
+			Ui.Do(() => { foreach (ListViewItem row in albumList.Items) row.Selected = false; });
 			Jabber.Ask(his, AlbumIQ.LeaveIQ(his, pal, "Three"));
-			Ui.WaitFor("the member's copy gone", () => MainWindow.AlbumManager[pal + "/Three"] == null && !Directory.Exists(copy));
+			Ui.WaitFor("the member's copy gone", () => MainWindow.AlbumManager[pal + "/Three"] == null && !Directory.Exists(copy) && !albumList.Items.Cast<ListViewItem>().Any(row => ((AlbumElement)row.Tag).Key == pal + "/Three"));
 			his.Close();
 		}
 
@@ -139,6 +145,13 @@ namespace velvetia.tests
 			JabberClient his = Jabber.SignOn(pal);
 			his.Presence(PresenceType.available, "10.1.1.2/ext/52225/s/20260101T00:00:01/open", "chat", 0);
 			Ui.WaitFor("pal online", () => palIn(online) != null && palIn(offline) == null);
+			// The users' context menu: with nobody chosen its items are off; choosing pal turns
+			// chat and always-accept on again.
+			ContextMenu menu = Ui.Run(() => online.ContextMenu);
+			Ui.Do(() => { foreach (ListViewItem i in online.Items) i.Selected = false; Ui.Call(main, "usersListView_Click", online, EventArgs.Empty); Ui.Call(menu, "OnPopup", EventArgs.Empty); });
+			Assert.False(Ui.Run(() => menu.MenuItems[0].Enabled || menu.MenuItems[3].Enabled));
+			Ui.Do(() => { palIn(online).Selected = true; Ui.Call(menu, "OnPopup", EventArgs.Empty); });
+			Assert.True(Ui.Run(() => menu.MenuItems[0].Enabled && menu.MenuItems[1].Enabled));
 			// The chat opens from the menu and from a double-click on the user.
 			foreach (string open in new string[] { "chatUserMenuItem_Click", "onlineUsersListView_DoubleClick" })
 			{

@@ -54,12 +54,18 @@ namespace velvetia.tests
 			Ui.Click(form, "loginButton");
 			Ui.WaitFor("the taken name", () => errors.GetError(Ui.Field<TextBox>(form, "username")) == "Username already registered");
 
+			// Save Password shows a stored password; signing on without it forgets that one.
+			IO.SetReg("password", "secret1");
 			form = Ui.NewStartupForm(user, false);
 			errors = Ui.Field<ErrorProvider>(form, "errorProvider");
 			Ui.WaitFor("the sign-on button", () => Ui.Field<Button>(form, "loginButton").Enabled);
-			Ui.Do(() => Ui.Field<TextBox>(form, "password").Text = "wrong!");
+			Assert.True(Ui.Run(() => Ui.Field<CheckBox>(form, "savePasswordCheckBox").Checked));
+			Ui.Do(() => { Ui.Field<CheckBox>(form, "savePasswordCheckBox").Checked = false; Ui.Field<TextBox>(form, "password").Text = "wrong!"; });
 			Ui.Click(form, "loginButton");
 			Ui.WaitFor("the wrong password", () => errors.GetError(Ui.Field<TextBox>(form, "password")) == "Incorrect Password.");
+			Assert.Equal("", IO.GetReg("password"));
+			form = Ui.NewStartupForm(user, false);
+			Assert.False(Ui.Run(() => Ui.Field<CheckBox>(form, "savePasswordCheckBox").Checked));
 		}
 
 		[Fact]
@@ -153,9 +159,12 @@ namespace velvetia.tests
 				Assert.Equal(on, Ui.Run(() => MainWindow.Instance.UseAlertSound));
 			}
 			IO.SetReg("DeleteWithoutPrompting", true);
+			IO.SetReg("DontPopupNewPictures", true);
 			Ui.Do(() => Ui.Call(prefs, "Preferences_Activated", prefs, EventArgs.Empty));
 			Assert.True(Ui.Run(() => Ui.Field<CheckBox>(prefs, "DeletePromptCheckBox").Checked));
+			Assert.True(Ui.Run(() => Ui.Field<CheckBox>(prefs, "DontPopupPicturesCheckbox").Checked));
 			IO.SetReg("DeleteWithoutPrompting", false);
+			IO.SetReg("DontPopupNewPictures", false);
 		}
 
 		[Fact]

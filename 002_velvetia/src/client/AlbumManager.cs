@@ -538,6 +538,9 @@ namespace velvetia.client
 				if (!fileName.EndsWith(".jpg"))
 					fileName = Path.GetFileNameWithoutExtension(fileName) + ".jpg";
 				Bitmap newImage = LoadResampledBitmap(filePath);
+				// A picture that can't be read is skipped.
+				if (newImage == null)
+					return null;
 				Application.DoEvents();
 				targetFilePath = IO.UniquePath(Path.Combine(ownerDir, fileName));
 				ImageCodecInfo imageInfo = IO.GetEncoderInfo("image/jpeg");
@@ -545,6 +548,7 @@ namespace velvetia.client
 				long level = 80L;
 				eps.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, level);
 				newImage.Save(targetFilePath, imageInfo, eps);
+				newImage.Dispose();
 			}
 			else
 			{
@@ -673,6 +677,8 @@ namespace velvetia.client
 			}
 
 			IO.SaveBitmap(previewImg, pImg, 60L);
+			canvas.Dispose();
+			previewImg.Dispose();
 			return pImg;
 		}
 	

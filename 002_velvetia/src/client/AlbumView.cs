@@ -291,11 +291,8 @@ namespace velvetia.client
 				}
 				catch
 				{
-					return;
-				}
-				finally
-				{
 					mstream.Close();
+					return;
 				}
 				
 				//Hack: images from IE have the wrong pixelformat and therefore need to be redrawn
@@ -335,6 +332,8 @@ namespace velvetia.client
 						g.SmoothingMode = SmoothingMode.HighQuality;
 						g.DrawImage(img, 0, 0, img.Width, img.Height);
 						img.Dispose();
+						// The bitmap read from the stream needs it open until it is drawn.
+						mstream.Close();
 					}
 					img = correctBitmap;
 
@@ -537,12 +536,11 @@ namespace velvetia.client
 				(int)((float)drawRectangle.Width/
 				(float)this.printIconSize);
 
-			// Any leftover width is spread over the gaps between columns. With only one column
-			// this divides by zero.
+			// Any leftover width is spread over the gaps between columns; one column has no gap.
 			int horizontalSpace = 
 				(int)((float)(drawRectangle.Width - numberColumns*
 				this.printIconSize)/
-				(float)(numberColumns - 1));
+				(float)Math.Max(numberColumns - 1, 1));
 
 			int numberRows =
 				(int)((float)drawRectangle.Height/
@@ -551,7 +549,7 @@ namespace velvetia.client
 			int verticalSpace =
 				(int)((float)(drawRectangle.Height
 				- numberRows*this.printIconSize)/
-				(float)(numberRows - 1));
+				(float)Math.Max(numberRows - 1, 1));
 
 			// printIndex restarts only when the previous page ended the document. While pages
 			// remain, it carries on from where the last page stopped.
@@ -568,7 +566,9 @@ namespace velvetia.client
 					(128 + horizontalSpace);
 					x += 128 + horizontalSpace)
 				{
-					// The count is checked only after drawing, so an empty album reads index 0.
+					// An empty album has nothing to draw.
+					if(this.printIndex >= this.mAlbum.IconCount())
+						break;
 					Bitmap bitmap = this.mAlbum.IconImage(this.printIndex++);
 					Rectangle fillRect = new Rectangle(x, y, this.printIconSize,
 						this.printIconSize);

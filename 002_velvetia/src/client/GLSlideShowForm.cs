@@ -52,7 +52,9 @@ namespace velvetia.client
 			mH2 = Size.Height / 2;
 
 			mBeginFadeTicksTarget = 0;
-			mEndFadeTicksTarget = 0;
+			// The first picture is due now. Ticks are compared by their difference, which stays
+			// right when the tick count is negative or wraps.
+			mEndFadeTicksTarget = System.Environment.TickCount;
 		}
 		
 		private String FilePath(int index)
@@ -164,7 +166,7 @@ namespace velvetia.client
 			// Each slide runs on a 10000 ms cycle: 7000 ms of holding, then a 3000 ms cross-fade.
 			// The first pass sets the fade start to now, so the opening picture fades in at once.
 			// Every later pass puts it 7000 ms ahead.
-			if (ticks > mEndFadeTicksTarget)
+			if (ticks - mEndFadeTicksTarget > 0)
 			{
 				// next
 				mPictureIndex++;
@@ -191,7 +193,7 @@ namespace velvetia.client
 				// draw front picture only
 				DrawQuad(mTextures[mFrontTexIndex], 1.0f, z, ticks);
 			}
-			else if (ticks > mBeginFadeTicksTarget)
+			else if (ticks - mBeginFadeTicksTarget > 0)
 			{
 				int dt = ticks - mBeginFadeTicksTarget;
 				float t = (float)dt / 3000.0f;

@@ -84,6 +84,7 @@ namespace velvetia.client {
 				pe.Graphics.DrawLine(pen, x, y + 1, x, y + len + 1);
 				x++; 
 			}
+			pen.Dispose();
 		}
 
 		protected override void OnResize(EventArgs e)

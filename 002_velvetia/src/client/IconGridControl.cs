@@ -67,6 +67,7 @@ namespace velvetia.client
 				g.DrawImage(
 					o, 
 					Geometry.FitSizeCenteredIn(o.Size, new Rectangle(0, 0, size.Width, size.Height)));
+				g.Dispose();
 				Application.DoEvents();
 
 				o.Dispose();
@@ -82,7 +83,11 @@ namespace velvetia.client
 				{
 					// Only new paths count against the limit of 36. A duplicate is still allowed
 					// once the grid is full.
-					if (mFiles.Count >= 36) return;
+					if (mFiles.Count >= 36)
+					{
+						thumbnail.Dispose();
+						return;
+					}
 				}
 				
 				mOrderedFiles.Add(path);

@@ -326,9 +326,8 @@ namespace velvetia.client
 				{
 					g.FillRectangle(b, mSelectionRect);
 					Rectangle temp = mSelectionRect;
-					// The transform has already applied the scroll offset, so this adds the
-					// vertical offset a second time and the border is drawn shifted from the fill.
-					temp.Y += AutoScrollPosition.Y;
+					// The transform has already applied the scroll offset, so the border goes
+					// where the fill is.
 					ControlPaint.DrawBorder3D(g,
 						temp,
 						Border3DStyle.Bump);
@@ -414,6 +413,7 @@ namespace velvetia.client
 				string wpdir = System.IO.Path.GetTempPath();
 				string wpfile = System.IO.Path.Combine(wpdir, "desktop.bmp");
 				b.Save(wpfile, System.Drawing.Imaging.ImageFormat.Bmp);
+				b.Dispose();
 				util.IO.SetDeskWallpaper(wpfile);
 			}
 		}
@@ -425,13 +425,15 @@ namespace velvetia.client
 			if (i != -1)
 			{
 				string path = Datasource.ImagePath(i);
-				Bitmap bm = new Bitmap(path);
+				// A copy, so the file is free to be saved over.
+				Bitmap bm = util.IO.LoadBitmap(path);
 				if (direction == Direction.left)
 					bm.RotateFlip(RotateFlipType.Rotate270FlipNone);
 				else
 					bm.RotateFlip(RotateFlipType.Rotate90FlipNone);
 
 				MainWindow.AlbumManager.SaveImage(bm, path);
+				bm.Dispose();
 				SelectOne(i, true);
 			}
 		}
@@ -561,10 +563,9 @@ namespace velvetia.client
 			Rectangle itemR = RectForIndex(i);
 			Rectangle viewR = new Rectangle(AutoScrollPosition, Size);
 			Point p = AutoScrollPosition;
-			int x = p.X, y = p.Y;
+			// The position reads negative and is set positive.
+			int x = -p.X, y = -p.Y;
 
-			// Only horizontal scrolling is adjusted here, so an item outside the visible rows is
-			// not scrolled into view.
 			if (itemR.X - HGap < -viewR.X)
 			{
 				x = itemR.X - HGap;
@@ -573,9 +574,19 @@ namespace velvetia.client
 			else if (itemR.X + itemR.Width > -viewR.X + viewR.Width)
 			{
 				// This places the right edge of item i, plus one gap, at the right edge of the
-				// view. The formula uses i as a column, so it matches RectForIndex only while
-				// everything is in one row.
-				x = (i+1) * (IconSize + HGap) - Size.Width + HGap;
+				// view.
+				x = itemR.X + itemR.Width + HGap - Size.Width;
+				AutoScrollPosition = new Point(x, y);
+			}
+			// Rows likewise, the caption below the icon included.
+			if (itemR.Y - TopGap < -viewR.Y)
+			{
+				y = itemR.Y - TopGap;
+				AutoScrollPosition = new Point(x, y);
+			}
+			else if (itemR.Y + itemR.Height + VGap > -viewR.Y + viewR.Height)
+			{
+				y = itemR.Y + itemR.Height + VGap - Size.Height;
 				AutoScrollPosition = new Point(x, y);
 			}
 		}
@@ -637,6 +648,8 @@ namespace velvetia.client
 				{
 					int low = Math.Min(index, mAnchorIndex);
 					int high = Math.Max(index, mAnchorIndex);
+					// With no anchor (a click on empty space), the range is the index alone.
+					if (low < 0) low = index;
 
 					for (int i = low; i <= high; ++i) SelectIndex(i);
 				}

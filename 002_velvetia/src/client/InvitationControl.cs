@@ -199,9 +199,7 @@ namespace velvetia.client {
 		{
 			get 
 			{
-				// The label text is returned lower-cased, so the value read back differs from the
-				// value set.
-				return this.messageLabel.Text.ToLower();
+				return this.messageLabel.Text;
 			}
 			
 			set 

@@ -1348,7 +1348,7 @@ namespace velvetia.client {
                         sb.Append("<body>");
                         // Comments are keyed by username, one per user. Users the manager knows
                         // are shown by first and last name; unknown ones, or all users when
-                        // offline, by username. Comment bodies are XML-encoded before being put
+                        // offline, by username. Names and comment bodies are XML-encoded before being put
                         // into the markup.
                         Hashtable comments = ae.Comments;
                         if (comments.Count>0) {
@@ -1364,7 +1364,7 @@ namespace velvetia.client {
                                     userPrettyPrint = user;
                                 else
                                     userPrettyPrint = status.FirstName+" "+status.LastName;
-                                sb.Append("<p>&nbsp;&nbsp;<b>"+userPrettyPrint+"</b>: "+IO.XmlEncode(ce.Body)+"</p>");
+                                sb.Append("<p>&nbsp;&nbsp;<b>"+IO.XmlEncode(userPrettyPrint)+"</b>: "+IO.XmlEncode(ce.Body)+"</p>");
                             }
                             sb.Append("</span>");
                         }
@@ -1651,11 +1651,12 @@ namespace velvetia.client {
         /// </summary>
         private void userMenu_Popup(object sender, System.EventArgs e) {
             if (lastListViewClicked.SelectedItems.Count==0) {
-         	    userMenu.MenuItems[0].Enabled = 
-                    userMenu.MenuItems[1].Checked =
-                    userMenu.MenuItems[1].Enabled =
-                    userMenu.MenuItems[2].Enabled =
-                    userMenu.MenuItems[3].Enabled = 
+                Menu menu = (Menu)sender;
+                menu.MenuItems[0].Enabled = 
+                    menu.MenuItems[1].Checked =
+                    menu.MenuItems[1].Enabled =
+                    menu.MenuItems[2].Enabled =
+                    menu.MenuItems[3].Enabled = 
                     false;
             } else {
                 ListViewItem lvi = lastListViewClicked.SelectedItems[0];
@@ -1677,11 +1678,13 @@ namespace velvetia.client {
                     ContextMenu userSelectionContext = (ContextMenu)sender;
                     userSelectionContext.MenuItems[0].Enabled = allowChat;
                     userSelectionContext.MenuItems[1].Checked = alwaysAccept;
+                    userSelectionContext.MenuItems[1].Enabled = true;
                     userSelectionContext.MenuItems[2].Enabled = allowDelete;
                     userSelectionContext.MenuItems[3].Enabled = allowSendEmail;
                 } else {
                     userMenu.MenuItems[0].Enabled = allowChat;
                     userMenu.MenuItems[1].Checked = alwaysAccept;
+                    userMenu.MenuItems[1].Enabled = true;
                     userMenu.MenuItems[2].Enabled = allowDelete;
                     userMenu.MenuItems[3].Enabled = allowSendEmail;
                 }
@@ -1690,7 +1693,7 @@ namespace velvetia.client {
 
         /// <summary>
         /// Nothing changes unless exactly one album is selected. Context menu items are by
-        /// position: wizard, new album, invite, tell a friend, leave.
+        /// position: wizard, new album, invite, tell a friend, leave, add picture.
         /// </summary>
         private void albumMenu_Popup(object sender, System.EventArgs e) {
             if (albumList.SelectedItems.Count != 1)
@@ -1704,11 +1707,11 @@ namespace velvetia.client {
             bool viewOnly = ae.ViewOnly;
 
             if (sender.Equals(albumList.ContextMenu)) {
-                albumList.ContextMenu.MenuItems[0].Enabled = loggedIn;
-                albumList.ContextMenu.MenuItems[1].Enabled = isOwner;
+                albumList.ContextMenu.MenuItems[1].Enabled = loggedIn;
                 albumList.ContextMenu.MenuItems[2].Enabled = isOwner;
-                albumList.ContextMenu.MenuItems[3].Enabled = isMember || isInvited || isOwner;
-                albumList.ContextMenu.MenuItems[4].Enabled = albumList.ContextMenu.MenuItems[4].Enabled = (!viewOnly && isMember) || isOwner;
+                albumList.ContextMenu.MenuItems[3].Enabled = isOwner;
+                albumList.ContextMenu.MenuItems[4].Enabled = isMember || isInvited || isOwner;
+                albumList.ContextMenu.MenuItems[5].Enabled = (!viewOnly && isMember) || isOwner;
             } else {
                 newAlbumMenuItem.Enabled = loggedIn;
                 inviteUserMenuItem.Enabled = isOwner;
@@ -2168,19 +2171,19 @@ namespace velvetia.client {
 		/// <summary>
 		/// If the user who left is this user or the album's owner, the row is removed and the
 		/// selection moves to the same position, or to the last row if that position is now past
-		/// the end. This reads the current selection, so one row must be selected.
+		/// the end. With no row selected, none is selected after.
 		/// </summary>
 		private void AlbumsManager_MemberLeftAlbum(object sender, string username, velvetia.protocol.AlbumElement album) {
 			Log.Message(username+" left "+album.Key, "", LogType.all);
 			int newSel;
             if (username.Equals(MyUsername) || username.Equals(album.Owner)) {
-                newSel=albumList.SelectedIndices[0];
+                newSel = (albumList.SelectedIndices.Count > 0) ? albumList.SelectedIndices[0] : -1;
                 foreach(ListViewItem li in albumList.Items)
                     if (li.Tag.Equals(album)) {
                         albumList.Items.Remove(li);
                         break;
                     }
-                if (albumList.Items.Count > 0)
+                if (albumList.Items.Count > 0 && newSel >= 0)
                     if (newSel < albumList.Items.Count) {
                         albumList.Items[newSel].Selected=true;
                         albumList.Items[newSel].EnsureVisible();
@@ -2386,13 +2389,14 @@ namespace velvetia.client {
 
         /// <summary>
         /// The session-end query is answered by closing for real rather than hiding, because
-        /// Closing otherwise cancels and only hides the window. The message is not passed to the
-        /// base handler.
+        /// Closing otherwise cancels and only hides the window, and then by agreeing that the
+        /// session may end. The message is not passed to the base handler.
         /// </summary>
         protected override void WndProc(ref System.Windows.Forms.Message msg) {
             if (msg.Msg == WM_QUERYENDSESSION) {
                 Debug.WriteLine("Exited VelveTia due to Windows session ending");
                 ReallyClose();
+                msg.Result = (IntPtr)1;
             } else {
     	        base.WndProc(ref msg);
             }

@@ -173,10 +173,10 @@ namespace velvetia.client
 
 		/// <summary>
 		/// OK and Cancel both carry a DialogResult and would close the form. This veto keeps it
-		/// open unless one of the click handlers has set mLetMeClose.
+		/// open unless one of the click handlers has set mLetMeClose, or the close box cancels.
 		/// </summary>
 		private void NewAlbum_Closing(object sender, System.ComponentModel.CancelEventArgs e) {
-			if ( !mLetMeClose ) {
+			if ( !mLetMeClose && DialogResult != DialogResult.Cancel ) {
 				e.Cancel = true;
 			}
 		}

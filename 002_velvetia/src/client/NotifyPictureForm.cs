@@ -119,7 +119,7 @@ namespace velvetia.client
 					mStartTicks = Environment.TickCount;
 					break;
 				case States.fadeout: // fade out
-					if (x >= 1) {
+					if (x2 >= 1) {
 						this.Opacity = 0;
 						lock (mQueue) {
 							if (mQueue.Count == 0) {
@@ -134,16 +134,16 @@ namespace velvetia.client
 							}
 						}
 					} else {
-						this.Opacity = 1 - y;
+						this.Opacity = 1 - y2;
 					}
 					break;
 				case States.fadein: // fade new in
-					if (x >= 1) {
+					if (x2 >= 1) {
 						mState = States.hold;
 						mTimer.Interval = 3000;
 						this.Opacity = 1;
 					} else {
-						this.Opacity = y;
+						this.Opacity = y2;
 					}
 					break;
 			}

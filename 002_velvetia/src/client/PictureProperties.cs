@@ -73,8 +73,9 @@ namespace velvetia.client {
 		public PictureProperties(FileElement fe) {
 			// If the file cannot be loaded, size and date are still filled in, the dimensions are
 			// 0 x 0, and the EXIF text stays empty.
+			Bitmap bitmap = null;
 			try { 
-				Bitmap bitmap = new Bitmap(fe.FullPath);
+				bitmap = new Bitmap(fe.FullPath);
 				filename = fe.Filename;
 				EXIFProperties(bitmap);
 				Size = fe.FileSize ;
@@ -86,6 +87,7 @@ namespace velvetia.client {
 				bitmap = null ;
 			} catch(Exception e) {
 				Log.Message("PictureProperties", e.ToString(), LogType.debug);
+				if (bitmap != null) bitmap.Dispose();
 				Size = fe.FileSize ;
 				Width = 0 ;
 				Height = 0 ;
@@ -229,8 +231,8 @@ namespace velvetia.client {
 				case 1: // byte array
 					break;
 				case 2: // ASCII
-					// The value must hold at least two bytes, or the negative length throws.
-					strVal = strVal + encoding.GetString(prop.Value, 0, prop.Value.Length - 2);
+					// The text ends with a single null, which is dropped.
+					strVal = strVal + encoding.GetString(prop.Value).TrimEnd('\0');
 					break;
 				case 3: // short
 					strVal = strVal + "" + BitConverter.ToUInt16(prop.Value, 0);

@@ -85,6 +85,8 @@ namespace velvetia.client {
 			get { return mPath; }
 			set {
 				mPath = value;
+				// A selection made on the previous picture does not apply to the new one.
+				SelectionRect = Rectangle.Empty;
 				// A null path clears the image, which also disposes the current bitmap.
 				if (value != null)
 					Image = IO.LoadBitmap(value);
@@ -261,6 +263,7 @@ namespace velvetia.client {
 				rgn.AddRectangle (ImageRect);
 				rgn.AddRectangle (modelSelRect);
 				e.Graphics.FillPath (RubylithBrush, rgn);
+				rgn.Dispose();
 				e.Graphics.DrawRectangle (Pens.White,
 					Rectangle.Inflate (modelSelRect, 1, 1));
 			}
@@ -295,8 +298,8 @@ namespace velvetia.client {
 					Graphics g = Graphics.FromImage(selBitmap);
 					// Drawing at the negated selection origin puts the selection's top-left corner
 					// at (0,0) in the new bitmap. For example, a selection at (50,30) draws the
-					// image at (-50,-30).
-					g.DrawImage(Image, -SelectionRect.X, -SelectionRect.Y);
+					// image at (-50,-30), pixel for pixel whatever its resolution.
+					g.DrawImage(Image, new Rectangle(-SelectionRect.X, -SelectionRect.Y, Image.Width, Image.Height));
 					return selBitmap;
 				} else
 					return Image;
@@ -630,10 +633,10 @@ namespace velvetia.client {
 		// Use High-Quality Resizing.
 		// WARNING: causes it to reset the bitmap.
 		public void resizeMenuItem_Click(object sender, EventArgs e) {
-			// Assigns the field directly, bypassing the setter. The previous bitmap is not
-			// disposed here, and the repaint is requested by hand. The new size is the displayed
-			// size, so the current zoom is baked in.
-			mImage = new Bitmap(Image, ImageRect.Width, ImageRect.Height);
+			// The setter disposes the previous bitmap. The new size is the displayed size, so the
+			// current zoom is baked in, and a selection in the old size's pixels is dropped.
+			Image = new Bitmap(Image, ImageRect.Width, ImageRect.Height);
+			SelectionRect = Rectangle.Empty;
 			Invalidate();
 		}
 		// Prompts the user to save with a new file name.
@@ -763,6 +766,7 @@ namespace velvetia.client {
 			dlg.AllowPaper = true;
 			dlg.MinMargins = defMargins;
 			dlg.ShowDialog();
+			mPrintDocument.DefaultPageSettings = mPageSettings;
 		}
 		#endregion
 

@@ -176,16 +176,16 @@ namespace velvetia.client {
     
     private void ChangePicture(int offset) {
       // The registry is keyed by image path, so the old key is removed before the path changes and
-      // the new one is added after. Add throws if another window is already registered under the
-      // new path.
+      // the new one is added after.
       mPictureWindows.Remove(ImagePath);
 
       FileElement thisFile = null;
       bool havePicture = false;
+      int steps = mAlbum.FileCount;
       // Steps in the direction of offset, wrapping past either end, until it reaches a file that
-      // is complete and not hidden. If no file in the album qualifies, this loop never ends; an
-      // empty album also faults on the wrap to FileCount - 1 = -1.
-      while (!havePicture) {
+      // is complete, not hidden and not shown in another window. After one round with none, the
+      // window keeps its picture.
+      while (!havePicture && steps-- > 0) {
         AlbumIndex += offset;
         // Wraparound example: with 5 files, index 0 and offset -1 gives -1, which becomes 4; index
         // 4 and offset 1 gives 5, which becomes 0.
@@ -193,14 +193,14 @@ namespace velvetia.client {
         else if (AlbumIndex >= mAlbum.FileCount) AlbumIndex = 0;
 
         thisFile = (FileElement)mAlbum.FilesArray[AlbumIndex];
-        havePicture = thisFile.IsComplete && !thisFile.Hidden;
+        havePicture = thisFile.IsComplete && !thisFile.Hidden && !mPictureWindows.Contains(thisFile.FullPath);
       } 
 
-      if (thisFile != null) {
+      if (havePicture) {
         ImagePath = thisFile.FullPath;
-        mPictureWindows.Add(ImagePath, this);
         this.Text = thisFile.Caption != null ? thisFile.Caption : thisFile.Filename;
       }
+      mPictureWindows.Add(ImagePath, this);
     }
     
     /// <summary>
@@ -606,6 +606,7 @@ namespace velvetia.client {
       // 
       this.mainEdgesMenuItem.Index = 12;
       this.mainEdgesMenuItem.Text = "Edges";
+      this.mainEdgesMenuItem.Click += new System.EventHandler(this.edgesMenuItem_Click);
       // 
       // mainHelpMenu
       // 

@@ -246,6 +246,7 @@ public class Preferences : System.Windows.Forms.Form {
     // when Checked did not change and no handler fired.
     EnableSoundControls( IO.GetRegBool("PlayAlertSounds") );
     ShowTimeStampCheckBox.Checked = IO.GetRegBool("ChatShowTimeStamp");
+    DontPopupPicturesCheckbox.Checked = IO.GetRegBool("DontPopupNewPictures");
     // The checkbox shows the inverse of the stored flag: a stored true means full-size sharing, so
     // the box is cleared.
     ResampleImagesCheckBox.Checked = !IO.GetRegBool("ShareFullSizeImages");

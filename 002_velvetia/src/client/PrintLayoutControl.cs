@@ -310,17 +310,17 @@ public class PrintLayoutControl : UserControl {
 
 		}
 		else if (mAlbum != null) {
-			// Empty Selections means every complete, non-hidden file. It is filled with 0 to count
-			// - 1.
-			if (Selections.Length == 0) {
+			// No Selections, or empty ones, means every complete, non-hidden file. It is filled with
+			// the indices of those files.
+			if (Selections == null || Selections.Length == 0) {
 				int size = 0;
 				foreach(FileElement fe in mAlbum.FilesArray) 
 					if (fe.IsComplete && !fe.Hidden) size++;
 				int[] selections = new int[size];
 
 				size = 0;
-				for (int i = 0; i < selections.Length; i++)
-					selections[i] = size++;
+				for (int i = 0; i < mAlbum.FileCount; i++)
+					if (mAlbum.GetFileAtIndex(i).IsComplete && !mAlbum.GetFileAtIndex(i).Hidden) selections[size++] = i;
 
 				Selections = selections;
 			}
@@ -529,6 +529,9 @@ public class PrintLayoutControl : UserControl {
 			}
 
 
+			// A full-size file loaded for this picture is let go once drawn; icons stay with their files.
+			if ((printing && mSelectedIndex != 1) || mAlbum == null) bm.Dispose();
+
 			// go to the next horizontal posistion
 			x+=pageSize.Width+margin;
 
@@ -575,13 +578,13 @@ public class PrintLayoutControl : UserControl {
 		
 		if (IsPoster) {
 			
-			float widthExtra  = mPageSettings.Margins.Left+mPageSettings.Margins.Left;
+			float widthExtra  = mPageSettings.Margins.Left+mPageSettings.Margins.Right;
 			float heightExtra = mPageSettings.Margins.Top+mPageSettings.Margins.Bottom;
 
 			width  -= widthExtra;
 			pageWidth  = width;
 			width  *= PagesWide;
-			width  += heightExtra;
+			width  += widthExtra;
 			height -= heightExtra;
 			pageHeight = height;
 			height *= PagesTall;
@@ -650,9 +653,7 @@ public class PrintLayoutControl : UserControl {
 		System.Drawing.Drawing2D.GraphicsState oldGs = e.Graphics.Save();
 		float width  = mPageSettings.Bounds.Width;
 		float height = mPageSettings.Bounds.Height;
-		e.HasMorePages = drawPageIn(true, e.Graphics, new RectangleF(0, 0, 
-			mPageSettings.Landscape ? height : width,
-			mPageSettings.Landscape ? width  : height));
+		e.HasMorePages = drawPageIn(true, e.Graphics, new RectangleF(0, 0, width, height));
 
 		// Resets after the last page so the next job starts from the first picture.
 		if (!e.HasMorePages) nextPrintIndex = 0;

@@ -533,7 +533,7 @@ namespace velvetia.client
 			autoLoginCheckBox.Checked = mAutoLogin = IO.GetRegBool( "automaticLogin" );
 			mUsername = username.Text = IO.GetReg( "username" );
 			mPassword = password.Text = IO.GetReg( "password" );
-			savePasswordCheckBox.Checked = mSavePassword = ( mPassword != null );
+			savePasswordCheckBox.Checked = mSavePassword = !mPassword.Equals( "" );
 
 
 			if ( mUsername.Equals( "" ) )
@@ -585,7 +585,7 @@ namespace velvetia.client
 					arg = arg.Replace( "%20" , " " );
 			}
 
-			if ( myChats.Length != 1 )
+			if ( myChats.Length > 1 )
 			{
 				Process iid = myChats[1];
 				RemoteServer.SendStringToRemoteServer( arg == null ? OPENMSG : arg );
@@ -962,8 +962,7 @@ namespace velvetia.client
 
 				IO.SetReg( "automaticLogin" , mAutoLogin );
 				IO.SetReg( "username" , mUsername );
-				if ( mSavePassword )
-					IO.SetReg( "password" , mPassword );
+				IO.SetReg( "password" , mSavePassword ? mPassword : "" );
 
 				Login();
 			}

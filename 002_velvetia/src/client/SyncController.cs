@@ -313,7 +313,8 @@ namespace velvetia.client {
 	  string filename = components[components.Length-1];
 	  string albumName = components[components.Length-2];
 	  string ownerName = components[components.Length-3];
-	  string username = filename.Substring(0,filename.IndexOf("_"));
+	  // the name is <user>_<serial>_Files.xml, and a user name may hold "_" too
+	  string username = filename.Substring(0,filename.LastIndexOf("_",filename.LastIndexOf("_")-1));
 	  string rel = ownerName+"/"+albumName;
 	  AlbumElement album = mAlbumsManager[rel]; // grab the album as early as possible.
 	  if (album == null) {
@@ -338,7 +339,8 @@ namespace velvetia.client {
 		  wehave.Add(merge);
 	  }
 	  foreach (FileElement slave in sfe.AllFilesArray) {
-		if (!(slave.IsComplete && !slave.Hidden || slave.Deleted))
+		if (!(slave.IsComplete && !slave.Hidden || slave.Deleted)
+			|| !IO.IsInside(album.Dir, Path.Combine(slave.Owner,slave.Filename)))
 		  continue;
 		FileElement merge = mfe.GetFile(slave.Owner,slave.Filename);
 		if (merge == null){
@@ -427,6 +429,8 @@ namespace velvetia.client {
 		AlbumElement srcAlbum = ((AlbumQuery)iq.Query).Album;
 		FileElement fe = (FileElement)srcAlbum.FirstChild;
 		AlbumElement localAlbum = mAlbumsManager[srcAlbum.Key];
+		if (localAlbum == null)
+		  return;
 		FileElement localFileElement = localAlbum.FilesNode.GetFile(fe.Owner,fe.Filename);
 		if (localFileElement == null){
 		  Debug.WriteLine("got caption change for "+fe.Owner+"/"+fe.Filename+"  but it was missing!  SNH");
@@ -456,6 +460,8 @@ namespace velvetia.client {
 		string deltaPath = srcAlbum.DeltaFile;
 		// resolve our local album 'cuz we got a copy over the net
 		srcAlbum = mAlbumsManager[srcAlbum.Key];
+		if (srcAlbum == null || !IO.IsInside(srcAlbum.Dir, deltaPath))
+		  return;
 		if (srcAlbum.Master == null) {
 		  srcAlbum.Master = iq.From.User;
 		  Debug.WriteLine("got delta from "+srcAlbum.Master+" for "+srcAlbum.Key+" but hadn't elected a master yet.");
@@ -480,6 +486,9 @@ namespace velvetia.client {
 		DeltaElement delta = (DeltaElement)IO.LoadXmlNode(path);
 		IO.SafeDelete(path);
 		foreach (FileElement fd in delta.Have) {
+		  // a file that would lie outside the album is not taken
+		  if (!IO.IsInside(album.Dir, Path.Combine(fd.Owner,fd.Filename)))
+			continue;
 		  // if we already have it, we need only the additional bytes
 		  long safe = 0;
 		  DateTime mtime = DateTime.MinValue;
@@ -512,6 +521,8 @@ namespace velvetia.client {
 		  album.SaveFiles();
 		}
 		foreach (FileElement fd in delta.Need) {
+		  if (!IO.IsInside(album.Dir, Path.Combine(fd.Owner,fd.Filename)))
+			continue;
 		  Debug.WriteLine("master ("+album.Master+") needs: "+fd.Filename);
 		  // local path for source, remote path for ultimate dest
 		  string lpath = Path.Combine(Path.Combine(album.Dir,fd.Owner),

@@ -87,6 +87,7 @@ namespace velvetia.client
 			// The whole image is stretched into a square, so the aspect ratio is lost here. mW and
 			// mH keep the original size.
 			g.DrawImage(src, new Rectangle(0, 0, dst.Width, dst.Height));
+			g.Dispose();
 			return dst;
 		}
 

@@ -84,8 +84,19 @@ namespace velvetia.http
     public void GotRead (IAsyncResult ar)
     {
       // Zero bytes read means the server closed the stream. It falls through to the completion
-      // code even when fewer bytes than ContentLength arrived.
-      int bytesRead = ResponseStream.EndRead (ar);
+      // code even when fewer bytes than ContentLength arrived, and so does a dropped connection,
+      // as aborted.
+      int bytesRead = 0;
+      try
+	{
+	  bytesRead = ResponseStream.EndRead (ar);
+	}
+      catch (Exception e)
+	{
+	  Console.WriteLine ("GetRequest lost the connection: " + e.Message);
+	  ErrorMessage = e.Message;
+	  Aborted = true;
+	}
       if (bytesRead > 0)
         {
 	  // Observers are notified before ContentCompleted is updated, so each report lags one buffer

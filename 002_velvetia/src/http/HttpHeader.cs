@@ -107,12 +107,13 @@ namespace velvetia.http
       // Repeated header names are joined with ", ". For example, two Accept lines become "a, b".
       while (s < headerEnd)
 	{
-	  e = header.IndexOf (": ", s);
+	  e = header.IndexOf (":", s);
 	  // Names are upper-cased when stored, so Get works whatever the case of the key.
 	  string a = header.Substring (s, e-s).ToUpper ();
-	  s = e + 2;
+	  s = e + 1;
 	  e = header.IndexOf (HttpHeader.CRLF, s);
-	  string v = header.Substring (s, e-s);
+	  // The space after the colon is optional.
+	  string v = header.Substring (s, e-s).Trim ();
 	  string combined = (string)mAttribute [a];
 
           if (null == combined)

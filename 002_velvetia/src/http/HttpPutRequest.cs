@@ -98,9 +98,8 @@ namespace velvetia.http
       // The file position was already moved to the offset, so reads carry on from there.
       mLastBytesRead = mFileReader.Read (Buffer, 0, HttpRequest.BUFFER_SIZE);
 
-      // An empty read leaves the transfer with neither Done nor a write pending. Only the queue
-      // watchdog can then end it.
-      if (mLastBytesRead > 0)
+      // An empty file still gets its empty write, whose callback asks for the response.
+      if (mLastBytesRead > 0 || ContentCompleted >= ContentLength)
         ResponseStream.BeginWrite (Buffer, 0, mLastBytesRead, mGotWriteCallback, this);
       else
         { System.Diagnostics.Debug.WriteLine ("holy crap, i read and got " + mLastBytesRead); return; }
@@ -117,7 +116,7 @@ namespace velvetia.http
           Console.WriteLine ("PutRequest got error from server: " + e.Message);
           try
             {
-              if (e is WebException)
+              if (e is WebException && ((WebException)e).Response != null)
 		((WebException)e).Response.Close ();
 	      ResponseStream.Close ();
               FileStream.Close ();
@@ -142,9 +141,20 @@ namespace velvetia.http
 	  return;
 	}
       // Blocks the callback thread until the server answers, after the whole body has been
-      // written.
-      Response = (HttpWebResponse)Request.GetResponse ();
-      Response.Close ();
+      // written. An error answer or a time-out ends the transfer as aborted.
+      try
+	{
+	  Response = (HttpWebResponse)Request.GetResponse ();
+	  Response.Close ();
+	}
+      catch (WebException we)
+	{
+	  Console.WriteLine ("PutRequest got error from server: " + we.Message);
+	  if (we.Response != null)
+	    we.Response.Close ();
+	  ErrorMessage = we.Message;
+	  Aborted = true;
+	}
       ResponseStream.Flush ();
       ResponseStream.Close ();
       FileStream.Close ();

@@ -174,6 +174,11 @@ namespace velvetia.http {
         // client closed
         public override void OnClose(AsyncSocket aSocket) {
             mSocketIsOpen = false;
+            // A PUT cut short keeps what came, so that a later PUT can resume from there.
+            if (mPutFileStream != null) {
+                mPutFileStream.Close();
+                mPutFileStream = null;
+            }
         }
 
         //////////
@@ -405,6 +410,12 @@ namespace velvetia.http {
 
         public override void OnError(AsyncSocket aSocket, Exception ex) {
             System.Diagnostics.Debug.WriteLine("HttpResponse:OnError " + aSocket.GetHashCode() + "\n Exception: " + ex);
+            if (mPutFileStream != null) {
+                mPutFileStream.Close();
+                mPutFileStream = null;
+            }
+            if (mGetFileStream != null)
+                mGetFileStream.Close();
             Aborted = true;
             NotifyObservers();
         }

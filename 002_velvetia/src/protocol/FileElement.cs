@@ -236,6 +236,7 @@ namespace velvetia.protocol {
                     g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                     
                     g.DrawImage(b, Geometry.FitSizeCenteredIn(b.Size, new Rectangle(0, 0, s.Width, s.Height)));
+                    g.Dispose();
                     
                     thumb.Save(tp, ImageFormat.Jpeg);
                     

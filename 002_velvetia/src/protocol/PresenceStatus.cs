@@ -141,7 +141,8 @@ namespace velvetia.protocol
 		/// </summary>
 		public void ParseStatus(string status)
 		{
-			string[] parts = status.Split('/');
+			// A presence with no status text is an unknown status.
+			string[] parts = (status == null) ? new string[0] : status.Split('/');
 			if (parts.Length == 6) { 
 				InternalIPAddress = parts[0];
 				ExternalIPAddress = parts[1];

@@ -79,7 +79,8 @@ namespace velvetia.protocol {
              len = imgin.Read(buf, 0, buf.Length))
           fsout.Write(buf, 0, len);
       } finally {
-        fsout.Close();
+        // A file that failed to open leaves its own error to tell.
+        if (fsout != null) fsout.Close();
       }
       return path;
     }

@@ -177,6 +177,12 @@ namespace velvetia.util {
 				path = Path.Combine(dir, name + i + ext);
 			return path;
 		}
+		/// <summary>Whether dir joined with a peer's relative path stays inside dir.</summary>
+		public static bool IsInside(string dir, string relative) {
+			string root = Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			string full = Path.GetFullPath(Path.Combine(dir, relative.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar)));
+			return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
+		}
 		public static string[] PathComponents(string path) {
 			return path.Split(new char[] { '/', '\\' });
 		}

@@ -88,10 +88,10 @@ namespace velvetia.util
 					switch(node.Name)
 					{
 						case "b":
-							style_now = new CSSStyle(style, "font-weight:bold");
+							style_now = new CSSStyle(style_now, "font-weight:bold");
 							break;
 						case "i":
-							style_now = new CSSStyle(style, "font-style:italic");
+							style_now = new CSSStyle(style_now, "font-style:italic");
 							break;
 						case "p":
 							// some styles mean CR's n' stuff
@@ -105,35 +105,35 @@ namespace velvetia.util
 						case "h1":
 							AppendText(rtb, "\n", style);
 							newline = true;
-							style_now = new CSSStyle(style, "font-size:xx-large");
+							style_now = new CSSStyle(style_now, "font-size:xx-large");
 							break;
 						case "h2":
 							AppendText(rtb, "\n", style);
 							newline = true;
-							style_now = new CSSStyle(style, "font-size:x-large");
+							style_now = new CSSStyle(style_now, "font-size:x-large");
 							break;
 						case "h3":
 							AppendText(rtb, "\n", style);
 							newline = true;
-							style_now = new CSSStyle(style, "font-size:large");
+							style_now = new CSSStyle(style_now, "font-size:large");
 							break;
 						case "h4":
 							AppendText(rtb, "\n", style);
 							newline = true;
-							style_now = new CSSStyle(style, "font-size:medium");
+							style_now = new CSSStyle(style_now, "font-size:medium");
 							break;
 						case "h5":
 							AppendText(rtb, "\n", style);
 							newline = true;
-							style_now = new CSSStyle(style, "font-size:small");
+							style_now = new CSSStyle(style_now, "font-size:small");
 							break;
 						case "h6":
 							AppendText(rtb, "\n", style);
 							newline = true;
-							style_now = new CSSStyle(style, "font-size:x-small");
+							style_now = new CSSStyle(style_now, "font-size:x-small");
 							break;
 						case "a":
-							style_now = new CSSStyle(style, "text-decoration:underline;color:CornflowerBlue");
+							style_now = new CSSStyle(style_now, "text-decoration:underline;color:CornflowerBlue");
 							break;
 					}
 					break;
@@ -185,7 +185,10 @@ namespace velvetia.util
 		/// <param name="xhtml">an XML document that holds some XHTML</param>
 		public static void RenderXHTML(RichTextBox rtb, string xhtml)
 		{
-			RenderXHTML(rtb, ParseXml(xhtml));
+			XmlNode root = ParseXml(xhtml);
+			// Text that is not well-formed XML renders nothing.
+			if(root != null)
+				RenderXHTML(rtb, root);
 		}
 
 		/// <summary>
@@ -222,7 +225,15 @@ namespace velvetia.util
 			if(s.StartsWith("#"))
 			{
 				ColorConverter cc = new ColorConverter();
-				return ((Color)cc.ConvertFromString(s));
+				// A malformed value gives all components zero too.
+				try
+				{
+					return ((Color)cc.ConvertFromString(s));
+				}
+				catch
+				{
+					return Color.FromName(s);
+				}
 			}
 			else
 			{
@@ -288,12 +299,20 @@ namespace velvetia.util
 						}
 						break;
 					case "font-size":
-						// px is treated the same as pt, so "12px" gives 12. A bare "pt" leaves the
-						// size unchanged.
+						// px is treated the same as pt, so "12px" gives 12 and "10.5pt" gives 10. A bare
+						// "pt" leaves the size unchanged.
 						if(val.EndsWith("pt") || val.EndsWith("px"))
 						{
 							if(val.Length > 2)
-								font_size = int.Parse(val.Substring(0, val.Length-2));
+							{
+								// A fraction is cut off; a size that is no number leaves it
+								// unchanged.
+								try
+								{
+									font_size = (int)float.Parse(val.Substring(0, val.Length-2), System.Globalization.CultureInfo.InvariantCulture);
+								}
+								catch {}
+							}
 						}
 						else
 						{

@@ -320,7 +320,7 @@ public class PrintLayoutControl : UserControl {
 
 				size = 0;
 				for (int i = 0; i < mAlbum.FileCount; i++)
-					if (mAlbum.GetFileAtIndex(i).IsComplete && !mAlbum.GetFileAtIndex(i).Hidden) selections[size++] = i;
+					if (mAlbum.GetFileAtIndex(i).Available) selections[size++] = i;
 
 				Selections = selections;
 			}

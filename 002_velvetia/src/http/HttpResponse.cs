@@ -361,11 +361,7 @@ namespace velvetia.http {
         // does the given path resolve to a location inside the doc root?
         private bool IsUnderDocRoot(string path) {
             try {
-                string root = Path.GetFullPath(mDocRoot + @"\");
-                if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
-                    root += Path.DirectorySeparatorChar;
-                string full = Path.GetFullPath(path);
-                return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
+                return IO.IsInside(mDocRoot, path);
             } catch (Exception) {
                 return false;
             }

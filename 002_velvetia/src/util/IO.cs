@@ -177,10 +177,10 @@ namespace velvetia.util {
 				path = Path.Combine(dir, name + i + ext);
 			return path;
 		}
-		/// <summary>Whether dir joined with a peer's relative path stays inside dir.</summary>
-		public static bool IsInside(string dir, string relative) {
+		/// <summary>Whether path, taken relative to dir unless it is rooted, resolves inside dir.</summary>
+		public static bool IsInside(string dir, string path) {
 			string root = Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-			string full = Path.GetFullPath(Path.Combine(dir, relative.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar)));
+			string full = Path.GetFullPath(Path.Combine(dir, path));
 			return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
 		}
 		public static string[] PathComponents(string path) {

@@ -21,7 +21,7 @@ namespace velvetia.screensaver
 			// length check below is safe.
 			string				path = Screensaver.GetReg("ScreenSaverAlbum");
 
-			ArrayList			_files = new ArrayList();
+			ArrayList			paths = new ArrayList();
 
 			if (path.Length <= 0) {
 				// With no album chosen, fall back to the Welcome album under the user's documents
@@ -35,26 +35,20 @@ namespace velvetia.screensaver
 			{
 				// Only the album's direct subfolders are scanned; pictures lying in the album
 				// folder itself are never shown.
-				ArrayList		dirs = new ArrayList(dir.GetDirectories());
-
-				foreach (DirectoryInfo di in dirs)
+				foreach (DirectoryInfo di in dir.GetDirectories())
 				{
-					dir = new DirectoryInfo(di.FullName);
-
-					ArrayList	files = new ArrayList(dir.GetFiles("*.jpg"));
-
-					foreach (FileInfo fi in files)
+					foreach (FileInfo fi in di.GetFiles("*.jpg"))
 					{
 						// Thumbnails share the .jpg extension, so they are excluded by their
 						// ".thumb.jpg" suffix.
 						if (!fi.FullName.EndsWith(".thumb.jpg"))
-							_files.Add(fi.FullName);
+							paths.Add(fi.FullName);
 					}
 				}
 			}
 
 			// The list may be empty if the folder is missing or holds no pictures.
-			GLSlideShowForm	form = new GLSlideShowForm(_files);
+			GLSlideShowForm	form = new GLSlideShowForm(paths);
 			form.Show();
 
 			// The constructor runs the slideshow's message loop itself, so it only returns once

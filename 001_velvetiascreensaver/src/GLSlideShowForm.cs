@@ -112,7 +112,7 @@ namespace velvetia.screensaver
 			GL.glBindTexture(GL.GL_TEXTURE_2D, mIndex);
 			GL.glTexParameteri(GL.GL_TEXTURE_2D, GL.GL_TEXTURE_MIN_FILTER, (int)GL.GL_LINEAR);
 			// GDI+ 24bpp pixels are stored as BGR, hence the BGR source format.
-			GL.glTexImage2D(GL.GL_TEXTURE_2D, 0, (int)GL.GL_RGB8, scaledBitmap.Width, scaledBitmap.Height, 0, GL.GL_BGR_EXT, GL.GL_UNSIGNED_BYTE, (void*)bmpData.Scan0);
+			GL.glTexImage2D(GL.GL_TEXTURE_2D, 0, GL.GL_RGB8, scaledBitmap.Width, scaledBitmap.Height, 0, GL.GL_BGR_EXT, GL.GL_UNSIGNED_BYTE, (void*)bmpData.Scan0);
 			scaledBitmap.UnlockBits(bmpData);
 		}
 
@@ -327,9 +327,9 @@ namespace velvetia.screensaver
 				GL.glTranslatef(0,excessscrollY*(zoomcycle - 0.5f),0);
 			}
 			// Grows the quad by up to 40 percent over one zoom cycle.
-			float w = 1+zoomcycle*zoomspeed;
-			actualW2 *= w;
-			actualH2 *= w;
+			float zoom = 1+zoomcycle*zoomspeed;
+			actualW2 *= zoom;
+			actualH2 *= zoom;
 			GL.glColor4f(1,1,1,alpha);
 			GL.glBindTexture(GL.GL_TEXTURE_2D, tex.Index);
 			GL.glBegin (GL.GL_QUADS);
@@ -348,8 +348,7 @@ namespace velvetia.screensaver
 
 		private void GLSlideShowForm_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			Keys key = e.KeyCode;
-			switch(key)
+			switch(e.KeyCode)
 			{
 				case Keys.Escape:
 					Cursor.Show();

@@ -162,7 +162,7 @@ namespace velvetia.client
 			GL.glClearColor(0, 0, 0, 0);
 			GL.glClear( GL.GL_COLOR_BUFFER_BIT | GL.GL_DEPTH_BUFFER_BIT );
 			
-			int ticks = (int)System.Environment.TickCount;
+			int ticks = System.Environment.TickCount;
 			// Each slide runs on a 10000 ms cycle: 7000 ms of holding, then a 3000 ms cross-fade.
 			// The first pass sets the fade start to now, so the opening picture fades in at once.
 			// Every later pass puts it 7000 ms ahead.
@@ -177,9 +177,9 @@ namespace velvetia.client
 				if (mBeginFadeTicksTarget == 0)
 					mBeginFadeTicksTarget = ticks;
 				else
-					mBeginFadeTicksTarget = ticks + 7000;
+					mBeginFadeTicksTarget = ticks + Texture.HoldTicks;
 				
-				mEndFadeTicksTarget = mBeginFadeTicksTarget + 3000;
+				mEndFadeTicksTarget = mBeginFadeTicksTarget + Texture.FadeTicks;
 				
 				// set file
 				mTextures[mFrontTexIndex].LoadTexture(FilePath(mPictureIndex));
@@ -196,7 +196,7 @@ namespace velvetia.client
 			else if (ticks - mBeginFadeTicksTarget > 0)
 			{
 				int dt = ticks - mBeginFadeTicksTarget;
-				float t = (float)dt / 3000.0f;
+				float t = dt / (float)Texture.FadeTicks;
 				// The cosine eases alpha from 1 down to 0 over the fade. At t = 0.5 it is
 				// (cos(pi/2) + 1) / 2 = 0.5, so both pictures are drawn half blended.
 				float alpha = (float)(Math.Cos(t * Math.PI) + 1.0) / 2.0f;
@@ -211,7 +211,7 @@ namespace velvetia.client
 				DrawQuad(mTextures[mFrontTexIndex], 1.0f, z, ticks);
 			}
 
-			WGL.wglSwapBuffers ((uint)mDC);			
+			WGL.wglSwapBuffers (mDC);			
 		}
 		
 		private void Vertex(float s, float t, float x, float y, float z)
@@ -226,13 +226,13 @@ namespace velvetia.client
 			float zoom = tex.ZoomCycle(ticks);
 			
 			// calc dimensions
-			float w_w = (float)tex.Width / (float)this.Size.Width;
-			float h_w = (float)tex.Height / (float)this.Size.Height;
+			float scaleX = (float)tex.Width / this.Size.Width;
+			float scaleY = (float)tex.Height / this.Size.Height;
 			// Scaling by the smaller ratio makes the picture cover the whole window. The side that
 			// overflows is then panned along with the zoom.
-			float m = Math.Min(w_w, h_w);
-			float w2 = (float)tex.Width / m / 2.0f;
-			float h2 = (float)tex.Height / m / 2.0f;
+			float scaleToFit = Math.Min(scaleX, scaleY);
+			float w2 = tex.Width / scaleToFit / 2.0f;
+			float h2 = tex.Height / scaleToFit / 2.0f;
             
 			// flip zoom if needed
 			if( tex.ZoomIn)
@@ -242,11 +242,11 @@ namespace velvetia.client
 			GL.glMatrixMode(GL.GL_MODELVIEW);
 			GL.glLoadIdentity();
 
-			if (w_w > h_w)
+			if (scaleX > scaleY)
 			{
 				// h -> fixed
 				// w -> variable
-				float diff = (float)(2.0f * w2 - (float)this.Size.Width);
+				float diff = 2.0f * w2 - this.Size.Width;
 				// Panning runs from -diff/2 to +diff/2 as zoom goes from 0 to 1, sweeping across
 				// the overflow.
 				GL.glTranslatef(diff * (zoom - 0.5f), 0, 0);
@@ -255,14 +255,14 @@ namespace velvetia.client
 			{
 				// w -> fixed
 				// h -> variable
-				float diff = (float)(2.0f * h2 - (float)this.Size.Height);
+				float diff = 2.0f * h2 - this.Size.Height;
 				GL.glTranslatef(0, diff * (zoom - 0.5f), 0);
 			}
 			
 			// zoom points
-			float z_m = 1.0f + zoom * 0.4f;
-			w2 *= z_m;
-			h2 *= z_m;
+			float zoomFactor = 1.0f + zoom * 0.4f;
+			w2 *= zoomFactor;
+			h2 *= zoomFactor;
 			
 			// setup texture
 			GL.glColor4f(1, 1, 1, alpha);

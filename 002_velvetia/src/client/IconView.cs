@@ -212,8 +212,8 @@ namespace velvetia.client
 					// The hit box is the image size scaled by IconSize/256, centred in the cell. A
 					// 256x128 icon in a 32 cell gives a 32x16 box, so clicks above or below the
 					// picture miss it.
-					Size maxsize = new Size((IconSize * b.Size.Width) / 256,
-						(IconSize * b.Size.Height) / 256);
+					Size maxsize = new Size((IconSize * b.Size.Width) / protocol.FileElement.THUMBNAIL_SIZE,
+						(IconSize * b.Size.Height) / protocol.FileElement.THUMBNAIL_SIZE);
 
 					Rectangle imageBounds = util.Geometry.FitSizeCenteredIn(maxsize, newbounds);
 					if (!imageBounds.Contains(p))
@@ -644,7 +644,7 @@ namespace velvetia.client
 			{
 				// Shift selects the whole range between mAnchorIndex and the index, inclusive, and
 				// adds it to the current selection. Control toggles a single item.
-				if (((int)ModifierKeys & (int)Keys.Shift) == (int)Keys.Shift)
+				if ((ModifierKeys & Keys.Shift) == Keys.Shift)
 				{
 					int low = Math.Min(index, mAnchorIndex);
 					int high = Math.Max(index, mAnchorIndex);
@@ -653,7 +653,7 @@ namespace velvetia.client
 
 					for (int i = low; i <= high; ++i) SelectIndex(i);
 				}
-				else if (((int)ModifierKeys & (int)Keys.Control) == (int)Keys.Control)
+				else if ((ModifierKeys & Keys.Control) == Keys.Control)
 				{
 					if (IndexIsSelected(index)) DeselectIndex(index);
 					else SelectIndex(index);
@@ -741,7 +741,7 @@ namespace velvetia.client
 				}
 			}
 
-			if (((int)ModifierKeys & (int)Keys.Shift) == (int)Keys.Shift)
+			if ((ModifierKeys & Keys.Shift) == Keys.Shift)
 			{
 				// we're starting a group selection and will restore at the end only if all
 				// the original selections are still selected.
@@ -753,7 +753,7 @@ namespace velvetia.client
 			mPreviousSelection = (Hashtable)mSelectedItems.Clone();
 			SelectOne(mClickedIndex, true);
 
-			if ((int)e.Button == (int)MouseButtons.Right) ShowContextMenu(new Point(e.X, e.Y));
+			if (e.Button == MouseButtons.Right) ShowContextMenu(new Point(e.X, e.Y));
         }
 
 		private void UndoSelection()

@@ -83,7 +83,7 @@ namespace velvetia.client
 				{
 					// Only new paths count against the limit of 36. A duplicate is still allowed
 					// once the grid is full.
-					if (mFiles.Count >= 36)
+					if (mFiles.Count >= AlbumManager.MAX_IMAGES)
 					{
 						thumbnail.Dispose();
 						return;

@@ -172,7 +172,7 @@ namespace velvetia.client
 		/// </summary>
 		public void UpdateEmptyBackgrounds()
 		{
-			((Control)this.mCurrentView).BackgroundImage =
+			this.mCurrentView.BackgroundImage =
 				(this.mAlbum == null) ? IO.ResourceBitmapNamed("img.Offline.png") :
 				(this.mAlbum.IconCount() == 0) ? IO.ResourceBitmapNamed("img.emptyalbum.png") : null;
 		}
@@ -195,7 +195,7 @@ namespace velvetia.client
 						this.mCurrentView.Datasource = value;
 					// This runs for a null album too, which shows the offline background.
 					UpdateEmptyBackgrounds();
-					((Control)this.mCurrentView).Invalidate();
+					this.mCurrentView.Invalidate();
 				}
 			}
 			get
@@ -427,7 +427,7 @@ namespace velvetia.client
 		public void AlbumsManager_FilesChanged(AlbumElement album, System.Collections.ArrayList files)
 		{
             this.UpdateEmptyBackgrounds();
-            ((Control)this.mCurrentView).Invalidate(true);
+            this.mCurrentView.Invalidate(true);
 		}
 
 		private void DeleteSelectedIcons(object sender, System.EventArgs args)
@@ -530,8 +530,6 @@ namespace velvetia.client
 			Rectangle drawRectangle = new Rectangle(e.MarginBounds.X, e.MarginBounds.Y,
 				e.MarginBounds.Width, e.MarginBounds.Height - 72);
 
-			// The grid uses printIconSize, but the loop steps by a literal 128. The two agree only
-			// while printIconSize stays at 128.
 			int numberColumns =
 				(int)((float)drawRectangle.Width/
 				(float)this.printIconSize);
@@ -558,13 +556,13 @@ namespace velvetia.client
 
 			for(int y = e.MarginBounds.Top;
 				y <= e.MarginBounds.Top + (numberRows - 1)*
-				(128 + verticalSpace);
-				y += 128 + verticalSpace)
+				(this.printIconSize + verticalSpace);
+				y += this.printIconSize + verticalSpace)
 			{
 				for(int x = e.MarginBounds.Left;
 					x <= e.MarginBounds.Left + (numberColumns - 1)*
-					(128 + horizontalSpace);
-					x += 128 + horizontalSpace)
+					(this.printIconSize + horizontalSpace);
+					x += this.printIconSize + horizontalSpace)
 				{
 					// An empty album has nothing to draw.
 					if(this.printIndex >= this.mAlbum.IconCount())
@@ -647,7 +645,7 @@ namespace velvetia.client
 					DisplayModes oldMode = mMode;
 
 					if(mCurrentView != null)
-						((Control)mCurrentView).Hide();
+						mCurrentView.Hide();
 
 					this.mMode = value;
 					int[] selectedItems=null;
@@ -674,8 +672,8 @@ namespace velvetia.client
 							break;
 					}
 					this.mCurrentView.Datasource = this.mAlbum;
-					((Control)this.mCurrentView).Show();
-					((Control)this.mCurrentView).Invalidate();
+					this.mCurrentView.Show();
+					this.mCurrentView.Invalidate();
 					
 					// Move over selection from previous mode to new mode
 					if(selectedItems != null && selectedItems.Length > 0)

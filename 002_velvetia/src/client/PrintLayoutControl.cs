@@ -11,8 +11,7 @@ using velvetia.protocol;
 [RCS("$Header: /opt/cvs/VelveTia/VelveTia/velvetia/client/PrintLayoutControl.cs,v 1.16 2003/05/16 03:26:24 devuser Exp $")]
 public class PrintLayoutControl : UserControl {
 	/// <summary>
-	/// The order must match PrintStyle. SelectedIndex is cast to PrintStyle, and the value 1 is
-	/// tested directly as the captioned index.
+	/// The order must match PrintStyle. SelectedIndex is cast to PrintStyle.
 	/// </summary>
 	public static string[] PrintStyles = new string[]{
 		"Full Size",
@@ -385,7 +384,7 @@ public class PrintLayoutControl : UserControl {
 
 		// Index 1 is IndexWithCaption. The header and footer drawn here are why maxHeight loses 36
 		// below.
-		if (mSelectedIndex == 1 && mAlbum != null) {
+		if (mSelectedIndex == (int)PrintStyle.IndexWithCaption && mAlbum != null) {
 			PresenceStatus os = MainWindow.UsersManager[mAlbum.Owner];
 			g.DrawString("VelveTia Album \"" + mAlbum.AlbumName + "\" is owned by " + os.FirstName + " " + os.LastName + ", VelveTia user name: " + mAlbum.Owner, new Font("Arial Bold", 8), Brushes.Black, new RectangleF(x, y, mPageSettings.Bounds.Width, 12), StringFormat.GenericTypographic);
 			g.DrawString("Get VelveTia to Share Pictures. http://www.photoshare.example", new Font("Arial Bold", 8), Brushes.Black, new RectangleF(x, mPageSettings.Bounds.Height-mPageSettings.Margins.Bottom-12, mPageSettings.Bounds.Width, 12), StringFormat.GenericTypographic);
@@ -397,7 +396,7 @@ public class PrintLayoutControl : UserControl {
 			maxWidth = rect.Width;
 			maxHeight = rect.Height;
 		}
-		if (mSelectedIndex == 1) maxHeight -= 36;
+		if (mSelectedIndex == (int)PrintStyle.IndexWithCaption) maxHeight -= 36;
 
 		
 		// figure out how much space everything takes
@@ -446,7 +445,7 @@ public class PrintLayoutControl : UserControl {
 				MainWindow.AlbumManager.FileElementAtPath(mPath);
 			// Previews and index sheets use the small icon image. Other printed layouts load the
 			// full-size file.
-			if (!printing || mSelectedIndex == 1) bm = (mAlbum != null) ?
+			if (!printing || mSelectedIndex == (int)PrintStyle.IndexWithCaption) bm = (mAlbum != null) ?
 													   mAlbum.IconImage(Selections[nextPrintIndex]) :
 													   IO.LoadBitmap(mPath);
 			else bm = (mAlbum != null) ?
@@ -456,7 +455,7 @@ public class PrintLayoutControl : UserControl {
 			Rectangle bitmapLocation = new Rectangle((int)x, (int)y, (int)(IsPoster?gridPoint.Width:pageSize.Width), 
 				(int)(IsPoster?(int)gridPoint.Height:pageSize.Height));
 
-			if (mSelectedIndex == 1) {
+			if (mSelectedIndex == (int)PrintStyle.IndexWithCaption) {
 				string s = (fe.Caption == null) ? fe.Filename : fe.Caption;
 				g.DrawString(s, new Font("Tahoma", 7), Brushes.Gray, new RectangleF(x, y+bitmapLocation.Height, bitmapLocation.Width, caption), StringFormat.GenericTypographic);
 				g.DrawRectangle(pen, x, y, pageSize.Width, pageSize.Height);

@@ -1341,7 +1341,7 @@ namespace velvetia.client {
                         velvetia.protocol.AlbumElement ae = (velvetia.protocol.AlbumElement)obj;
                         
                         detailsRichTextBox.Text = "";
-                        XHTML.RenderXHTML(detailsRichTextBox, (ae.Details));
+                        XHTML.RenderXHTML(detailsRichTextBox, ae.Details);
 
                         commentsRichTextBox.Text = "";
                         StringBuilder sb = new StringBuilder();
@@ -1353,9 +1353,9 @@ namespace velvetia.client {
                         Hashtable comments = ae.Comments;
                         if (comments.Count>0) {
                             sb.Append("<span style='font-size:8pt'>");
-                            foreach(object obj2 in comments.Keys) {
-                                CommentElement ce = (CommentElement)comments[obj2];
-                                String user = (String)obj2;
+                            foreach(object key in comments.Keys) {
+                                CommentElement ce = (CommentElement)comments[key];
+                                String user = (String)key;
                                 PresenceStatus status = null; 
                                 if (mUsersManager!=null)
                                     status = mUsersManager[user];
@@ -2221,10 +2221,10 @@ namespace velvetia.client {
 		/// within the list.
 		/// </summary>
 		public void ProcessAlbumKey(Keys key) {
-			int num = albumList.SelectedIndices[0] + ((key.Equals(Keys.Down)) ? 1 : -1);
-			if (num >=0 && num < albumList.Items.Count) {
-				albumList.Items[num].Selected=true;
-				albumList.Items[num].EnsureVisible();
+			int index = albumList.SelectedIndices[0] + ((key.Equals(Keys.Down)) ? 1 : -1);
+			if (index >=0 && index < albumList.Items.Count) {
+				albumList.Items[index].Selected=true;
+				albumList.Items[index].EnsureVisible();
 			}
         }	
   

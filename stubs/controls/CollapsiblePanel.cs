@@ -125,11 +125,3 @@ namespace Salamander.Windows.Forms
 		}
 	}
 }
-
-namespace CollapsiblePanelBar
-{
-	/// <summary>MastHeadControl.cs imports this namespace; nothing in it is used.</summary>
-	internal class Namespace
-	{
-	}
-}

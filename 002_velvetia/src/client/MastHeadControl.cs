@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.ComponentModel;
 using System.Windows.Forms;
-using CollapsiblePanelBar;
+using Salamander.Windows.Forms;
 using bedrock.util;
 
 namespace velvetia.client 

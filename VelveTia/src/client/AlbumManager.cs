@@ -773,7 +773,7 @@ namespace velvetia.client
 			string sizeString;
 			if (byteCount < (1024 * 1024)) // less than a megabyte
 				sizeString = String.Format("{0} KB",byteCount / 1024);
-			else sizeString = String.Format("{0:N1} MB",(double)((double)byteCount / 1024.0 / 1024.0));
+			else sizeString = String.Format("{0:N1} MB",(double)byteCount / 1024.0 / 1024.0);
 			string ret = albumCount + " Albums, ";
 			if (inviteCount > 0) ret = ret + inviteCount + " invitations, ";
 			ret = ret + imageCount + " pictures, " + sizeString;

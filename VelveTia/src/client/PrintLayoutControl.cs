@@ -258,7 +258,7 @@ public class PrintLayoutControl : UserControl {
 					
 				if (mZoomTrim && bScaleAndZoom) { 
 
-					Rectangle newRectSss = Geometry.ZoomSizeCenteredIn(bm.Size, 
+					Rectangle sourceRect = Geometry.ZoomSizeCenteredIn(bm.Size, 
 						new Rectangle(0, 0, (int)pageSize.Width,  (int)pageSize.Height));
 					if (bSpin90) {
 
@@ -268,21 +268,19 @@ public class PrintLayoutControl : UserControl {
 						// rectangle with width and height swapped.
 						g.TranslateTransform(pageSize.Width,  0);
 						g.RotateTransform(90);
-						newRectSss = Geometry.ZoomSizeCenteredIn(bm.Size, 
+						sourceRect = Geometry.ZoomSizeCenteredIn(bm.Size, 
 							new Rectangle(0, 0, (int)pageSize.Height, (int)pageSize.Width));
 						
-						g.DrawImage(bm, new Rectangle(0, 0, (int)pageSize.Height, (int)pageSize.Width), newRectSss, GraphicsUnit.Pixel);
+						g.DrawImage(bm, new Rectangle(0, 0, (int)pageSize.Height, (int)pageSize.Width), sourceRect, GraphicsUnit.Pixel);
 
 						g.Restore(saveGs);
 					}
 					else	
-						g.DrawImage(bm, new Rectangle(0, 0, (int)pageSize.Width,  (int)pageSize.Height), newRectSss, GraphicsUnit.Pixel);		
+						g.DrawImage(bm, new Rectangle(0, 0, (int)pageSize.Width,  (int)pageSize.Height), sourceRect, GraphicsUnit.Pixel);		
 
 				}	
 				else {
-					
-					Rectangle newRectSsS  = Geometry.ZoomSizeCenteredIn(bm.Size, 
-						new Rectangle(0, 0, (int)pageSize.Width,  (int)pageSize.Height));
+
 					if (bSpin90) {
 
 						System.Drawing.Drawing2D.GraphicsState saveGs = g.Save();
@@ -453,7 +451,7 @@ public class PrintLayoutControl : UserControl {
 						IO.LoadBitmap(mPath);
 			
 			Rectangle bitmapLocation = new Rectangle((int)x, (int)y, (int)(IsPoster?gridPoint.Width:pageSize.Width), 
-				(int)(IsPoster?(int)gridPoint.Height:pageSize.Height));
+				(int)(IsPoster?gridPoint.Height:pageSize.Height));
 
 			if (mSelectedIndex == (int)PrintStyle.IndexWithCaption) {
 				string s = (fe.Caption == null) ? fe.Filename : fe.Caption;
@@ -486,28 +484,26 @@ public class PrintLayoutControl : UserControl {
 
 				if (mZoomTrim && bScaleAndZoom) { 
 
-					Rectangle newRectSss = Geometry.ZoomSizeCenteredIn(bm.Size, 
+					Rectangle sourceRect = Geometry.ZoomSizeCenteredIn(bm.Size, 
 						bitmapLocation);
 					if (bSpin90) {
 
 						System.Drawing.Drawing2D.GraphicsState saveGs = g.Save();
 						g.TranslateTransform(x+bitmapLocation.Width,  y);
 						g.RotateTransform(90);
-						newRectSss = Geometry.ZoomSizeCenteredIn(bm.Size, 
+						sourceRect = Geometry.ZoomSizeCenteredIn(bm.Size, 
 							new Rectangle(0, 0, bitmapLocation.Height,  bitmapLocation.Width));
 						
-						g.DrawImage(bm, new Rectangle(0, 0, bitmapLocation.Height,  bitmapLocation.Width), newRectSss, GraphicsUnit.Pixel);
+						g.DrawImage(bm, new Rectangle(0, 0, bitmapLocation.Height,  bitmapLocation.Width), sourceRect, GraphicsUnit.Pixel);
 
 						g.Restore(saveGs);
 					}
 					else	
-						g.DrawImage(bm, bitmapLocation, newRectSss, GraphicsUnit.Pixel);		
+						g.DrawImage(bm, bitmapLocation, sourceRect, GraphicsUnit.Pixel);		
 
 				}	
 				else {
-					
-					Rectangle newRectSsS  = Geometry.ZoomSizeCenteredIn(bm.Size, 
-						bitmapLocation);
+
 					if (bSpin90) {
 
 						System.Drawing.Drawing2D.GraphicsState saveGs = g.Save();

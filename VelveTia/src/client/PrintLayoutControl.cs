@@ -230,10 +230,9 @@ public class PrintLayoutControl : UserControl {
 							IO.LoadBitmap(mPath);
 				}
 
-				// x_index holds the sheet's row and y_index its column. With PagesWide 3, sheet 4
-				// is row 1, column 1.
-				int x_index = nextPrintIndex/PagesWide;
-				int y_index = nextPrintIndex%PagesWide;
+				// With PagesWide 3, sheet 4 is row 1, column 1.
+				int row = nextPrintIndex/PagesWide;
+				int column = nextPrintIndex%PagesWide;
 
 				origGs = g.Save();
 
@@ -244,8 +243,8 @@ public class PrintLayoutControl : UserControl {
 				// Shifts the whole poster so this sheet's slice lands at the origin; the rest
 				// falls off the page.
 				g.TranslateTransform(
-					-y_index*pageBounds.Width,
-					-x_index*pageBounds.Height);
+					-column*pageBounds.Width,
+					-row*pageBounds.Height);
 				
 				if (mCutLine) g.DrawRectangle(Pens.Black, 0, 0, pageSize.Width,  pageSize.Height);
 						
@@ -380,8 +379,7 @@ public class PrintLayoutControl : UserControl {
 		float startX = x;
 		float startY = y;
 
-		// Index 1 is IndexWithCaption. The header and footer drawn here are why maxHeight loses 36
-		// below.
+		// The header and footer drawn here are why maxHeight loses 36 below.
 		if (mSelectedIndex == (int)PrintStyle.IndexWithCaption && mAlbum != null) {
 			PresenceStatus os = MainWindow.UsersManager[mAlbum.Owner];
 			g.DrawString("VelveTia Album \"" + mAlbum.AlbumName + "\" is owned by " + os.FirstName + " " + os.LastName + ", VelveTia user name: " + mAlbum.Owner, new Font("Arial Bold", 8), Brushes.Black, new RectangleF(x, y, mPageSettings.Bounds.Width, 12), StringFormat.GenericTypographic);

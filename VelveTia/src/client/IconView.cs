@@ -10,7 +10,7 @@ namespace velvetia.client
 	using System.IO;
 
 
-	public partial class IconView : AlbumViewType, IIconViewDatasource
+	public class IconView : AlbumViewType, IIconViewDatasource
 	{
 		private Container				components;
 		private ToolTip					tooltip;

@@ -13,7 +13,7 @@ namespace velvetia.client {
 	/// A powerful image viewer for displaying pictures.  Used by PictureWindow.
 	/// </summary>
 	[RCS("$Header: /opt/cvs/VelveTia/VelveTia/velvetia/client/PictureView.cs,v 1.15 2003/05/17 01:22:53 devuser Exp $")]
-	public partial class PictureView : UserControl {
+	public class PictureView : UserControl {
 		GroupBox progressBox;
 		ProgressBar progressBar;
 
@@ -224,11 +224,11 @@ namespace velvetia.client {
                     // Narrower: centre it. For example, a 200-wide image in a 320-wide view starts
                     // at X = 60.
                     mImageRect.X = AutoScrollMinSize.Width > Width ?
-						(int) AutoScrollPosition.X :
+						AutoScrollPosition.X :
 						(Width - AutoScrollMinSize.Width) / 2;
 
                     mImageRect.Y = AutoScrollMinSize.Height > Height ?
-						(int) AutoScrollPosition.Y :
+						AutoScrollPosition.Y :
 						(Height - AutoScrollMinSize.Height) / 2;
                 }
             else

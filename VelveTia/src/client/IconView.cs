@@ -257,13 +257,12 @@ namespace velvetia.client
 			Graphics g = e.Graphics;
 			g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
 			g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-			System.Drawing.Brush brush = null;
 			Size s = new System.Drawing.Size(Math.Max(mDrawWidth, Width), Math.Max(mDrawHeight, Height));
 			// r starts at the scroll offset, so the gradient moves with the content instead of
 			// staying fixed in the view.
 			Rectangle r = new Rectangle(AutoScrollPosition, s);
 
-			using (brush = new System.Drawing.Drawing2D.LinearGradientBrush(r, 
+			using (System.Drawing.Brush brush = new System.Drawing.Drawing2D.LinearGradientBrush(r, 
 					   System.Drawing.Color.LightGray,
 					   System.Drawing.Color.DimGray,
 					   System.Drawing.Drawing2D.LinearGradientMode.ForwardDiagonal))
@@ -325,11 +324,10 @@ namespace velvetia.client
 				try
 				{
 					g.FillRectangle(b, mSelectionRect);
-					Rectangle temp = mSelectionRect;
 					// The transform has already applied the scroll offset, so the border goes
 					// where the fill is.
 					ControlPaint.DrawBorder3D(g,
-						temp,
+						mSelectionRect,
 						Border3DStyle.Bump);
 				}
 				finally

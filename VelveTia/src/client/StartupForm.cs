@@ -573,7 +573,6 @@ namespace velvetia.client
 		{
 			// first get all running instances
 			Process[] myChats = Process.GetProcessesByName( "VelveTia" );
-			Process current = Process.GetCurrentProcess();
 
 			string arg = null;
 
@@ -587,7 +586,6 @@ namespace velvetia.client
 
 			if ( myChats.Length > 1 )
 			{
-				Process iid = myChats[1];
 				RemoteServer.SendStringToRemoteServer( arg == null ? OPENMSG : arg );
 			}
 			else
@@ -624,7 +622,7 @@ namespace velvetia.client
 		{
 			try
 			{
-				IPHostEntry ent = Dns.EndResolve( result );
+				Dns.EndResolve( result );
 			}
 			catch ( Exception )
 			{

@@ -291,8 +291,8 @@ public class Preferences : System.Windows.Forms.Form {
       = System.Windows.Forms.Screen.GetBounds(this.Bounds);
     // Centres the client area on the screen holding the form. A 1024x768 screen and the 240x270
     // client give X = 512 - 120 = 392 and Y = 384 - 135 = 249.
-    int NewX = ScreenSize.Width/2 - (int)(this.ClientRectangle.Width/2);
-    int NewY = ScreenSize.Height/2 - (int)(this.ClientRectangle.Height/2);
+    int NewX = ScreenSize.Width/2 - this.ClientRectangle.Width/2;
+    int NewY = ScreenSize.Height/2 - this.ClientRectangle.Height/2;
     this.Location = new Point(NewX, NewY);
   }
 
